@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class RoverMissionController : MonoBehaviour {
+
+	void Start()
+	{
+	}
+
+	void Update()
+	{
+	}
+}
