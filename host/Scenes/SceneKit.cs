@@ -1,0 +1,57 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// What the scene builders share: making objects under a parent, UI states, labels and the
+/// camera, as the editor would have laid them out.
+/// </summary>
+public static class SceneKit
+{
+	/// <summary>The address of the game's servers on this machine: MARS_COLONY_SERVER, else port 8642.</summary>
+	public static string ServerAddress
+	{
+		get
+		{
+			string address = Environment.GetEnvironmentVariable("MARS_COLONY_SERVER");
+			return string.IsNullOrEmpty(address) ? "http://127.0.0.1:8642" : address.TrimEnd('/');
+		}
+	}
+
+	public static GameObject Obj(string _name, Transform _parent = null)
+	{
+		GameObject go = new GameObject(_name, typeof(RectTransform));
+		if (_parent != null)
+		{
+			go.transform.SetParent(_parent, false);
+		}
+		return go;
+	}
+
+	public static T Add<T>(string _name, Transform _parent = null) where T : Component
+	{
+		return Obj(_name, _parent).AddComponent<T>();
+	}
+
+	public static Text Label(string _name, Transform _parent, string _text)
+	{
+		Text text = Add<Text>(_name, _parent);
+		text.text = _text;
+		return text;
+	}
+
+	/// <summary>A UI state: an object named after the state, its Animator and its display child.</summary>
+	public static UIState State(string _name, Transform _parent)
+	{
+		GameObject go = Obj(_name, _parent);
+		go.AddComponent<Animator>();
+		return go.AddComponent<UIState>();
+	}
+
+	public static Camera MainCamera()
+	{
+		GameObject go = new GameObject("Main Camera");
+		go.tag = "MainCamera";
+		return go.AddComponent<Camera>();
+	}
+}
