@@ -1,0 +1,4 @@
+public interface IPersistentSystem
+{
+	void ResolvePassedTime(float _deltaTime);
+}

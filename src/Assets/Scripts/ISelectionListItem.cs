@@ -1,0 +1,7 @@
+public interface ISelectionListItem
+{
+	void OnSelected();
+	void OnDeselected();
+	void OnOtherSelected();
+	void OnSelectionCleared();
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// The player's premium currency, kept across bases and sessions.
+/// </summary>
+public static class PremiumCurrencyController
+{
+	private const string KEY = "premium_currency";
+
+
+
+	// MISC METHODS ============================================================================================
+	private static int GetAmount()
+	{
+		return SecurePlayerPrefs.GetInt(KEY);
+	}
+
+	public static void IncreaseAmount(int _amount)
+	{
+		SecurePlayerPrefs.SetInt(KEY, GetAmount() + _amount);
+		SecurePlayerPrefs.Save();
+	}
+
+	/// <summary>
+	/// Takes the amount if the balance covers it; returns whether it did.
+	/// </summary>
+	public static bool SpendAmount(int _amount)
+	{
+		if (GetAmount() < _amount)
+		{
+			return false;
+		}
+
+		SecurePlayerPrefs.SetInt(KEY, GetAmount() - _amount);
+		SecurePlayerPrefs.Save();
+		return true;
+	}
+}

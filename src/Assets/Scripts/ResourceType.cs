@@ -1,0 +1,13 @@
+public enum ResourceType
+{
+	NONE,
+	METAL,
+	SILICA,
+	DEUTERIUM,
+	FOODWATER,
+	POWER,
+	MAINTENANCE,
+	POPULATION,
+	ROVERS,
+	ROVER_SPACE
+}

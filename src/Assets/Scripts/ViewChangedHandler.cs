@@ -1,0 +1,5 @@
+public interface ViewChangedHandler
+{
+	void OnSkyViewEntered();
+	void OnGroundViewEntered();
+}
