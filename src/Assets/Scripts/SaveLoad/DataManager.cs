@@ -15,6 +15,7 @@ public class DataManager : MonoBehaviour
     public bool autoSave = false;
     public int secondsBetweenAutoSaves = 0;
     public GameObject autoSaveIcon;
+    public string reportURL = @"http://reports.example/admin/jobs/report_save_failure.php";
 
     private IDataHandler[] handlers;
     private string FILE_PATH;
@@ -131,7 +132,7 @@ public class DataManager : MonoBehaviour
 
     public string SendRequest(WWWForm _form)
     {
-        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(@"http://reports.example/admin/jobs/report_save_failure.php");
+        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(reportURL);
         request.Method = "POST";
         request.ContentType = "application/x-www-form-urlencoded";
         request.ContentLength = _form.data.Length;
