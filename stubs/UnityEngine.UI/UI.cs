@@ -6,7 +6,10 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class UIBehaviour : MonoBehaviour { }
+    public class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+    }
 
     public class Graphic : UIBehaviour
     {

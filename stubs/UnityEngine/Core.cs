@@ -81,7 +81,8 @@ namespace UnityEngine
         WindowsEditor,
         LinuxPlayer,
         IPhonePlayer,
-        Android
+        Android,
+        OSXPlayer
     }
 
     public static class Application

@@ -14,6 +14,12 @@ namespace UnityEngine
         readonly HashSet<string> triggers = new HashSet<string>();
         public float speed = 1f;
 
+        /// <summary>Whether the animator is bound and running: its object is active and it is enabled.</summary>
+        public bool isInitialized
+        {
+            get { return isActiveAndEnabled; }
+        }
+
         public void Play(string _state)
         {
             Play(_state, 0);
@@ -148,6 +154,7 @@ namespace UnityEngine
     {
         public Color color = Color.white;
         public Texture mainTexture;
+        public Vector2 mainTextureScale = Vector2.one;
 
         public Material() { }
 
@@ -155,6 +162,7 @@ namespace UnityEngine
         {
             color = _source.color;
             mainTexture = _source.mainTexture;
+            mainTextureScale = _source.mainTextureScale;
         }
     }
 
