@@ -64,5 +64,18 @@ public static class MainMenuScene
 		UIState loading = SceneKit.State("LoadingScreen", canvas);
 		loading.gameObject.AddComponent<LoadingScreenController>();
 		SceneKit.Label("Label", loading.display.transform, "Loading...");
+
+		// Services: the comeback reminder, the rating prompt and the analytics session
+		NotificationManager notifications = new GameObject("NotificationManager").AddComponent<NotificationManager>();
+		notifications.frenchTitle = "Revenez vite, Commandant !";
+		notifications.frenchBody = "Votre base a besoin de vous !";
+		new GameObject("PelbeBexSprout").AddComponent<PelbeBexSprout>();
+		RateApp rateApp = SceneKit.Add<RateApp>("RateApp", canvas);
+		rateApp.promptDisplay.transform.SetParent(rateApp.transform, false);
+		SceneKit.Label("Question", rateApp.promptDisplay.transform, "Enjoying Mars Colony? Please rate it!");
+		SceneKit.Label("Rate", rateApp.promptDisplay.transform, "Rate");
+		SceneKit.Label("Later", rateApp.promptDisplay.transform, "Later");
+		SceneKit.Label("Never", rateApp.promptDisplay.transform, "No thanks");
+		rateApp.promptDisplay.SetActive(false);
 	}
 }

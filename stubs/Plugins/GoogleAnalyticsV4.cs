@@ -7,9 +7,21 @@ public class GoogleAnalyticsV4
 
     /// <summary>The screens logged, oldest first.</summary>
     public readonly List<string> screens = new List<string>();
+    /// <summary>The events logged, oldest first.</summary>
+    public readonly List<EventHitBuilder> events = new List<EventHitBuilder>();
 
     public void LogScreen(string _title)
     {
         screens.Add(_title);
+    }
+
+    public void LogEvent(EventHitBuilder _builder)
+    {
+        events.Add(_builder);
+    }
+
+    public void LogEvent(string _category, string _action, string _label, long _value)
+    {
+        LogEvent(new EventHitBuilder().SetEventCategory(_category).SetEventAction(_action).SetEventLabel(_label).SetEventValue(_value));
     }
 }
