@@ -100,9 +100,9 @@ public class RoverManager : ManagerBase {
 		go.transform.position = _hangarPosition;
 		RoverController rc = go.GetComponent<RoverController>();
 		rc.roverType = _type;
-		rc.SetData(roverFactory.data[0]);
+		rc.SetData(roverFactory.data[_type]);
 		rc.index = rovers.Count;
-		rc.ModHealth(roverFactory.data[0].maxHealth);
+		rc.ModHealth(roverFactory.data[_type].maxHealth);
 		rovers.Add(rc);
 		return rovers.Count;
 	}

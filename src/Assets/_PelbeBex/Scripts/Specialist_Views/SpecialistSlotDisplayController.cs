@@ -191,6 +191,8 @@ public class SpecialistSlotDisplayController : MonoBehaviour, IPointerUpHandler 
 
 					if (specialistView.IsShowing()) {
 						specialistView.Refresh();
+					} else if (trainingView.IsShowing()) {
+						trainingView.Refresh();
 					} else {
 						launchController.Refresh();
 					}

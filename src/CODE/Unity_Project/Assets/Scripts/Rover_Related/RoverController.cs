@@ -251,13 +251,13 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
             {
                 curCell = roverCell;
 
-                if (mapController.GetVisibilityStateAtCell((int)curCell.x, (int)curCell.y) == VisibilityState.HIDDEN)
+                if (mapController.GetVisibilityStateAtCell((int)curCell.x, (int)curCell.y) == MapCellVisibilityState.NOT_EXPLORED)
                 {
                     mapController.ExploreTile((int)curCell.x, (int)curCell.y, true);
                 }
 
                 roverCell = mapController.GetCellFromWorldPos(transform.position + transform.forward * mapController.GetCellSize() * 1.5f);
-                if (mapController.GetVisibilityStateAtCell((int)roverCell.x, (int)roverCell.y) == VisibilityState.HIDDEN)
+                if (mapController.GetVisibilityStateAtCell((int)roverCell.x, (int)roverCell.y) == MapCellVisibilityState.NOT_EXPLORED)
                 {
                     mapController.ExploreTile((int)roverCell.x, (int)roverCell.y, true);
                 }
@@ -327,7 +327,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
     {
         isStuck = false;
     
-		setPooledIcon("HIDE");
+		setPooledIcon("Hide");
     }
 
     public bool IsStuck()
@@ -567,7 +567,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
 
         for (int i = 0; i < activeSpecialists.Length; ++i)
         {
-            _writer.Write(activeSpecialists[i] == null ? 0 : activeSpecialists[i].id);
+            _writer.Write(activeSpecialists[i] == null ? -1 : activeSpecialists[i].id);
         }
     }
 
@@ -627,7 +627,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
 
         if (currentPOI == POIType.NONE)
         {
-            setPooledIcon("HIDE");
+            setPooledIcon("Hide");
         }
 
         //Allocate Specialist slots

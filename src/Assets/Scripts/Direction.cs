@@ -1,0 +1,10 @@
+/// <summary>
+/// The four grid steps a path can take.
+/// </summary>
+public enum Direction
+{
+	RIGHT,
+	TOP,
+	LEFT,
+	BOTTOM
+}
