@@ -226,6 +226,7 @@ public class ResourceShipmentOverlayController : MonoBehaviour
     public void ChooseDangerRoute()
     {
         shipmentMgr.AddShipment(CalculateDangerTime(), activeSendTab, activeReceiveTab, metalToSend, silicaToSend, deuteriumToSend, foodToSend, true);
+        metalToSend = silicaToSend = deuteriumToSend = foodToSend = 0;
         planetView.SaveResourceControllers();
         uiController.HideOverlay("TradeResources");
     }
@@ -233,6 +234,7 @@ public class ResourceShipmentOverlayController : MonoBehaviour
     public void ChooseSafeRoute()
     {
         shipmentMgr.AddShipment(CalculateSafeTime(), activeSendTab, activeReceiveTab, metalToSend, silicaToSend, deuteriumToSend, foodToSend, false);
+        metalToSend = silicaToSend = deuteriumToSend = foodToSend = 0;
         planetView.SaveResourceControllers();
         uiController.HideOverlay("TradeResources");
     }

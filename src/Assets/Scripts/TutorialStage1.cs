@@ -272,7 +272,7 @@ public class TutorialStage1 : TutorialStageBase
 			resourceController.SetResource(ResourceType.POWER, 0);
 			objectiveController.ShowObjective(translator.GetText("collect_resources"));
 		}
-		else if (state == Tutorial1State.COLLECTGREEN && resourceController.GetCurResourceCount(ResourceType.FOODWATER) > 0)
+		else if (state == Tutorial1State.COLLECTGREEN)
 		{
 			tutorialController.LockAllBuildings(true);
 			tutorialController.LockGreenHouse(false);
