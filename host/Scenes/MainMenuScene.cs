@@ -64,5 +64,119 @@ public static class MainMenuScene
 		UIState loading = SceneKit.State("LoadingScreen", canvas);
 		loading.gameObject.AddComponent<LoadingScreenController>();
 		SceneKit.Label("Label", loading.display.transform, "Loading...");
+
+		BuildOnline(canvas);
+	}
+
+	// The Sprout servers, accounts and cloud saves, and the tester save panel.
+	static void BuildOnline(Transform _canvas)
+	{
+		string server = SceneKit.ServerAddress;
+		GameObject sprout = SceneKit.Obj("Sprout");
+		SproutServerManager serverManager = sprout.AddComponent<SproutServerManager>();
+		serverManager.connectionTestTimeoutMS = 3000;
+		serverManager.serverProfiles = new ServerProfile[]
+		{
+			new ServerProfile
+			{
+				appName = "mars_colony",
+				messageServerAddress = server + "/sprout/message",
+				statsServerAddress = server + "/sprout/stats",
+				userServerAddress = server + "/sprout/user"
+			}
+		};
+		sprout.AddComponent<SproutManager>();
+		sprout.AddComponent<PelbeBexSprout>();
+
+		// Account panel: the sign-in button opens it
+		Button signIn = SceneKit.Add<Button>("SignInButton", _canvas);
+		UserManager users = SceneKit.Add<UserManager>("UserManager", _canvas);
+		signIn.onClick.AddPersistentListener(users, "Show");
+		users.signInButtonLabel.transform.SetParent(signIn.transform, false);
+		users.signInButtonLabel.text = "SIGN IN";
+		TranslationController signInTranslation = users.signInButtonLabel.gameObject.AddComponent<TranslationController>();
+		signInTranslation.englishText = "SIGN IN";
+		signInTranslation.frenchText = "CONNEXION";
+		users.signInDescript.AddComponent<Text>().text = "Sign in to back up your colonies.";
+		DynamicTranslationController userTexts = users.gameObject.AddComponent<DynamicTranslationController>();
+		userTexts.keys = new string[] { "backing_up", "saved", "restoring", "restored", "no_internet", "generic_error" };
+		userTexts.englishTexts = new string[] { "Backing up...", "Saved!", "Restoring...", "Restored!", "No internet connection.", "Something went wrong." };
+		userTexts.frenchTexts = new string[] { "Sauvegarde...", "Sauvegardé !", "Restauration...", "Restauré !", "Pas de connexion Internet.", "Une erreur est survenue." };
+
+		Transform panels = users.displayObject.transform;
+		users.loginPanel.transform.SetParent(panels, false);
+		users.registerPanel.transform.SetParent(panels, false);
+		users.userPanel.transform.SetParent(panels, false);
+		users.waitingDisplay.transform.SetParent(panels, false);
+		users.hidePanel.transform.SetParent(panels, false);
+		users.hidePanel.AddComponent<Button>().onClick.AddPersistentListener(users, "Hide");
+
+		Transform login = users.loginPanel.transform;
+		foreach (Component part in new Component[] { users.loginUsernameInput, users.loginPasswordInput, users.rememberMe, users.loginButton })
+		{
+			part.transform.SetParent(login, false);
+		}
+		users.loginMessageDisplay.transform.SetParent(login, false);
+		users.loginMessageDisplay.AddComponent<Text>().text = "Wrong username or password.";
+		users.loginMessageDisplay.SetActive(false);
+		users.loginButton.onClick.AddPersistentListener(users, "Login");
+		SceneKit.Add<Button>("RegisterButton", login).onClick.AddPersistentListener(users, "ShowRegisterPanel");
+
+		Transform register = users.registerPanel.transform;
+		foreach (Component part in new Component[] { users.regUsernameInput, users.regPasswordInput, users.regPasswordConfirmInput, users.regEmailInput, users.registerButton, users.registerMessageDisplay })
+		{
+			part.transform.SetParent(register, false);
+		}
+		users.registerMessageDisplay.gameObject.SetActive(false);
+		users.registerButton.onClick.AddPersistentListener(users, "Register");
+
+		Transform account = users.userPanel.transform;
+		foreach (Component part in new Component[] { users.usernameLabel, users.ownerLabel, users.syncDateLabel, users.saveButton, users.restoreButton })
+		{
+			part.transform.SetParent(account, false);
+		}
+		users.syncDateLabel.text = "--";
+		users.saveButton.onClick.AddPersistentListener(users, "BackupSave");
+		users.restoreButton.onClick.AddPersistentListener(users, "RestoreSave", true);
+		SceneKit.Add<Button>("LogoutButton", account).onClick.AddPersistentListener(users, "Logout");
+		SceneKit.Add<Button>("ClaimDeviceButton", account).onClick.AddPersistentListener(users, "ClaimDevice");
+
+		users.waitingLabel.transform.SetParent(users.waitingDisplay.transform, false);
+		users.cancelButton.transform.SetParent(users.waitingDisplay.transform, false);
+		users.cancelButton.AddComponent<Button>().onClick.AddPersistentListener(users, "CancelActiveRequest");
+		users.okButton.transform.SetParent(users.waitingDisplay.transform, false);
+		users.okButton.AddComponent<Button>().onClick.AddPersistentListener(users, "HideWaitingWindow");
+		users.waitingDisplay.SetActive(false);
+		users.displayObject.SetActive(false);
+
+		// The plain login and register forms, and the popup their checks use
+		SceneKit.Add<SproutLoginPanel>("SproutLoginPanel", _canvas);
+		SceneKit.Add<SproutRegisterPanel>("SproutRegisterPanel", _canvas);
+		UserNotifications notifications = SceneKit.Add<UserNotifications>("UserNotifications", _canvas);
+		notifications.titleLabel.transform.SetParent(notifications.display.transform, false);
+		notifications.messageLabel.transform.SetParent(notifications.display.transform, false);
+		notifications.display.AddComponent<Button>().onClick.AddPersistentListener(notifications, "Hide");
+		notifications.display.SetActive(false);
+
+		// Tester saves: five taps on the hidden corner open the panel
+		TesterSaveUploader tester = SceneKit.Add<TesterSaveUploader>("TesterSaveUploader", _canvas);
+		tester.URL = server + "/sprout/admin/jobs/upload_tester_save.php";
+		SceneKit.Add<Button>("TapArea", tester.transform).onClick.AddPersistentListener(tester, "Tap");
+		tester.idField.onEndEdit.AddPersistentListener(tester, "UpdateID");
+		foreach (Component part in new Component[] { tester.nameField, tester.idField, tester.hidePanel })
+		{
+			part.transform.SetParent(tester.display.transform, false);
+		}
+		tester.hidePanel.onClick.AddPersistentListener(tester, "Hide");
+		SceneKit.Add<Button>("UploadButton", tester.display.transform).onClick.AddPersistentListener(tester, "UploadSaveData");
+		SceneKit.Add<Button>("DownloadButton", tester.display.transform).onClick.AddPersistentListener(tester, "DownloadSaveData");
+		tester.waitingDisplay.transform.SetParent(tester.display.transform, false);
+		tester.waitingLabel.transform.SetParent(tester.waitingDisplay.transform, false);
+		tester.waitingOkButton.transform.SetParent(tester.waitingDisplay.transform, false);
+		tester.display.SetActive(false);
+		tester.brokenDisplay.AddComponent<Text>().text = "Your colony could not be loaded. Please send your save to the testers' server.";
+		tester.brokenDisplay.AddComponent<Button>().onClick.AddPersistentListener(tester, "HideBroken");
+		tester.brokenDisplay.SetActive(false);
+		tester.adminDisplay.SetActive(false);
 	}
 }

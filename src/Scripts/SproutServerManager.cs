@@ -123,8 +123,8 @@ public class SproutServerManager : MonoBehaviour
 				_request.webRequest.CookieContainer = cookies;
 
 				Stream requestStream = _request.webRequest.GetRequestStream();
-				requestStream.ReadTimeout = connectionTestTimeoutMS;
-				requestStream.WriteTimeout = connectionTestTimeoutMS;
+				if(requestStream.CanTimeout) requestStream.ReadTimeout = connectionTestTimeoutMS;
+				if(requestStream.CanTimeout) requestStream.WriteTimeout = connectionTestTimeoutMS;
 				requestStream.Write(_request.data, 0, _request.data.Length);
 				requestStream.Close();
 
@@ -182,8 +182,8 @@ public class SproutServerManager : MonoBehaviour
 				_request.webRequest.Timeout = connectionTestTimeoutMS;
 
 				Stream stream = _request.webRequest.GetRequestStream();
-				stream.ReadTimeout = connectionTestTimeoutMS;
-				stream.WriteTimeout = connectionTestTimeoutMS;
+				if(stream.CanTimeout) stream.ReadTimeout = connectionTestTimeoutMS;
+				if(stream.CanTimeout) stream.WriteTimeout = connectionTestTimeoutMS;
 				stream.Write(_request.data,0,_request.data.Length);
 				stream.Close();
 
@@ -233,7 +233,7 @@ public class SproutServerManager : MonoBehaviour
 		}
 		else
 		{
-			request.responseStream = request.webRequest.EndGetResponse(_ar).GetResponseStream();
+			request.responseStream = (request.webResponse = (HttpWebResponse) request.webRequest.EndGetResponse(_ar)).GetResponseStream();
 			request.responseStream.BeginRead(request.readBuffer,0,1024, new System.AsyncCallback(ReadAsyncResponse), request);
 		}
 	}

@@ -1,0 +1,7 @@
+public interface ISproutLoginHandler
+{
+	void OnLoginSuccess();
+	void OnLoginFailure();
+	void OnRegisterSuccess();
+	void OnRegisterFailure(string _reason);
+}

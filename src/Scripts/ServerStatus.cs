@@ -1,0 +1,5 @@
+public enum ServerStatus
+{
+	AVAILABLE,
+	UNAVAILABLE
+}

@@ -1,0 +1,4 @@
+public interface SproutServerResponseHandler
+{
+	void OnRequestFinished(SproutServerRequest _request);
+}

@@ -1,0 +1,6 @@
+public enum SproutServerType
+{
+	MESSAGE_SERVER,
+	STATS_SERVER,
+	USER_SERVER
+}
