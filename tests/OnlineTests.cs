@@ -1,0 +1,246 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using MarsColonyServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The online jobs, each against the server stand-in started on a free loopback port.
+/// </summary>
+public class OnlineTests : GameTest, IDisposable
+{
+	readonly StandInServer server;
+	readonly string serverFolder;
+
+	public OnlineTests()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		serverFolder = dataPath + "-server";
+		Directory.CreateDirectory(serverFolder);
+		Environment.SetEnvironmentVariable("MARS_COLONY_SERVER", "http://127.0.0.1:" + port);
+		server = new StandInServer(port, serverFolder, 2);
+		server.Start();
+	}
+
+	public new void Dispose()
+	{
+		server.Stop();
+		base.Dispose();
+		Directory.Delete(serverFolder, true);
+	}
+
+	UserManager Users
+	{
+		get { return Find<UserManager>(); }
+	}
+
+	/// <summary>Runs frames, giving the network time to answer, until the condition holds; returns how many.</summary>
+	int RunUntil(Func<bool> _condition)
+	{
+		int frames = 0;
+		for (; frames < 300 && !_condition(); frames++)
+		{
+			Thread.Sleep(10);
+			Run("frames 1");
+		}
+		Assert.True(_condition());
+		return frames;
+	}
+
+	bool OnServer(Func<bool> _check)
+	{
+		lock (server.Gate)
+		{
+			return _check();
+		}
+	}
+
+	void Register(string _name, string _password)
+	{
+		Run("call UserManager.ShowRegisterPanel");
+		Run("call UserManager.SetUsername " + _name);
+		Run("call UserManager.SetPassword " + _password);
+		Run("call UserManager.SetEmail " + _name + "@example.com");
+		Run("call UserManager.Register");
+		RunUntil(() => Users.userPanel.activeSelf);
+	}
+
+	[Fact]
+	public void RegisterLogInRememberClaimAndLogOut()
+	{
+		StartGame();
+		Register("zoe", "secret1");
+		Assert.True(OnServer(() => server.Sprout.Users["zoe"].email == "zoe@example.com"));
+		Run("call UserManager.Logout");
+		Assert.False(Find<SproutManager>().IsLoggedIn());
+
+		Run("call UserManager.ShowLoginPanel");
+		Run("call UserManager.SetUsername zoe");
+		Run("call UserManager.SetPassword wrong1");
+		Run("call UserManager.Login");
+		RunUntil(() => Users.loginMessageDisplay.activeSelf);
+		Assert.True(Users.loginButton.interactable);
+
+		Users.rememberMe.isOn = true;
+		Run("call UserManager.SetPassword secret1");
+		Run("call UserManager.Login");
+		RunUntil(() => Users.signInButtonLabel.text == "zoe");
+		Assert.Equal("zoe", Users.ownerLabel.text);
+		Run("call UserManager.ClaimDevice");
+		RunUntil(() => OnServer(() => server.Sprout.DeviceOwners.ContainsValue("zoe")));
+
+		StartGame();
+		RunUntil(() => Users.signInButtonLabel.text == "zoe");
+		Assert.True(Find<SproutManager>().IsLoggedIn());
+		Run("call UserManager.Logout");
+		Assert.Equal("SIGN IN", Users.signInButtonLabel.text);
+		Assert.False(SecurePlayerPrefs.HasKey("username"));
+	}
+
+	[Fact]
+	public void RegisterPanelChecksTheFormBeforeSending()
+	{
+		StartGame();
+		UserNotifications popup = Find<UserNotifications>();
+		Run("call SproutRegisterPanel.SetUsername yan");
+		Run("call SproutRegisterPanel.SetPassword short");
+		Run("call SproutRegisterPanel.Register");
+		Assert.Contains("at least 6", popup.messageLabel.text);
+		Run("call UserNotifications.Hide");
+
+		Run("call SproutRegisterPanel.SetPassword longer1");
+		Run("call SproutRegisterPanel.SetPasswordConfirm longer2");
+		Run("call SproutRegisterPanel.Register");
+		Assert.Contains("did not match", popup.messageLabel.text);
+		Run("call UserNotifications.Hide");
+
+		Run("call SproutRegisterPanel.SetPasswordConfirm longer1");
+		Run("call SproutRegisterPanel.Register");
+		Assert.Contains("email", popup.messageLabel.text);
+		Run("call UserNotifications.Hide");
+		Assert.False(popup.display.activeSelf);
+
+		Run("call SproutRegisterPanel.SetEmail yan@example.com");
+		Run("call SproutRegisterPanel.Register");
+		RunUntil(() => Find<SproutManager>().IsLoggedIn());
+		Assert.Equal("yan", Find<SproutManager>().GetCurrentUsername());
+	}
+
+	[Fact]
+	public void RegisteringATakenNameShowsTheServersReason()
+	{
+		StartGame();
+		Register("kim", "secret1");
+		Run("call UserManager.Logout");
+		Run("call UserManager.ShowRegisterPanel");
+		Run("call UserManager.SetUsername kim");
+		Run("call UserManager.SetPassword secret2");
+		Run("call UserManager.SetEmail other@example.com");
+		Run("call UserManager.Register");
+		RunUntil(() => Users.registerMessageDisplay.gameObject.activeSelf);
+		Assert.Equal("That username is already taken.", Users.registerMessageDisplay.text);
+		Assert.True(Users.registerButton.interactable);
+	}
+
+	[Fact]
+	public void WithTheServersDownLoginFails()
+	{
+		server.Stop();
+		StartGame();
+		Run("call UserManager.ShowLoginPanel");
+		Run("call UserManager.SetUsername zoe");
+		Run("call UserManager.SetPassword secret1");
+		Run("call UserManager.Login");
+		RunUntil(() => Users.loginMessageDisplay.activeSelf);
+		Assert.False(Find<SproutServerManager>().IsServerOnline(SproutServerType.USER_SERVER));
+	}
+
+	[Fact]
+	public void CloudBackupThenRestoreOverALocalSave()
+	{
+		byte[] colony = { 1, 2, 3, 250 };
+		byte[] events = { 9, 8, 7 };
+		File.WriteAllBytes(DataFile("pelbebexbase0.save"), colony);
+		File.WriteAllBytes(DataFile("globalEvents.save"), events);
+		StartGame();
+		Register("ada", "secret1");
+		Assert.False(Users.restoreButton.interactable);
+
+		Run("call UserManager.BackupSave");
+		RunUntil(() => Users.waitingLabel.text == "Saved!");
+		Assert.NotEqual("--", Users.syncDateLabel.text);
+		Run("frames 1");
+		Assert.True(Users.restoreButton.interactable);
+		Run("call UserManager.HideWaitingWindow");
+
+		File.WriteAllBytes(DataFile("pelbebexbase0.save"), new byte[] { 0 });
+		File.Delete(DataFile("globalEvents.save"));
+		Run("call UserManager.RestoreSave true");
+		Assert.True(Find<MainMenuController>().confirmDeleteWindow.activeSelf);
+		Run("call MainMenuController.ConfirmDelete");
+		RunUntil(() => Users.waitingLabel.text == "Restored!");
+		Assert.Equal(colony, File.ReadAllBytes(DataFile("pelbebexbase0.save")));
+		Assert.Equal(events, File.ReadAllBytes(DataFile("globalEvents.save")));
+		Assert.False(File.Exists(DataFile("pelbebexbase1.save")));
+	}
+
+	[Fact]
+	public void TesterSavesUploadUnderANameAndDownloadById()
+	{
+		byte[] colony = { 4, 5, 6, 7, 8, 9 };
+		File.WriteAllBytes(DataFile("pelbebexbase2.save"), colony);
+		StartGame();
+		TesterSaveUploader tester = Find<TesterSaveUploader>();
+		for (int i = 0; i < 4; i++)
+		{
+			Run("call TesterSaveUploader.Tap");
+		}
+		Assert.False(tester.display.activeSelf);
+		Run("call TesterSaveUploader.Tap");
+		Assert.True(tester.display.activeSelf);
+
+		tester.nameField.EndEdit("tess");
+		Run("call TesterSaveUploader.UploadSaveData");
+		Assert.Equal("Upload Successful!", tester.waitingLabel.text);
+		Assert.True(OnServer(() => server.TesterSaves.Saves[0].name == "tess"));
+
+		File.Delete(DataFile("pelbebexbase2.save"));
+		tester.idField.EndEdit("1");
+		Run("call TesterSaveUploader.DownloadSaveData");
+		Assert.Equal(colony, File.ReadAllBytes(DataFile("pelbebexbase2.save")));
+		Assert.False(File.Exists(DataFile("pelbebexbase0.save")));
+	}
+
+	[Fact]
+	public void ContinueDownloadsANewerRevisionThenGoesOnAtOnce()
+	{
+		MemoryStream blocks = new MemoryStream();
+		BinaryWriter writer = new BinaryWriter(blocks);
+		foreach (string block in new[] { "<Buildings/>", "<Skills/>" })
+		{
+			writer.Write(block.Length);
+			writer.Write(System.Text.Encoding.ASCII.GetBytes(block));
+		}
+		File.WriteAllBytes(Path.Combine(serverFolder, "data.save"), blocks.ToArray());
+
+		StartGame();
+		Run("call MainMenuController.ContinueGame");
+		RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.PLANET_VIEW);
+		Assert.Equal(blocks.ToArray(), File.ReadAllBytes(DataFile("data.save")));
+		Assert.Equal(2, SecurePlayerPrefs.GetInt("update_revision_number"));
+		Assert.Equal("<Skills/>", System.Text.Encoding.ASCII.GetString(Utility.LoadXMLBytesFromUpdate(1)));
+
+		File.Delete(DataFile("data.save"));
+		StartGame();
+		Run("call MainMenuController.ContinueGame");
+		Assert.InRange(RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.PLANET_VIEW), 0, 30);
+		Assert.False(File.Exists(DataFile("data.save")));
+	}
+}
