@@ -192,6 +192,21 @@ public class OnlineTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void CancellingABackupClosesTheWaitingWindow()
+	{
+		File.WriteAllBytes(DataFile("pelbebexbase0.save"), new byte[] { 1, 2, 3 });
+		StartGame();
+		Register("bo", "secret1");
+		Run("call UserManager.BackupSave");
+		Run("call UserManager.CancelActiveRequest");
+		Assert.False(Users.waitingDisplay.activeSelf);
+		Thread.Sleep(200);
+		Run("frames 2");
+		Assert.Equal("Backing up...", Users.waitingLabel.text);
+		Assert.Equal("--", Users.syncDateLabel.text);
+	}
+
+	[Fact]
 	public void TesterSavesUploadUnderANameAndDownloadById()
 	{
 		byte[] colony = { 4, 5, 6, 7, 8, 9 };
