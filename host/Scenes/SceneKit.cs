@@ -54,4 +54,17 @@ public static class SceneKit
 		go.tag = "MainCamera";
 		return go.AddComponent<Camera>();
 	}
+
+	/// <summary>The texts an object shows from code: triples of key, English and French.</summary>
+	public static DynamicTranslationController Texts(GameObject _object, params string[] _keyEnglishFrench)
+	{
+		DynamicTranslationController texts = _object.GetComponent<DynamicTranslationController>() ?? _object.AddComponent<DynamicTranslationController>();
+		System.Collections.Generic.List<DynamicTranslationController.Translation> list = new System.Collections.Generic.List<DynamicTranslationController.Translation>(texts.translations);
+		for (int i = 0; i + 2 < _keyEnglishFrench.Length; i += 3)
+		{
+			list.Add(new DynamicTranslationController.Translation { key = _keyEnglishFrench[i], english = _keyEnglishFrench[i + 1], french = _keyEnglishFrench[i + 2] });
+		}
+		texts.translations = list.ToArray();
+		return texts;
+	}
 }

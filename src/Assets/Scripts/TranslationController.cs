@@ -1,34 +1,28 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Keeps a label in the chosen language while it is enabled.
-/// </summary>
-public class TranslationController : MonoBehaviour
+// Keeps the Text on its object in the active language while it is enabled.
+public class TranslationController : MonoBehaviour, ILanguageEventHandler
 {
-	public string english;
-	public string french;
+	public string englishText;
+	public string frenchText;
 
-	// SCRIPT REFERENCES =======================================================================================
-	private Text label;
-	private LanguageManager languageManager;
-
-
-
-	/// <summary>
-	/// Update is called once per frame
-	/// </summary>
-	void Update()
+	void OnEnable()
 	{
-		if (label == null)
+		LanguageManager languageManager = FindObjectOfType<LanguageManager>();
+		if (languageManager != null)
 		{
-			label = GetComponent<Text>();
-			languageManager = FindObjectOfType<LanguageManager>();
+			languageManager.AddListener(this);
 		}
+		OnLanguageChanged();
+	}
 
-		if (label != null && languageManager != null)
+	public void OnLanguageChanged()
+	{
+		if (enabled && englishText != null)
 		{
-			label.text = languageManager.IsFrench() ? french : english;
+			LanguageManager languageManager = FindObjectOfType<LanguageManager>();
+			GetComponent<Text>().text = (languageManager != null && languageManager.IsFrench()) ? frenchText : englishText;
 		}
 	}
 }
