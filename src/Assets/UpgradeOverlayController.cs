@@ -55,13 +55,13 @@ public class UpgradeOverlayController : MonoBehaviour
         if (activeBuilding != null)
         {
             BuildingController.CanUpgradeResult upgradeResult = activeBuilding.CanUpgrade();
-            if (upgradeResult == BuildingController.CanUpgradeResult.YES)
+            if (upgradeResult == BuildingController.CanUpgradeResult.CAN_UPGRADE)
             {
                 upgradeButton.interactable = true;
                 noPowerText.SetActive(false);
                 lowResourcesText.SetActive(false);
             }
-            else if (upgradeResult != BuildingController.CanUpgradeResult.YES)
+            else if (upgradeResult != BuildingController.CanUpgradeResult.CAN_UPGRADE)
             {
                 upgradeButton.interactable = false;
                 noPowerText.SetActive(!activeBuilding.GetHasPower());
@@ -281,7 +281,7 @@ public class UpgradeOverlayController : MonoBehaviour
         {
             // if building, check if we can upgrade and upgrade appropriately.
             BuildingController.CanUpgradeResult attemptResult = activeBuilding.AttemptUpgrade(false);
-            if (attemptResult == BuildingController.CanUpgradeResult.YES)
+            if (attemptResult == BuildingController.CanUpgradeResult.CAN_UPGRADE)
             {
                 DisplayBuildingUpgrade(activeBuilding, onUpgradeFinished);
                 myAnim.SetTrigger("HiddenSoft");
@@ -332,7 +332,7 @@ public class UpgradeOverlayController : MonoBehaviour
             BuildingController upgradedBuilding = activeBuilding;
             BuildingController.CanUpgradeResult attemptResult = activeBuilding.AttemptUpgrade(true);
             // if building, check if we can upgrade and upgrade appropriately.
-            if (attemptResult == BuildingController.CanUpgradeResult.YES)
+            if (attemptResult == BuildingController.CanUpgradeResult.CAN_UPGRADE)
             {
                 activeBuilding.PerformUpgrade(true, true);
 

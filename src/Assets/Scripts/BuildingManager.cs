@@ -269,7 +269,7 @@ public class BuildingManager : ManagerBase {
     public bool RemoveBuilding(GameObject _building, bool _giveRefund = false) {
         BuildingController controller = _building.GetComponent<BuildingController>();
         if (controller != null) {
-            RoverGarageController garage = GetComponent<RoverGarageController>();
+            RoverGarageController garage = controller.GetComponent<RoverGarageController>();
             if (garage != null) {
                 RoverController[] rovers = garage.GetRovers();
                 for (int i = 0; i < rovers.Length; i++) {

@@ -95,7 +95,7 @@ public class BuildingRaycaster : MonoBehaviour {
                         if (playerController.transform.position.y < playerController.mapIconHeight) {
                             uiController.ShowState("DefaultView");
                         } else {
-                            if (mapController.GetVisibilityStateAtCell((int)cellPos.x, (int)cellPos.y) != MapCellVisibilityState.UNSEEN) {
+                            if (mapController.GetVisibilityStateAtCell((int)cellPos.x, (int)cellPos.y) != MapCellVisibilityState.NOT_EXPLORED) {
                                 int metalAmt = 0;
                                 int silicaAmt = 0;
                                 int organicAmt = 0;

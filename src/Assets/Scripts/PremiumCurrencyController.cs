@@ -10,7 +10,7 @@ public static class PremiumCurrencyController
 
 
 	// MISC METHODS ============================================================================================
-	private static int GetAmount()
+	public static int GetAmount()
 	{
 		return SecurePlayerPrefs.GetInt(KEY);
 	}

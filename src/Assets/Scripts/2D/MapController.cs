@@ -125,7 +125,7 @@ public class MapController : MonoBehaviour, IDataHandler
         gridFaders.Remove(_fade);
     }
 
-    void ParseResourceMap()
+    void ParseResourceMap(bool _keepExplored = false)
     {
         //Same as fog texture because the 1-1 relationship of 1 cell to 1 pixel
         //is going to stick around for the foreseeable future.
@@ -138,6 +138,7 @@ public class MapController : MonoBehaviour, IDataHandler
         {
             for (int j = 0; j < lengthInCells; j++)
             {
+                if (_keepExplored && cellStates[i, j].visibilityState == MapCellVisibilityState.DEEP_EXPLORED) continue;
                 //Grab the pixels associated with this particular cell
                 int startX = (widthInCells - i - 1) * innerSize;
 
@@ -968,7 +969,7 @@ public class MapController : MonoBehaviour, IDataHandler
             obstacles[i].Initialize();
         }
 
-        ParseResourceMap();
+        ParseResourceMap(true);
 
         fogMap.Resize(resourceMap.width, resourceMap.height);
 

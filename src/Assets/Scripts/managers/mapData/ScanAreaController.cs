@@ -82,7 +82,8 @@ public class ScanAreaController : MonoBehaviour
 
         Vector2 setPos = mapController.GetCellFromScreenPos(new Vector2(Screen.width / 2f, Screen.height / 2f));
 		transform.position = mapController.GetWorldPosFromCell((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2), widths[curLevel], lengths[curLevel]);
-        bool canBuild = mapController.CanScanAtCell((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2), widths[curLevel], lengths[curLevel]);
+        bool canBuild = canScan = mapController.CanScanAtCell((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2), widths[curLevel], lengths[curLevel]);
+        prevCell = new Vector2((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2));
         for (int i = 0; i < myMaterials.Length; i++)
         {
             myMaterials[i].color = canBuild ? canBuildColour : cantBuildColour;
@@ -96,6 +97,7 @@ public class ScanAreaController : MonoBehaviour
         {
             Vector2 mousePos = Vector2.zero;
             bool touchBegin = false;
+            bool tapped = false;
 
             if (Input.touchCount > 0)
             {
@@ -110,8 +112,7 @@ public class ScanAreaController : MonoBehaviour
 
                     if (canMove && !playerController.HasMoved())
                     {
-                        Vector2 xzCell = mapController.GetCellFromScreenPos(Input.GetTouch(0).position);
-                        transform.position = mapController.GetWorldPosFromCell((int)xzCell.x, (int)xzCell.y, widths[curLevel], lengths[curLevel]);
+                        tapped = true;
                     }
                 }
 
@@ -125,7 +126,7 @@ public class ScanAreaController : MonoBehaviour
                 playerController.SetCanMove(!shouldMove);
             }
 
-            Vector2 newCell = shouldMove ? mapController.GetCellFromScreenPos(mousePos) - cellOffset : prevCell;
+            Vector2 newCell = (shouldMove || tapped) ? mapController.GetCellFromScreenPos(mousePos) - cellOffset : prevCell;
 
             if (newCell != prevCell)
             {

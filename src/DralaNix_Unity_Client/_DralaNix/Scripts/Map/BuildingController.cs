@@ -1643,7 +1643,7 @@ public class BuildingController : MonoBehaviour, IComparable
         {
             if (_premium)
             {
-                PremiumCurrencyController.SpendAmount(data.premiumUpgradeCosts[curLevel]);
+                if (!PremiumCurrencyController.SpendAmount(data.premiumUpgradeCosts[curLevel])) return CanUpgradeResult.NOT_ENOUGH_RESOURCES_HARD;
             }
             else
             {

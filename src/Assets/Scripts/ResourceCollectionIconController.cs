@@ -1,0 +1,24 @@
+using UnityEngine;
+
+/// <summary>
+/// The "ready to collect" icon over a building; tapping it harvests that building.
+/// </summary>
+public class ResourceCollectionIconController : MonoBehaviour
+{
+	[HideInInspector]
+	public BuildingController buildingController;
+
+
+
+	// MISC METHODS ============================================================================================
+	/// <summary>
+	/// The icon's button.
+	/// </summary>
+	public void Collect()
+	{
+		if (buildingController != null)
+		{
+			buildingController.HarvestResources();
+		}
+	}
+}
