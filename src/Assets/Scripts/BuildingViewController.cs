@@ -171,9 +171,7 @@ public class BuildingViewController : MonoBehaviour
 
 	public void Demolish()
 	{
-		BuildingController building = activeBuilding;
-
-		if (buildingManager.RemoveBuilding(building.gameObject, true))
+		if (buildingManager.RemoveBuilding(activeBuilding.gameObject, true))
 		{
 			activeBuilding = null;
 			uiController.HideOverlay(STATE_NAME);
