@@ -531,7 +531,22 @@ namespace UnityEngine
             foreach (FieldInfo field in SceneFields(_component.GetType()))
             {
                 Type type = field.FieldType;
-                if (field.IsDefined(typeof(HideInInspector)) || field.GetValue(_component) != null)
+                if (field.GetValue(_component) != null)
+                {
+                    continue;
+                }
+                // Serialized arrays and lists are never null: the scene holds them empty.
+                if (type.IsArray)
+                {
+                    field.SetValue(_component, Array.CreateInstance(type.GetElementType(), 0));
+                    continue;
+                }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    field.SetValue(_component, Activator.CreateInstance(type));
+                    continue;
+                }
+                if (field.IsDefined(typeof(HideInInspector)))
                 {
                     continue;
                 }

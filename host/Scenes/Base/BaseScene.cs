@@ -82,8 +82,17 @@ public static partial class BaseScene
 		uiController.startOverlays = new UIState[0];
 		SceneKit.Add<ObjectPool>("ObjectPool", Canvas);
 
+		// Resource counts on the HUD, named as the collection feedback looks them up
+		string[] icons = { "MetalIcon", "SilicaIcon", "DeuteriumIcon", "FoodIcon", "PowerIcon", "PopulationDisplay" };
+		ResourceType[] types = { ResourceType.METAL, ResourceType.SILICA, ResourceType.DEUTERIUM, ResourceType.FOODWATER, ResourceType.POWER, ResourceType.POPULATION };
+		for (int i = 0; i < icons.Length; i++)
+		{
+			SceneKit.Add<ResourceLabelDisplay>(icons[i], defaultView.display.transform).type = types[i];
+		}
+
 		// Loading overlay: progress, tips and the clock's label
-		LoadingTipsManager tips = SceneKit.Add<LoadingTipsManager>("LoadingTips", loadingHud.display.transform);
+		LoadingTipsManager tips = loadingHud.gameObject.AddComponent<LoadingTipsManager>();
+		tips.tipLabel.transform.SetParent(loadingHud.display.transform, false);
 		tips.englishTips = ENGLISH_TIPS;
 		tips.frenchTips = FRENCH_TIPS;
 
@@ -95,6 +104,8 @@ public static partial class BaseScene
 		settingsController.idleLanguageColour = Color.grey;
 
 		// Music and effects
+		DisasterManager disasters = new GameObject("DisasterManager").AddComponent<DisasterManager>();
+		AddHandler(disasters.gameObject, ORDER_OTHERS);
 		AudioManager audio = new GameObject("AudioManager").AddComponent<AudioManager>();
 		audio.backgroundCrossfadeDuration = 2f;
 
@@ -124,7 +135,29 @@ public static partial class BaseScene
 		dataManager.dataHandlerObjs = handlers.ConvertAll(h => h.Value).ToArray();
 	}
 
-	static partial void BuildParts();
+	/// <summary>The parts of the base, in the order their objects are made.</summary>
+	static void BuildParts()
+	{
+		BuildMap();
+		BuildBuildings();
+		BuildSpecialists();
+		BuildRovers();
+		BuildMissions();
+		BuildDisasters();
+		BuildTutorial();
+		BuildOnline();
+		BuildStore();
+	}
+
+	static partial void BuildMap();
+	static partial void BuildBuildings();
+	static partial void BuildSpecialists();
+	static partial void BuildRovers();
+	static partial void BuildMissions();
+	static partial void BuildDisasters();
+	static partial void BuildTutorial();
+	static partial void BuildOnline();
+	static partial void BuildStore();
 
 	static int[] StartingCounts()
 	{

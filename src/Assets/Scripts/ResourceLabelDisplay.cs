@@ -11,6 +11,14 @@ public class ResourceLabelDisplay : MonoBehaviour
 
 	private ResourceController resources;
 
+	void Start()
+	{
+		if (resources == null)
+		{
+			resources = FindObjectOfType<ResourceController>();
+		}
+	}
+
 	void Update()
 	{
 		if (resources != null)

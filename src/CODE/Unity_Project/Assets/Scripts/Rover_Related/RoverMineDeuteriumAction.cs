@@ -33,7 +33,7 @@ public class RoverMineDeuteriumAction : RoverAction
 
 			if (units > 0)
 			{
-				well.RemoveDeuterium(units);
+				well.TakeDeuterium(units);
 				rover.ModCargo(0, 0, units);
 				rover.SetProgress(rover.GetCargoFillPercent());
 			}
