@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -21,9 +22,33 @@ public abstract class GameTest : IDisposable
 		Scenes.RegisterAll();
 	}
 
+	/// <summary>Launches the game as a new process would: the game's static state is cleared first.</summary>
 	protected void StartGame()
 	{
+		foreach (Type type in typeof(UIController).Assembly.GetTypes())
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (!field.IsInitOnly && !field.IsLiteral && field.FieldType != typeof(string) && !type.IsGenericTypeDefinition)
+				{
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+				}
+			}
+		}
+		UnityEngine.Purchasing.StandardPurchasingModule.Reset();
+		UnityEngine.SocialPlatforms.Local.SignInAccepted = true;
 		Scenes.Start();
+	}
+
+	/// <summary>From the main menu to the base, as a player goes: continue, then enter base _base from the planet view.</summary>
+	protected void EnterBase(int _base = 0)
+	{
+		StartGame();
+		SecurePlayerPrefs.SetString("current_base", "" + _base);
+		Run("call MainMenuController.ContinueGame");
+		Run("wait 6");
+		Run("call LoadLevel.LoadLevelNum 2");
+		Run("frames 10");
 	}
 
 	/// <summary>Runs a typed command and fails on an error or an exception it caused.</summary>
