@@ -99,7 +99,11 @@ public static partial class BaseScene
 		// Settings overlay
 		UIState settings = SceneKit.State("Settings", Canvas);
 		settings.disableMovement = true;
-		SettingsController settingsController = SceneKit.Add<SettingsController>("SettingsController", settings.display.transform);
+		SettingsController settingsController = settings.gameObject.AddComponent<SettingsController>();
+		foreach (Component part in new Component[] { settingsController.sensitivitySlider, settingsController.effectsSlider, settingsController.musicSlider, settingsController.frenchButton, settingsController.englishButton })
+		{
+			part.transform.SetParent(settings.display.transform, false);
+		}
 		settingsController.activeLanguageColour = Color.white;
 		settingsController.idleLanguageColour = Color.grey;
 

@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class BaseTests : GameTest
+{
+	ResourceController Resources
+	{
+		get { return Find<ResourceController>(); }
+	}
+
+	[Fact]
+	public void EnteringANewBaseInitialisesItAndShowsTheStartingResources()
+	{
+		EnterBase();
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal("DefaultView", Find<UIController>().GetActiveState());
+		string shown = Commands.Show();
+		Assert.DoesNotContain("Loading_HUD", shown.Split('\n')[2]);
+		Assert.Contains("MetalIcon/label: 1000/5000", shown);
+		Assert.Contains("FoodIcon/label: 100/500", shown);
+	}
+
+	[Fact]
+	public void SavesOnFocusLossAndLoadsTheNewerOfTwoFilesAlternating()
+	{
+		EnterBase();
+		Run("call ResourceController.SetResource METAL 750");
+		Run("focus off");
+		Assert.True(File.Exists(DataFile("pelbebexbase0.save")));
+
+		EnterBase();
+		Assert.Equal(750, Resources.GetCurResourceCount(ResourceType.METAL));
+		Run("call ResourceController.SetResource METAL 640");
+		Run("focus off");
+		Assert.True(File.Exists(DataFile("pelbebexbase0b.save")));
+		File.SetLastWriteTime(DataFile("pelbebexbase0.save"), DateTime.Now.AddMinutes(-5));
+
+		EnterBase();
+		Assert.Equal(640, Resources.GetCurResourceCount(ResourceType.METAL));
+	}
+
+	[Fact]
+	public void AutosaveWritesTheAutosaveFileThenCopiesItOverTheSave()
+	{
+		EnterBase();
+		DataManager dataManager = Find<DataManager>();
+		Run("call ResourceController.SetResource SILICA 321");
+		bool iconShown = false;
+		for (int i = 0; i < 30 * 62 && !File.Exists(DataFile("pelbebexbase0.save")); i++)
+		{
+			Run("frames 1");
+			iconShown |= dataManager.autoSaveIcon.activeSelf && File.Exists(DataFile("autosave0.save"));
+		}
+		Run("frames 3");
+		Assert.True(iconShown);
+		Assert.False(dataManager.autoSaveIcon.activeSelf);
+		Assert.False(File.Exists(DataFile("autosave0.save")));
+
+		EnterBase();
+		Assert.Equal(321, Resources.GetCurResourceCount(ResourceType.SILICA));
+	}
+
+	[Fact]
+	public void TimeAwayIsResolvedInChunksUnderTheLoadingOverlay()
+	{
+		EnterBase();
+		Run("focus off");
+		byte[] save = File.ReadAllBytes(DataFile("pelbebexbase0.save"));
+		string stored = DateTime.Now.ToString();
+		int at = save.Length - stored.Length - 1;
+		using (BinaryWriter writer = new BinaryWriter(File.Open(DataFile("pelbebexbase0.save"), FileMode.Open)))
+		{
+			writer.Seek(at, SeekOrigin.Begin);
+			writer.Write(DateTime.Now.AddHours(-2).ToString());
+		}
+
+		StartGame();
+		Run("call MainMenuController.ContinueGame");
+		Run("wait 6");
+		Run("call LoadLevel.LoadLevelNum 2");
+		TimeManager clock = null;
+		bool resolving = false;
+		for (int i = 0; i < 20 && !resolving; i++)
+		{
+			Run("frames 1");
+			clock = Find<TimeManager>();
+			resolving = Time.timeScale == 0f && clock.loadingLabel.text == "Catching up on lost time...";
+		}
+		Assert.True(resolving);
+		Run("frames 12");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.InRange(clock.loadingBar.fillAmount, 0.85f, 1f);
+	}
+
+	[Fact]
+	public void EachLoadShowsTheNextTipInTheChosenLanguage()
+	{
+		EnterBase();
+		LoadingTipsManager tips = Find<LoadingTipsManager>();
+		Assert.Equal(BaseScene.ENGLISH_TIPS[0], tips.tipLabel.text);
+
+		SecurePlayerPrefs.SetInt("language", (int)LanguageManager.ActiveLanguage.LANGUAGE_FRENCH);
+		EnterBase();
+		Assert.Equal(BaseScene.FRENCH_TIPS[1], Find<LoadingTipsManager>().tipLabel.text);
+		Assert.Equal(2, SecurePlayerPrefs.GetInt("loading_tips_index"));
+	}
+
+	[Fact]
+	public void SettingsShowTheStoredValuesAndApplyChangesAtOnce()
+	{
+		EnterBase();
+		SettingsController settings = Find<SettingsController>();
+		AudioManager audio = Find<AudioManager>();
+		Run("call SettingsController.ShowSettings");
+		Assert.Equal(1f, settings.musicSlider.value);
+
+		settings.musicSlider.value = 0.5f;
+		settings.effectsSlider.value = 0.25f;
+		settings.sensitivitySlider.value = 0.75f;
+		Assert.Equal(0.5f, audio.backgroundMusic.volume, 3);
+		Assert.Equal(0.5f, AudioManager.GetMusicValue());
+		Assert.Equal(0.25f, AudioManager.GetEffectsValue());
+		Assert.Equal(0.75f, PlayerController.GetMoveSensitivity());
+
+		Run("call SettingsController.ToFrench");
+		Assert.True(Find<LanguageManager>().IsFrench());
+		Assert.Equal(settings.activeLanguageColour, settings.frenchButton.color);
+
+		EnterBase();
+		Run("call SettingsController.ShowSettings");
+		Assert.Equal(0.5f, Find<SettingsController>().musicSlider.value);
+		Assert.Equal(0.5f, Find<AudioManager>().backgroundMusic.volume, 3);
+	}
+}
