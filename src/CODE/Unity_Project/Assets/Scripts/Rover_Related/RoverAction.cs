@@ -177,6 +177,19 @@ public abstract class RoverAction
 		return (_pos - rover.transform.position).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
 	}
 
+	/// <summary>
+	/// Time left to drive to the cell, work there for _workLeft seconds and drive home.
+	/// </summary>
+	protected float GetTripTime(Vector2 _cell, float _workLeft)
+	{
+		float home = (GetHomePosition() - GetCellPosition(_cell)).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
+		if (stage == 0)
+		{
+			return GetDriveTime(GetCellPosition(_cell)) + _workLeft + home;
+		}
+		return stage == 1 ? _workLeft + home : GetDriveTime(GetHomePosition());
+	}
+
 	protected Vector3 GetCellPosition(Vector2 _cell)
 	{
 		return mapController.GetWorldPosFromCell((int)_cell.x, (int)_cell.y, 1, 1);

@@ -41,12 +41,7 @@ public class RoverClearDebrisAction : RoverAction
 
 	public override float GetRemainingTime()
 	{
-		float home = (GetHomePosition() - GetCellPosition(cell)).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
-		if (stage == 0)
-		{
-			return GetDriveTime(GetCellPosition(cell)) + GetWorkTime() + home;
-		}
-		return stage == 1 ? GetWorkTime() - elapsed + home : GetDriveTime(GetHomePosition());
+		return GetTripTime(cell, GetWorkTime() - elapsed);
 	}
 
 	public override void Save(BinaryWriter _writer)

@@ -54,13 +54,7 @@ public class RoverMineDeuteriumAction : RoverAction
 
 	public override float GetRemainingTime()
 	{
-		float home = (GetHomePosition() - GetCellPosition(cell)).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
-		float mineTime = rover.GetRemainingCargoCapacity() / GetMineRate();
-		if (stage == 0)
-		{
-			return GetDriveTime(GetCellPosition(cell)) + mineTime + home;
-		}
-		return stage == 1 ? mineTime + home : GetDriveTime(GetHomePosition());
+		return GetTripTime(cell, rover.GetRemainingCargoCapacity() / GetMineRate());
 	}
 
 	public override void Save(BinaryWriter _writer)

@@ -41,12 +41,7 @@ public class RoverRescueAction : RoverAction
 
 	public override float GetRemainingTime()
 	{
-		float home = (GetHomePosition() - GetCellPosition(cell)).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
-		if (stage == 0)
-		{
-			return GetDriveTime(GetCellPosition(cell)) + duration + home;
-		}
-		return stage == 1 ? duration - elapsed + home : GetDriveTime(GetHomePosition());
+		return GetTripTime(cell, duration - elapsed);
 	}
 
 	public override void Save(BinaryWriter _writer)
