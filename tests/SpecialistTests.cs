@@ -92,7 +92,7 @@ public class SpecialistTests : GameTest
 		Run("call SelectionList.SetActiveItem 3");
 		Run("call SpecialistRecruitController.RecruitSpecialist");
 		Assert.Single(Manager.GetSpecialists());
-		Assert.Contains("PremiumStoreController", Run("show"));
+		Assert.Contains("balanceLabel: 0", Run("show"));
 
 		Run("call PremiumCurrencyController.IncreaseAmount 110");
 		Run("call SpecialistRecruitController.RecruitSpecialist");
@@ -105,5 +105,93 @@ public class SpecialistTests : GameTest
 		Assert.Empty(before.Intersect(Manager.GetRecruits()));
 		Run("frames 1");
 		Assert.All(before, r => Assert.True(r == null));
+	}
+
+	[Fact]
+	public void TheListShowsEachTabsSpecialistsWithHealthAndSkills()
+	{
+		EnterBase();
+		GrowAndRecruit();
+		GrowAndRecruit();
+		Run("call SpecialistViewController.ShowIdleSpecialists");
+		Run("frames 2");
+		string shown = Run("show");
+		Assert.Contains("state: SpecialistView", shown);
+		Assert.Contains("idleCountLabel: (2)", shown);
+		Assert.Contains("inBuildingCountLabel: (0)", shown);
+		Assert.Contains("inRoverCountLabel: (0)", shown);
+		Assert.Contains("nextDisplay: Next specialist at population 15", shown);
+		foreach (SpecialistController specialist in Manager.GetSpecialists())
+		{
+			Assert.Contains("nameLabel: " + specialist.firstName + " " + specialist.lastName, shown);
+		}
+		SpecialistDisplayListItem row = Find<ScrollMenu>().GetComponentsInChildren<SpecialistDisplayListItem>()[0];
+		Assert.Equal(1f, row.healthFillBar.fillAmount);
+		Assert.Equal("" + row.GetSpec().GetCurrentSkillLevel("Production"), row.productionLevelLabel.text);
+		Assert.Equal("Idle", row.assignmentLabel.text);
+
+		Run("call SpecialistViewController.ShowActiveSpecialists");
+		Run("frames 2");
+		Assert.DoesNotContain("ActiveMenu/SpecialistListItem", Run("show"));
+		Run("call SpecialistViewController.Hide");
+		Assert.Contains("state: DefaultView", Run("show"));
+	}
+
+	[Fact]
+	public void SpecialistsRecruitsAndSlotsSurviveSaveAndAdvanceOffline()
+	{
+		EnterBase();
+		GrowAndRecruit();
+		Run("call ResourceController.ModResource POPULATION 5 false");
+		Run("frames 2");
+		SpecialistController hired = Manager.GetSpecialists()[0];
+		string name = hired.firstName + " " + hired.lastName;
+		int[] recruitIds = Manager.GetRecruits().Select(r => r.id).ToArray();
+		hired.SetCurHealth(10);
+		Run("focus off");
+
+		EnterBase();
+		SpecialistController loaded = Assert.Single(Manager.GetSpecialists());
+		Assert.Equal(name, loaded.firstName + " " + loaded.lastName);
+		Assert.Equal(1, Manager.GetNumOpenSlots());
+		Assert.Equal(recruitIds, Manager.GetRecruits().Select(r => r.id));
+		Run("focus off");
+
+		// A day later: the specialist has healed while away and the day brings new recruits
+		AgeSaves(TimeSpan.FromDays(1));
+		EnterBase();
+		Run("frames 30");
+		Assert.Equal(1f, Manager.GetSpecialists()[0].GetCurrentHealthPercent());
+		Assert.All(Manager.GetRecruits(), r => Assert.True(r.id > recruitIds.Max()));
+	}
+
+	/// <summary>Moves every date written in the saves back by _age, as if the game had been closed that long.</summary>
+	void AgeSaves(TimeSpan _age)
+	{
+		foreach (string file in Directory.GetFiles(dataPath, "pelbebexbase*.save"))
+		{
+			DateTime written = File.GetLastWriteTime(file);
+			byte[] bytes = File.ReadAllBytes(file);
+			MemoryStream aged = new MemoryStream();
+			for (int i = 0; i < bytes.Length; i++)
+			{
+				int length = bytes[i];
+				DateTime date;
+				if (length >= 8 && length < 40 && i + length < bytes.Length &&
+					DateTime.TryParse(Encoding.UTF8.GetString(bytes, i + 1, length), out date) && Encoding.UTF8.GetString(bytes, i + 1, length).Contains(':'))
+				{
+					byte[] older = Encoding.UTF8.GetBytes((date - _age).ToString());
+					aged.WriteByte((byte)older.Length);
+					aged.Write(older, 0, older.Length);
+					i += length;
+				}
+				else
+				{
+					aged.WriteByte(bytes[i]);
+				}
+			}
+			File.WriteAllBytes(file, aged.ToArray());
+			File.SetLastWriteTime(file, written);
+		}
 	}
 }
