@@ -165,6 +165,48 @@ public class SpecialistTests : GameTest
 		Assert.All(Manager.GetRecruits(), r => Assert.True(r.id > recruitIds.Max()));
 	}
 
+	[Fact]
+	public void ABoughtSlotDoesNotCountAgainstThePopulation()
+	{
+		EnterBase();
+		Run("call PremiumCurrencyController.IncreaseAmount 50");
+		Run("call SpecialistRecruitController.AttemptBuySlot");
+		Assert.Equal(5, Manager.GetNextSpecialistPopulation());
+		Run("call ResourceController.ModResource POPULATION 4 false");
+		Run("frames 2");
+		Assert.Equal(1, Manager.GetNumOpenSlots());
+		Run("call ResourceController.ModResource POPULATION 1 false");
+		Run("frames 2");
+		Assert.Equal(2, Manager.GetNumOpenSlots());
+		Run("frames 2");
+		Assert.Equal(2, Manager.GetNumOpenSlots());
+	}
+
+	[Fact]
+	public void RerollingWithoutCurrencyKeepsTheRecruitsAndOpensTheStore()
+	{
+		EnterBase();
+		Run("call ResourceController.ModResource POPULATION 5 false");
+		Run("frames 2");
+		Run("call SpecialistViewController.ShowRecruits");
+		SpecialistController[] before = (SpecialistController[])Manager.GetRecruits().Clone();
+		Run("call SpecialistRecruitController.Reroll");
+		Assert.Equal(before, Manager.GetRecruits());
+		Assert.Contains("balanceLabel: 0", Run("show"));
+	}
+
+	[Fact]
+	public void RecallingAnIdleSpecialistLeavesItIdle()
+	{
+		EnterBase();
+		GrowAndRecruit();
+		Run("call SpecialistViewController.ShowIdleSpecialists");
+		Run("frames 1");
+		Run("call SpecialistDisplayListItem.RecallSpecialist");
+		Assert.Single(Manager.GetIdleSpecialists());
+		Assert.Equal("Idle", Find<SpecialistDisplayListItem>().assignmentLabel.text);
+	}
+
 	/// <summary>Moves every date written in the saves back by _age, as if the game had been closed that long.</summary>
 	void AgeSaves(TimeSpan _age)
 	{

@@ -22,7 +22,7 @@ public static partial class BaseScene
 		specialistPrefab.AddComponent<SpecialistController>();
 		GameObject row = SpecialistRow(prefabs);
 		ObjectPool pool = UnityEngine.Object.FindObjectOfType<ObjectPool>();
-		pool.prefabs = Append(pool.prefabs, row);
+		pool.prefabs = AppendPrefab(pool.prefabs, row);
 
 		if (UnityEngine.Object.FindObjectOfType<EventSystem>() == null)
 		{
@@ -36,15 +36,15 @@ public static partial class BaseScene
 			"unlock_body", "Your colony has grown: recruit a new specialist.", "Votre colonie a grandi : recrutez un nouveau spécialiste.");
 		SpecialistManager manager = managerObject.AddComponent<SpecialistManager>();
 		manager.specialistPrefab = specialistPrefab;
-		manager.maleNameList = TextAsset.FromFile(DataPath("MaleNames.txt"));
-		manager.femaleNameList = TextAsset.FromFile(DataPath("FemaleNames.txt"));
-		manager.skillsXML = TextAsset.FromFile(DataPath("Skills.xml"));
+		manager.maleNameList = TextAsset.FromFile(SpecialistDataFile("MaleNames.txt"));
+		manager.femaleNameList = TextAsset.FromFile(SpecialistDataFile("FemaleNames.txt"));
+		manager.skillsXML = TextAsset.FromFile(SpecialistDataFile("Skills.xml"));
 		manager.slotSprite = new Sprite { name = "SpecialistSlot" };
 		manager.bodySprite = new Sprite { name = "SpecialistBody" };
-		manager.maleHairSprites = Sprites("MaleHair", 3);
-		manager.femaleHairSprites = Sprites("FemaleHair", 3);
-		manager.maleFaceSprites = Sprites("MaleFace", 3);
-		manager.femaleFaceSprites = Sprites("FemaleFace", 3);
+		manager.maleHairSprites = BlankSprites("MaleHair", 3);
+		manager.femaleHairSprites = BlankSprites("FemaleHair", 3);
+		manager.maleFaceSprites = BlankSprites("MaleFace", 3);
+		manager.femaleFaceSprites = BlankSprites("FemaleFace", 3);
 		AddHandler(managerObject, ORDER_SPECIALISTS);
 		AddPersistentSystem(managerObject);
 
@@ -58,7 +58,7 @@ public static partial class BaseScene
 		view.disableMovement = true;
 		SceneKit.Texts(view.gameObject, "next_pop", "Next specialist at population ", "Prochain spécialiste à la population ");
 		SpecialistViewController viewController = view.gameObject.AddComponent<SpecialistViewController>();
-		viewController.tabSprites = Sprites("SpecialistTab", 2);
+		viewController.tabSprites = BlankSprites("SpecialistTab", 2);
 		viewController.activeListDisplay.AddComponent<Animator>();
 		viewController.activeMenu = CrewMenu("ActiveMenu", viewController.activeListDisplay.transform, row);
 		foreach (Component part in new Component[] { viewController.activeListDisplay.transform, viewController.buildingTab, viewController.idleTab, viewController.roverTab,
@@ -107,12 +107,12 @@ public static partial class BaseScene
 		padCrew.specialistSlotControllers = CrewSlots(padCrew.transform);
 	}
 
-	static string DataPath(string _file)
+	static string SpecialistDataFile(string _file)
 	{
 		return Path.Combine(AppContext.BaseDirectory, "Data", _file);
 	}
 
-	static Sprite[] Sprites(string _name, int _count)
+	static Sprite[] BlankSprites(string _name, int _count)
 	{
 		Sprite[] sprites = new Sprite[_count];
 		for (int i = 0; i < _count; i++)
@@ -122,7 +122,7 @@ public static partial class BaseScene
 		return sprites;
 	}
 
-	static GameObject[] Append(GameObject[] _list, GameObject _item)
+	static GameObject[] AppendPrefab(GameObject[] _list, GameObject _item)
 	{
 		GameObject[] list = new GameObject[_list.Length + 1];
 		_list.CopyTo(list, 0);
