@@ -144,6 +144,7 @@ public static partial class BaseScene
 	{
 		BuildMap();
 		BuildBuildings();
+		BuildBuildingViews();
 		BuildSpecialists();
 		BuildRovers();
 		BuildMissions();
@@ -155,6 +156,7 @@ public static partial class BaseScene
 
 	static partial void BuildMap();
 	static partial void BuildBuildings();
+	static partial void BuildBuildingViews();
 	static partial void BuildSpecialists();
 	static partial void BuildRovers();
 	static partial void BuildMissions();

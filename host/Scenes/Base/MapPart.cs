@@ -79,7 +79,6 @@ public static partial class BaseScene
 		obstacle.lengthInTiles = 2;
 
 		AddHandler(mapObject, ORDER_MAP);
-		AddPersistentSystem(mapObject);
 
 		BuildScan();
 		BuildPOIOverlay();
