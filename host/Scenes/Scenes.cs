@@ -16,7 +16,7 @@ public static class Scenes
 	public static void RegisterAll()
 	{
 		Engine.RegisterScene(MAIN_MENU, "MainMenu", MainMenuScene.Build);
-		Engine.RegisterScene(PLANET_VIEW, "PlanetView", () => new GameObject("LoadLevel").AddComponent<LoadLevel>());
+		Engine.RegisterScene(PLANET_VIEW, "PlanetScene", PlanetViewScene.Build);
 		Engine.RegisterScene(BASE, "Base", BaseScene.Build);
 	}
 

@@ -30,8 +30,12 @@ public static class BaseManager
 		return false;
 	}
 
+	/// <summary>
+	/// Erases every base, and the shipments under way between them.
+	/// </summary>
 	public static void ClearBases()
 	{
+		File.Delete(Application.persistentDataPath + ResourceShipmentManager.SAVE_FILE);
 		for (int i = 0; i < MAX_BASES; i++)
 		{
 			foreach (string file in BaseFiles(i))

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,19 +14,36 @@ public class PlanetViewController : MonoBehaviour
 	/// </summary>
 	public ResourceController[] baseResourceControllers;
 
+	/// <summary>
+	/// The save each base's resources were read from; null for a base not founded yet or whose save can't be read.
+	/// </summary>
+	private string[] savePaths;
+
 
 
 	void Start()
 	{
+		savePaths = new string[baseResourceControllers.Length];
 		for (int i = 0; i < baseResourceControllers.Length; i++)
 		{
 			string path = GetSavePath(i);
-			if (path != null)
+			if (path == null)
+			{
+				continue;
+			}
+
+			try
 			{
 				using (BinaryReader reader = new BinaryReader(File.Open(path, FileMode.Open)))
 				{
 					baseResourceControllers[i].Load(reader);
 				}
+				savePaths[i] = path;
+			}
+			catch (Exception e)
+			{
+				Debug.Log("Can't read the resources of base " + i + ": " + e.Message);
+				baseResourceControllers[i].InitializeValues();
 			}
 		}
 	}
@@ -34,17 +52,18 @@ public class PlanetViewController : MonoBehaviour
 
 	// MISC METHODS ============================================================================================
 	/// <summary>
-	/// The save DataManager would load for this base (the newer of the save and its backup), or null.
+	/// The save DataManager would load for this base: none without the primary save, else the newer of the save
+	/// and its backup.
 	/// </summary>
 	private static string GetSavePath(int _base)
 	{
 		string primary = Application.persistentDataPath + "/pelbebexbase" + _base + ".save";
 		string backup = Application.persistentDataPath + "/pelbebexbase" + _base + "b.save";
-		if (File.Exists(primary) && (!File.Exists(backup) || File.GetLastWriteTime(primary) >= File.GetLastWriteTime(backup)))
+		if (!File.Exists(primary))
 		{
-			return primary;
+			return null;
 		}
-		return File.Exists(backup) ? backup : null;
+		return (!File.Exists(backup) || File.GetLastWriteTime(primary) >= File.GetLastWriteTime(backup)) ? primary : backup;
 	}
 
 	/// <summary>
@@ -54,7 +73,7 @@ public class PlanetViewController : MonoBehaviour
 	{
 		for (int i = 0; i < baseResourceControllers.Length; i++)
 		{
-			string path = GetSavePath(i);
+			string path = savePaths[i];
 			if (path == null)
 			{
 				continue;

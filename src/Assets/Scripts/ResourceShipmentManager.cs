@@ -9,6 +9,8 @@ using UnityEngine;
 /// </summary>
 public class ResourceShipmentManager : MonoBehaviour
 {
+	public const string SAVE_FILE = "/shipments.save";
+
 	public float dangerLossChance = 0.25f;
 
 	private class Shipment
@@ -128,7 +130,7 @@ public class ResourceShipmentManager : MonoBehaviour
 		}
 
 		shipments = new List<Shipment>();
-		filePath = Application.persistentDataPath + "/shipments.save";
+		filePath = Application.persistentDataPath + SAVE_FILE;
 		if (!File.Exists(filePath))
 		{
 			return;
