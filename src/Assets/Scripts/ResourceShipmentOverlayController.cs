@@ -90,6 +90,8 @@ public class ResourceShipmentOverlayController : MonoBehaviour
     {
         if (_startBase < 0)
             _startBase = 0;
+        while (_startBase < sendBaseTabs.Length - 1 && shipmentMgr.IsBaseShipping(_startBase))
+            _startBase++;
 
         SetActiveSendTab(_startBase);
 
@@ -367,6 +369,8 @@ public class ResourceShipmentOverlayController : MonoBehaviour
             {
                 amount = receiveResources.GetMaxResourceCount(ResourceType.METAL) - (metalToSend + receiveResources.GetCurResourceCount(ResourceType.METAL));
             }
+            if (amount < 0)
+                amount = 0;
 
             sendResources.ModResource(ResourceType.METAL, -amount);
 
@@ -398,6 +402,8 @@ public class ResourceShipmentOverlayController : MonoBehaviour
         {
             amount = receiveResources.GetMaxResourceCount(ResourceType.SILICA) - (silicaToSend + receiveResources.GetCurResourceCount(ResourceType.SILICA));
         }
+        if (amount < 0)
+            amount = 0;
 
         sendResources.ModResource(ResourceType.SILICA, -amount);
 
@@ -462,6 +468,8 @@ public class ResourceShipmentOverlayController : MonoBehaviour
         {
             amount = receiveResources.GetMaxResourceCount(ResourceType.FOODWATER) - (foodToSend + receiveResources.GetCurResourceCount(ResourceType.FOODWATER));
         }
+        if (amount < 0)
+            amount = 0;
 
         sendResources.ModResource(ResourceType.FOODWATER, -amount);
 
