@@ -182,3 +182,23 @@ public class PlanetViewTests : GameTest
 		Assert.False(Find<LanguageManager>().IsFrench());
 	}
 }
+
+public class PresetBaseTests : BaseSceneTest
+{
+	[Fact]
+	public void TheCurrentBasesPresetsAreListedAndTheChosenOneIsBuilt()
+	{
+		EnterBase(1);
+		LoadButtonDisplayController loader = Find<LoadButtonDisplayController>();
+		Assert.Equal(new[] { "Outpost", "Mining camp" }, System.Array.ConvertAll(loader.buttonParent.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.text));
+		Run("call LoadButtonDisplayController.ToggleDisplay");
+		Assert.Contains("PresetBases/buttonParent/buttonPrefab(Clone)/Label: Outpost", Run("show"));
+
+		Run("call LoadButtonDisplayController.LoadParams 1");
+		Run("frames 2");
+		Assert.False(loader.buttonParent.activeSelf);
+		BuildingController greenhouse = Find<BuildingManager>().GetBuildingOfType("Buildings/GreenhousePrefab");
+		Assert.False(greenhouse.IsConstructing());
+		Assert.Equal(3000, Find<ResourceController>().GetCurResourceCount(ResourceType.METAL));
+	}
+}

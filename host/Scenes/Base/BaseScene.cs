@@ -151,6 +151,7 @@ public static partial class BaseScene
 		BuildTutorial();
 		BuildOnline();
 		BuildStore();
+		BuildPresetBases();
 	}
 
 	static partial void BuildMap();
@@ -162,6 +163,7 @@ public static partial class BaseScene
 	static partial void BuildTutorial();
 	static partial void BuildOnline();
 	static partial void BuildStore();
+	static partial void BuildPresetBases();
 
 	static int[] StartingCounts()
 	{
