@@ -184,6 +184,7 @@ public class Mission
 		Mission mission = new Mission();
 
 		mission.activeState = (MissionState)_reader.ReadInt32();
+		mission.activeState = mission.activeState == MissionState.WAIT_FOR_REWARD ? MissionState.COMPLETE : mission.activeState;
 		mission.curPhase = _reader.ReadInt32();
 		int numPhases = _reader.ReadInt32();
 		mission.phases = new List<MissionPhase>();
@@ -590,6 +591,7 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 
 			chosenMission.activeState = MissionState.NEW;
 			inboxMissions[_index] = chosenMission;
+			missionTimers[_index] = -1;
 		}
 	}
 

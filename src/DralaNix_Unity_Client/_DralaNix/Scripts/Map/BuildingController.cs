@@ -658,6 +658,7 @@ public class BuildingController : MonoBehaviour, IComparable
                     else
                     {
                         resourceController.ModResource(resourceGenType, curResources, true);
+                        FindObjectOfType<MissionManager>().OnResourcesGathered(resourceGenType, curResources);
                         if (isInGroundView)
                         {
                             feedBackEffect.CollectResource(gameObject, resourceGenType, curResources, null);

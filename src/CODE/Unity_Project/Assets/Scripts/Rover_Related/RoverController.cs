@@ -784,6 +784,10 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
         resourceController.ModResource(ResourceType.METAL, curMetalInCargo);
         resourceController.ModResource(ResourceType.SILICA, curSilicaInCargo);
         resourceController.ModResource(ResourceType.DEUTERIUM, curDeuteriumInCargo); 
+        MissionManager missions = FindObjectOfType<MissionManager>();
+        missions.OnResourcesGathered(ResourceType.METAL, curMetalInCargo);
+        missions.OnResourcesGathered(ResourceType.SILICA, curSilicaInCargo);
+        missions.OnResourcesGathered(ResourceType.DEUTERIUM, curDeuteriumInCargo);
 
         if (curMetalInCargo > 0)
         {
