@@ -40,15 +40,20 @@ public abstract class GameTest : IDisposable
 		Scenes.Start();
 	}
 
-	/// <summary>From the main menu to the base, as a player goes: continue, then enter base _base from the planet view.</summary>
-	protected void EnterBase(int _base = 0)
+	/// <summary>From the main menu to the base, as a player goes: continue, then enter base _base from the planet view.
+	/// The tutorial runs only when asked for.</summary>
+	protected void EnterBase(int _base = 0, bool _tutorial = false)
 	{
 		StartGame();
 		SecurePlayerPrefs.SetString("current_base", "" + _base);
+		if (!_tutorial)
+		{
+			SecurePlayerPrefs.SetInt("tutorial_finished", 1);
+		}
 		Run("call MainMenuController.ContinueGame");
 		Run("wait 6");
 		Run("call LoadLevel.LoadLevelNum 2");
-		Run("frames 10");
+		Run("frames 30");
 	}
 
 	/// <summary>Runs a typed command and fails on an error or an exception it caused.</summary>

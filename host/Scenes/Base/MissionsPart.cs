@@ -12,7 +12,6 @@ public static partial class BaseScene
 	public const float MISSION_RESPAWN_SECONDS = 4f * 60f * 60f;
 	public const int SECONDS_BETWEEN_TIPS = 300;
 
-	static readonly string[] TIP_CONVERSATIONS = { "tip_damaged_rover", "tip_dead_specialist", "tip_low_power", "tip_stuck_rover" };
 
 	static partial void BuildMissions()
 	{
