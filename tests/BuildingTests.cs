@@ -49,15 +49,27 @@ public abstract class BaseSceneTest : GameTest
 		return System.Array.Find(UnityEngine.Object.FindObjectsOfType<SnapToMapGrid>(), s => s.enabled);
 	}
 
-	/// <summary>Opens the build menu, buys the first card's building and drags it from where it shows up onto the cell.</summary>
-	protected void Place(int _x, int _z)
+	/// <summary>Opens the build menu, taps the building's card and drags the preview from where it shows up onto the cell.</summary>
+	protected void Place(string _prefab, int _x, int _z)
 	{
 		Run("call NewBuildingViewController.ShowBuildingMenu");
 		Run("frames 1");
-		Run("call BuildingInfoController.AttemptPurchase");
+		Find<HorizontalScrollMenu>().GetButtonByPrefab("Buildings/" + _prefab).GetComponent<UnityEngine.UI.Button>().Press();
 		Run("frames 1");
 		Vector2 start = map.GetCellFromWorldPos(Preview().transform.position);
 		Run("drag " + At((int)start.x, (int)start.y) + " " + At(_x, _z));
+	}
+
+	protected BuildingController Build(string _prefab, int _x, int _z)
+	{
+		Place(_prefab, _x, _z);
+		Run("call NewBuildingViewController.ConfirmPurchase");
+		return Find<BuildingManager>().GetControllerInCell(_x, _z);
+	}
+
+	protected bool Showing(string _state)
+	{
+		return System.Array.Find(UnityEngine.Object.FindObjectsOfType<UIState>(), s => s.name == _state).display.activeSelf;
 	}
 }
 
@@ -69,11 +81,11 @@ public class BuildingTests : BaseSceneTest
 		EnterWithCommandCenter();
 		int metal = resources.GetCurResourceCount(ResourceType.METAL);
 		int cap = resources.GetMaxResourceCount(ResourceType.POPULATION);
-		Place(62, 62);
+		Place("HabitatPrefab", 62, 62);
 		Run("call NewBuildingViewController.ConfirmPurchase");
 		Assert.Equal(metal - 50, resources.GetCurResourceCount(ResourceType.METAL));
 		Assert.Equal(MapCellPathState.IMPASSABLE, map.GetPathStateAtCell(62, 62));
-		BuildingController habitat = Find<BuildingManager>().GetBuildingOfType("Buildings/HabitatPrefab");
+		BuildingController habitat = Find<BuildingManager>().GetControllerInCell(62, 62);
 		Assert.True(habitat.IsConstructing());
 		Run("wait 9");
 		Assert.True(habitat.IsConstructing());
@@ -81,5 +93,157 @@ public class BuildingTests : BaseSceneTest
 		Assert.False(habitat.IsConstructing());
 		Run("wait 1");
 		Assert.Equal(cap + 10, resources.GetMaxResourceCount(ResourceType.POPULATION));
+	}
+
+	[Fact]
+	public void LockedOrUnaffordableBuildingsAreRefused()
+	{
+		EnterWithCommandCenter();
+		Run("call NewBuildingViewController.ShowBuildingMenu");
+		Run("frames 1");
+		HorizontalScrollMenu menu = Find<HorizontalScrollMenu>();
+		menu.GetButtonByPrefab("Buildings/GreenhousePrefab").GetComponent<UnityEngine.UI.Button>().Press();
+		Assert.Null(Preview());
+		Run("call ResourceController.SetResource METAL 10");
+		GameObject habitatCard = menu.GetButtonByPrefab("Buildings/HabitatPrefab");
+		habitatCard.GetComponent<UnityEngine.UI.Button>().Press();
+		Assert.Null(Preview());
+		Assert.True(habitatCard.GetComponent<Animator>().IsTriggerSet("CanNotBuy"));
+	}
+
+	[Fact]
+	public void OnlyExploredFreeCellsInTheCommandCentersAreaCanBeBuiltOnAndCancellingLeavesNothing()
+	{
+		EnterWithCommandCenter();
+		int metal = resources.GetCurResourceCount(ResourceType.METAL);
+		foreach (int[] cell in new[] { new[] { 75, 64 }, new[] { 72, 64 }, new[] { 64, 64 } })
+		{
+			Place("HabitatPrefab", cell[0], cell[1]);
+			Assert.False(Preview().CanBeBuilt());
+			Run("call NewBuildingViewController.ConfirmPurchase");
+			Assert.Equal(metal, resources.GetCurResourceCount(ResourceType.METAL));
+			Run("call NewBuildingViewController.CancelPurchase");
+			Run("frames 1");
+			Assert.Null(Preview());
+		}
+		Assert.Equal(1, Find<BuildingManager>().GetNumBuildings());
+		Assert.Equal("NewBuildingView", Find<UIController>().GetActiveState());
+	}
+
+	[Fact]
+	public void AFinishedSolarPanelFillsAndATapHarvestsItsPower()
+	{
+		EnterWithCommandCenter();
+		BuildingController solar = Build("SolarPrefab", 62, 62);
+		Run("wait 10.2");
+		Assert.False(solar.IsConstructing());
+		int power = resources.GetCurResourceCount(ResourceType.POWER);
+		Run("wait 9");
+		Assert.False(solar.IsDoneGenerating());
+		Run("wait 1");
+		Assert.True(solar.IsDoneGenerating());
+		Run("touch " + At(62, 62));
+		Run("call BuildingRaycaster.TestRay");
+		Assert.Equal(power + 20, resources.GetCurResourceCount(ResourceType.POWER));
+		Assert.False(solar.IsDoneGenerating());
+		Assert.True(solar.GetGenerationSecondsRemaining() > 9f);
+		Assert.Equal("PowerIcon", Find<ResourceCollectionFeedbackManager>().transform.parent.name);
+	}
+
+	[Fact]
+	public void BuildingsNearestPowerArePoweredWhilePowerLastsAndLowPowerWarns()
+	{
+		EnterWithCommandCenter();
+		Build("SolarPrefab", 60, 60);
+		BuildingController near = Build("HabitatPrefab", 61, 60);
+		BuildingController far = Build("HabitatPrefab", 68, 68);
+		Run("wait 11");
+		int power = resources.GetCurResourceCount(ResourceType.POWER);
+		Run("wait 10");
+		Assert.Equal(power - 10, resources.GetCurResourceCount(ResourceType.POWER));
+		Assert.False(Find<CautionDisplayManager>().IsCautionShowing(TipType.LOW_POWER));
+
+		Run("call ResourceController.SetResource POWER 7");
+		Run("frames 1");
+		Assert.True(near.GetHasPower());
+		Assert.False(far.GetHasPower());
+		Assert.True(Find<CautionDisplayManager>().IsCautionShowing(TipType.LOW_POWER));
+		Assert.True(Find<DialogueController>().IsConversationRunning());
+
+		Run("call ResourceController.SetResource POWER 100");
+		Run("frames 1");
+		Assert.True(far.GetHasPower());
+		Assert.False(Find<CautionDisplayManager>().IsCautionShowing(TipType.LOW_POWER));
+	}
+
+	[Fact]
+	public void TapsShowTheBuildingHideItAndOpenDepositOrExplorePopupsInSkyView()
+	{
+		EnterWithCommandCenter();
+		Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
+		Run("touch " + At(62, 62));
+		Run("call BuildingRaycaster.TestRay");
+		Assert.True(Showing("BuildingView"));
+		Assert.Equal("Habitat", Find<BuildingViewController>().nameLabel.text);
+		Run("touch " + At(66, 58));
+		Run("call BuildingRaycaster.TestRay");
+		Run("wait 2");
+		Assert.False(Showing("BuildingView"));
+
+		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		POIOverlayController popup = Find<POIOverlayController>();
+		Run("touch " + At(60, 66));
+		Run("call BuildingRaycaster.TestRay");
+		Assert.True(Showing("POIOverlay"));
+		Assert.Equal("Metal deposit", popup.nameLabel.text);
+		Assert.Equal("800", popup.resourceAmount.text);
+		Run("touch " + At(80, 66));
+		Run("call BuildingRaycaster.TestRay");
+		Assert.Equal("Unexplored land", popup.nameLabel.text);
+	}
+
+	[Fact]
+	public void BuildingsCellsAndUnlocksSurviveSaveAndLoadAndOfflineTimeFinishesThem()
+	{
+		EnterWithCommandCenter();
+		Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
+		Build("SolarPrefab", 66, 62);
+		Run("call BuildingManager.UnlockBuilding Buildings/GreenhousePrefab true");
+		int cap = resources.GetMaxResourceCount(ResourceType.POPULATION);
+		Run("focus off");
+
+		EnterBase(1);
+		BuildingManager manager = Find<BuildingManager>();
+		map = Find<MapController>();
+		Assert.Equal(3, manager.GetNumBuildings());
+		Assert.False(manager.GetControllerInCell(62, 62).IsConstructing());
+		Assert.True(manager.GetControllerInCell(66, 62).IsConstructing());
+		Assert.Equal(MapCellPathState.IMPASSABLE, map.GetPathStateAtCell(66, 62));
+		Assert.True(manager.IsBuildingUnlocked("Buildings/GreenhousePrefab"));
+		Assert.Equal(cap, Find<ResourceController>().GetMaxResourceCount(ResourceType.POPULATION));
+		Run("call BuildingManager.ResolvePassedTime 20");
+		Assert.False(manager.GetControllerInCell(66, 62).IsConstructing());
+	}
+
+	[Fact]
+	public void UnlockingABuildingQueuesItsPopup()
+	{
+		EnterWithCommandCenter();
+		Run("call BuildingManager.UnlockBuilding Buildings/GreenhousePrefab false");
+		Run("call BuildingManager.UnlockBuilding Buildings/MaintenancePrefab false");
+		Run("frames 1");
+		UnlockDisplayController unlock = Find<UnlockDisplayController>();
+		Assert.True(Showing("UnlockScreen"));
+		Assert.Equal("Greenhouse unlocked!", unlock.titleLabel.text);
+		Assert.Equal("1/2", unlock.countLabel.text);
+		Run("call UnlockDisplayController.Hide");
+		Run("frames 1");
+		Assert.Equal("Maintenance Bay unlocked!", unlock.titleLabel.text);
+		Assert.Equal("OK", unlock.buttonLabel.text);
+		Run("call UnlockDisplayController.Hide");
+		Run("frames 2");
+		Assert.False(Showing("UnlockScreen"));
 	}
 }
