@@ -18,6 +18,7 @@ public static class Scenes
 		Engine.RegisterScene(MAIN_MENU, "MainMenu", MainMenuScene.Build);
 		Engine.RegisterScene(PLANET_VIEW, "PlanetView", () => new GameObject("LoadLevel").AddComponent<LoadLevel>());
 		Engine.RegisterScene(BASE, "Base", BaseScene.Build);
+		Engine.RegisterScene(3, "MapTools", MapToolsScene.Build);
 	}
 
 	/// <summary>Forgets every object and loads the main menu, as launching the game does.</summary>

@@ -217,6 +217,7 @@ public static partial class BaseScene
 		overlay.roverListDisplay.AddComponent<Animator>();
 		overlay.roverMenu = SceneKit.Add<ScrollMenu>("RoverMenu", SceneKit.Obj("RoverViewport", overlay.roverListDisplay.transform).transform);
 		overlay.roverList = overlay.roverMenu.gameObject.AddComponent<SelectionList>();
+		overlay.deployButton.interactable = false;
 		overlay.deployButton.gameObject.SetActive(false);
 		overlay.deployButton.onClick.AddPersistentListener(overlay, "DeployActiveRover");
 		overlay.showRoverButton.onClick.AddPersistentListener(overlay, "ShowDeployOptions", true);

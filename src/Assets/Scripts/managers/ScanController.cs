@@ -158,6 +158,7 @@ public class ScanController : MonoBehaviour, IDataHandler, IPersistentSystem
         elapsedChargeTime += _deltaTime;
 
         int chargesEarned = Mathf.FloorToInt(elapsedChargeTime / chargeDuration);
+        elapsedChargeTime -= chargesEarned * chargeDuration;
         if (curCharges < maxCharges && chargesEarned > 0)
         {
             curCharges += chargesEarned;
