@@ -163,7 +163,8 @@ public static partial class BaseScene
 		area.SetActive(false);
 
 		GameObject hud = defaultViewDisplay();
-		ScanController scan = SceneKit.Add<ScanController>("ScanController", hud.transform);
+		ScanController scan = SceneKit.Add<ScanController>("ScanController", Canvas);
+		scan.chargeDisplay.transform.SetParent(hud.transform, false);
 		scan.chargeDuration = 300f;
 		scan.maxCharges = 2;
 		scan.areaIndicator = indicator;
