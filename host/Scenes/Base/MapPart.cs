@@ -162,7 +162,8 @@ public static partial class BaseScene
 		area.SetActive(false);
 
 		GameObject hud = defaultViewDisplay();
-		ScanController scan = SceneKit.Add<ScanController>("ScanController", hud.transform);
+		ScanController scan = SceneKit.Add<ScanController>("ScanController", Canvas);
+		scan.chargeDisplay.transform.SetParent(hud.transform, false);
 		scan.chargeDuration = 300f;
 		scan.maxCharges = 2;
 		scan.areaIndicator = indicator;
@@ -216,6 +217,7 @@ public static partial class BaseScene
 		overlay.roverListDisplay.AddComponent<Animator>();
 		overlay.roverMenu = SceneKit.Add<ScrollMenu>("RoverMenu", SceneKit.Obj("RoverViewport", overlay.roverListDisplay.transform).transform);
 		overlay.roverList = overlay.roverMenu.gameObject.AddComponent<SelectionList>();
+		overlay.deployButton.interactable = false;
 		overlay.deployButton.gameObject.SetActive(false);
 		overlay.deployButton.onClick.AddPersistentListener(overlay, "DeployActiveRover");
 		overlay.showRoverButton.onClick.AddPersistentListener(overlay, "ShowDeployOptions", true);
