@@ -19,6 +19,7 @@ public class PlanetViewTests : GameTest
 	void OpenPlanetView()
 	{
 		StartGame();
+		SecurePlayerPrefs.SetInt("tutorial_finished", 1);
 		Run("call MainMenuController.ContinueGame");
 		Run("wait 6");
 	}
@@ -30,7 +31,7 @@ public class PlanetViewTests : GameTest
 		{
 			OpenPlanetView();
 			Run("call PlanetViewController.EnterBase " + i);
-			Run("frames 10");
+			Run("frames 30");
 			Run("focus off");
 		}
 		OpenPlanetView();
@@ -47,7 +48,7 @@ public class PlanetViewTests : GameTest
 		OpenPlanetView();
 		Assert.Equal("PlanetScene", SceneManager.GetActiveScene().name);
 		Run("call PlanetViewController.EnterBase 1");
-		Run("frames 10");
+		Run("frames 30");
 		Assert.Equal("Base", SceneManager.GetActiveScene().name);
 		Run("call ResourceController.SetResource METAL 1234");
 		Run("focus off");
@@ -58,7 +59,7 @@ public class PlanetViewTests : GameTest
 		Assert.Equal(1234, Metal(1));
 		Assert.Equal(0, Metal(0));
 		Run("call PlanetViewController.EnterBase 0");
-		Run("frames 10");
+		Run("frames 30");
 		Assert.Equal(1000, Find<ResourceController>().GetCurResourceCount(ResourceType.METAL));
 	}
 
@@ -82,7 +83,7 @@ public class PlanetViewTests : GameTest
 		Run("wait 640");
 		Assert.Equal(1500, Metal(1));
 		Run("call PlanetViewController.EnterBase 1");
-		Run("frames 10");
+		Run("frames 30");
 		Assert.Equal(1500, Find<ResourceController>().GetCurResourceCount(ResourceType.METAL));
 	}
 

@@ -7,31 +7,6 @@ using Xunit;
 
 public class SpecialistTests : GameTest
 {
-	public SpecialistTests()
-	{
-		// Parts that other areas of the base build; made here only while they are not in the scene yet.
-		Engine.RegisterScene(Scenes.BASE, "Base", () =>
-		{
-			BaseScene.Build();
-			Ensure<TutorialController>();
-			Ensure<UnlockDisplayController>();
-			Ensure<AchievementManager>();
-			Ensure<TipManager>();
-			Ensure<PremiumStoreController>();
-			Ensure<TrainingBuildingInfoView>();
-		});
-	}
-
-	static void Ensure<T>() where T : Component
-	{
-		if (UnityEngine.Object.FindObjectOfType<T>() == null)
-		{
-			GameObject go = new GameObject(typeof(T).Name);
-			go.AddComponent<DynamicTranslationController>();
-			go.AddComponent<T>();
-		}
-	}
-
 	SpecialistManager Manager
 	{
 		get { return Find<SpecialistManager>(); }

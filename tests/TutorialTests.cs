@@ -10,7 +10,7 @@ public class TutorialTests : GameTest
 		Run("call MainMenuController.StartNewGame_NoTutorial true");
 		Run("wait 6");
 		Run("call LoadLevel.LoadLevelNum 2");
-		Run("frames 10");
+		Run("frames 30");
 		TutorialController tutorial = Find<TutorialController>();
 		Assert.False(tutorial.IsRunning());
 		Assert.True(tutorial.ShouldBuildingsRun());

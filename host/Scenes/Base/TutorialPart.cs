@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// </summary>
 public static partial class BaseScene
 {
-	public const int STORY1_POPULATION = 5;
+	public const int STORY1_POPULATION = 20;
 	public const int STORY1_MAINTENANCE = 30;
 
 	static readonly string[] TUTORIAL_TEXTS =
