@@ -16,6 +16,7 @@ public static class Commands
 		"  call Type.Method args...  call that public method on the active object of that type\n" +
 		"  frames N                  run N frames\n" +
 		"  wait SECONDS              run frames for that long\n" +
+		"  press NAME                press the active button of that name\n" +
 		"  touch X Y                 tap the screen at a point\n" +
 		"  drag X1 Y1 X2 Y2          drag across the screen\n" +
 		"  show                      print the UI states showing and every active text\n" +
@@ -61,6 +62,8 @@ public static class Commands
 			case "wait":
 				Scenes.RunFrames(Mathf.CeilToInt(float.Parse(_words[1], CultureInfo.InvariantCulture) / Scenes.FRAME_STEP));
 				return "";
+			case "press":
+				return Press(_words[1]);
 			case "touch":
 				Touch(Number(_words[1]), Number(_words[2]));
 				return "";
@@ -149,6 +152,17 @@ public static class Commands
 			return _word;
 		}
 		return System.Convert.ChangeType(_word, _type, CultureInfo.InvariantCulture);
+	}
+
+	static string Press(string _name)
+	{
+		Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == _name);
+		if (button == null)
+		{
+			return "no active button " + _name;
+		}
+		button.Press();
+		return "";
 	}
 
 	// INPUT ===================================================================================================

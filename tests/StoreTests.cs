@@ -31,15 +31,7 @@ public class StoreTests : GameTest
 			Assert.Equal(start == 3, rate.promptDisplay.activeSelf);
 		}
 
-		Application.platform = RuntimePlatform.Android;
-		try
-		{
-			Run("call RateApp.RateAppFromURL");
-		}
-		finally
-		{
-			Application.platform = RuntimePlatform.LinuxPlayer;
-		}
+		Run("call RateApp.RateAppFromURL");
 		Assert.Equal("http://play.google.com/store/apps/details?id=" + Application.bundleIdentifier, Application.OpenedURLs[Application.OpenedURLs.Count - 1]);
 		Assert.False(rate.promptDisplay.activeSelf);
 

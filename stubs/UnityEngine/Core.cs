@@ -102,7 +102,7 @@ namespace UnityEngine
             }
         }
 
-        public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform = RuntimePlatform.Android;
         public static bool isPlaying = true;
         public static bool isEditor = false;
         public static string bundleIdentifier = "com.pelbebex.marscolony";

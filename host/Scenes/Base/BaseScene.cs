@@ -115,8 +115,12 @@ public static partial class BaseScene
 
 		BuildParts();
 
-		// Saving and the clock, last
+		// Saving and the clock, last; the way back to the planet view saves first
 		DataManager dataManager = managers.AddComponent<DataManager>();
+		LoadLevel loadLevel = managers.AddComponent<LoadLevel>();
+		Button planetButton = SceneKit.Add<Button>("PlanetViewButton", defaultView.display.transform);
+		planetButton.onClick.AddPersistentListener(dataManager, "Save");
+		planetButton.onClick.AddPersistentListener(loadLevel, "LoadLevelNum", Scenes.PLANET_VIEW);
 		dataManager.toSave = -1;
 		dataManager.autoSave = true;
 		dataManager.secondsBetweenAutoSaves = 60;
