@@ -258,4 +258,51 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.InRange(RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.PLANET_VIEW), 0, 30);
 		Assert.False(File.Exists(DataFile("data.save")));
 	}
+
+	/// <summary>Continues to the planet view once the content update has answered, then enters base 0.</summary>
+	void EnterBaseOnline()
+	{
+		StartGame();
+		Run("call MainMenuController.ContinueGame");
+		RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.PLANET_VIEW);
+		Run("call LoadLevel.LoadLevelNum 2");
+		Run("frames 10");
+	}
+
+	[Fact]
+	public void AdminMessagesStartAThreadOpenItAndTakeAReply()
+	{
+		EnterBaseOnline();
+		FeedbackController feedback = Find<FeedbackController>();
+		Run("call FeedbackController.Show");
+		Thread.Sleep(300);
+		Run("frames 2");
+		feedback.subjectInput.EndEdit("Rover stuck");
+		feedback.bodyInput.EndEdit("My rover cannot move");
+		Run("call FeedbackController.SendSproutMessage");
+		RunUntil(() => feedback.sendingLabel.text == "Message sent!");
+		Assert.True(OnServer(() => server.Sprout.AddAdminReply(1, "Ana", "Try the other path") == "success"));
+		Run("call FeedbackController.HideSendingPanel");
+		RunUntil(() => Find<SproutThreadDisplayListItem>() != null);
+		SproutThreadDisplayListItem row = Find<SproutThreadDisplayListItem>();
+		Assert.Equal("Rover stuck", row.subjectLabel.text);
+		Assert.Equal("1", row.authorLabel.text);
+
+		Run("frames 1");
+		Run("call SproutThreadDisplayListItem.ToggleSelection");
+		Assert.True(feedback.threadDisplay.activeSelf);
+		Assert.Equal("INBOX > Rover stuck", feedback.subjectLabel.text);
+		Assert.Equal(2, feedback.messageParent.childCount);
+		feedback.bodyInput.EndEdit("Thanks");
+		Run("call FeedbackController.SendSproutMessage");
+		RunUntil(() => feedback.sendingLabel.text == "Message sent!");
+		Run("call FeedbackController.HideSendingPanel");
+		RunUntil(() => feedback.messageParent.childCount == 3);
+		Assert.Contains(feedback.messageParent.GetComponentsInChildren<SproutMessageListItem>(), m => m.messageLabel.text == "Thanks" && m.authorLabel.text == "me");
+
+		Run("call FeedbackController.HideThreadDisplay");
+		RunUntil(() => !row.unreadDisplay.activeSelf);
+		Assert.False(feedback.threadDisplay.activeSelf);
+		Assert.Equal("Feedback View", GoogleAnalyticsV4.instance.screens[GoogleAnalyticsV4.instance.screens.Count - 1]);
+	}
 }
