@@ -305,4 +305,28 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.False(feedback.threadDisplay.activeSelf);
 		Assert.Equal("Feedback View", GoogleAnalyticsV4.instance.screens[GoogleAnalyticsV4.instance.screens.Count - 1]);
 	}
+
+	[Fact]
+	public void ACorruptBaseSaveIsReportedRetriedThenShownBrokenInTheMenu()
+	{
+		File.WriteAllBytes(DataFile("pelbebexbase0.save"), new byte[] { 1, 2, 3 });
+		EnterBaseOnline();
+		RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.MAIN_MENU);
+		Assert.True(OnServer(() => server.SaveFailureReports.Count == 2 && server.SaveFailureReports[0]["base"] == "0"));
+		Assert.True(Find<TesterSaveUploader>().brokenDisplay.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Run("call TesterSaveUploader.HideBroken");
+		StartGame();
+		Assert.False(Find<TesterSaveUploader>().brokenDisplay.activeSelf);
+	}
+
+	[Fact]
+	public void WithoutTheReportServerACorruptSaveStillFallsBackToTheMenu()
+	{
+		server.Stop();
+		File.WriteAllBytes(DataFile("pelbebexbase0.save"), new byte[] { 1, 2, 3 });
+		EnterBaseOnline();
+		RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.MAIN_MENU);
+		Assert.True(Find<TesterSaveUploader>().brokenDisplay.activeSelf);
+	}
 }

@@ -125,6 +125,7 @@ public class DataManager : MonoBehaviour
                     PlayerPrefs.DeleteKey("try_half_count");
                 }
                 PlayerPrefs.SetInt("failed_to_load", 1);
+                Time.timeScale = 1;
                 SceneManager.LoadScene(0);
             }
         }
@@ -215,7 +216,7 @@ public class DataManager : MonoBehaviour
                         form.AddField("handler", i);
                         form.AddField("error", e.Message);
 
-                        SendRequest(form);
+                        try { SendRequest(form); } catch (WebException) { }
 
                         loadAttempts++;
                         PlayerPrefs.SetInt("load_attempts", loadAttempts);
