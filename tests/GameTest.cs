@@ -19,6 +19,7 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(dataPath);
 		Environment.SetEnvironmentVariable("MARS_COLONY_DATA", dataPath);
 		Environment.SetEnvironmentVariable("MARS_COLONY_SERVER", "http://127.0.0.1:1");
+		UnityEngine.SocialPlatforms.Local.SignInAccepted = true;
 		Scenes.RegisterAll();
 	}
 
@@ -36,7 +37,6 @@ public abstract class GameTest : IDisposable
 			}
 		}
 		UnityEngine.Purchasing.StandardPurchasingModule.Reset();
-		UnityEngine.SocialPlatforms.Local.SignInAccepted = true;
 		Scenes.Start();
 	}
 

@@ -329,4 +329,22 @@ public class OnlineTests : GameTest, IDisposable
 		RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.MAIN_MENU);
 		Assert.True(Find<TesterSaveUploader>().brokenDisplay.activeSelf);
 	}
+
+	[Fact]
+	public void APackOnSaleGrantsTheServersExtraAndReportsTheSale()
+	{
+		lock (server.Gate)
+		{
+			server.Sprout.SalePercents["synthium_package_2"] = 20;
+		}
+		EnterBaseOnline();
+		PremiumStoreController store = Find<PremiumStoreController>();
+		Run("call PremiumStoreController.ShowStore");
+		Assert.Equal("+20%", store.saleLabels[1].text);
+		Assert.True(store.saleLabels[1].gameObject.activeSelf);
+		UnityEngine.Purchasing.StandardPurchasingModule.ApproveNextPurchase("synthium_package_2");
+		Run("call PremiumStoreController.Purchase 1");
+		Assert.Equal(600, PremiumCurrencyController.GetAmount());
+		RunUntil(() => OnServer(() => server.Sprout.SalesReported.Contains("synthium_package_2")));
+	}
 }

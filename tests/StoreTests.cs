@@ -1,10 +1,116 @@
 using System;
+using System.IO;
 using Area730.Notifications;
 using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 public class StoreTests : GameTest
 {
+	bool Shown(string _state)
+	{
+		return Array.Find(UnityEngine.Object.FindObjectsOfType<UIState>(), s => s.name == _state).display.activeSelf;
+	}
+
+	[Fact]
+	public void AnUnpaidPurchaseGrantsNothingAndAnApprovedOneGrantsThePack()
+	{
+		EnterBase();
+		PremiumStoreController store = Find<PremiumStoreController>();
+		Run("call PremiumStoreController.ShowStore");
+		Assert.Equal("$4.99", store.priceLabels[1].text);
+		Assert.False(store.saleLabels[1].gameObject.activeSelf);
+		Assert.Contains("Premium Store", GoogleAnalyticsV4.instance.screens);
+		Run("call PremiumStoreController.Purchase 1");
+		Assert.Equal(0, PremiumCurrencyController.GetAmount());
+		Assert.False(Shown("PremiumPurchaseRewardScreen"));
+
+		Application.platform = RuntimePlatform.Android;
+		try
+		{
+			StandardPurchasingModule.ApproveNextPurchase("synthium_package_2");
+			Run("call PremiumStoreController.Purchase 1");
+		}
+		finally
+		{
+			Application.platform = RuntimePlatform.LinuxPlayer;
+		}
+		Assert.Equal(500, PremiumCurrencyController.GetAmount());
+		Assert.Equal("500", store.balanceLabel.text);
+		Assert.True(Shown("PremiumPurchaseRewardScreen"));
+		Assert.Equal("500", Find<PremiumRewardScreen>().rewardLabel.text);
+		Assert.Equal("synthium_package_2", GoogleAnalyticsV4.instance.events[GoogleAnalyticsV4.instance.events.Count - 1].label);
+		Run("call PremiumStoreController.Purchase 1");
+		Assert.Equal(500, PremiumCurrencyController.GetAmount());
+	}
+
+	[Fact]
+	public void TheResourceStoreSpendsPremiumCurrencyOrOpensThePremiumStore()
+	{
+		EnterBase();
+		ResourceController resources = Find<ResourceController>();
+		int metal = resources.GetCurResourceCount(ResourceType.METAL);
+		Run("call ResourceStoreController.ShowResourceStore");
+		Run("call ResourceStoreController.PurchaseFlat");
+		Assert.True(Shown("PremiumStoreOverlay"));
+		Assert.Equal(metal, resources.GetCurResourceCount(ResourceType.METAL));
+
+		StandardPurchasingModule.ApproveNextPurchase("synthium_package_1");
+		Run("call PremiumStoreController.Purchase 0");
+		Run("call ResourceStoreController.PurchaseFlat");
+		Assert.Equal(95, PremiumCurrencyController.GetAmount());
+		Assert.Equal(metal + 100, resources.GetCurResourceCount(ResourceType.METAL));
+	}
+
+	[Fact]
+	public void RemovingAdsIsBoughtKeptThroughAnEraseAndRestored()
+	{
+		EnterBase();
+		RemoveAdsController removeAds = Find<RemoveAdsController>();
+		Assert.Equal("$2.99", removeAds.buttonLabel.text);
+		Run("call RemoveAdsController.AttemptPurchase");
+		Assert.False(GlobalEventManager.HasRemovedAds());
+
+		StandardPurchasingModule.ApproveNextPurchase("remove_ads");
+		Run("call RemoveAdsController.AttemptPurchase");
+		Run("frames 1");
+		Assert.True(GlobalEventManager.HasRemovedAds());
+		Assert.Equal("Purchased", removeAds.buttonLabel.text);
+		Assert.Equal("Ads removed. Thank you!", Find<PremiumRewardScreen>().rewardLabel.text);
+
+		File.Delete(DataFile("globalEvents.save"));
+		Assert.False(GlobalEventManager.HasRemovedAds());
+		Run("call PelbeBexIAP.RestorePurchases");
+		Assert.True(GlobalEventManager.HasRemovedAds());
+
+		StartGame();
+		Run("call MainMenuController.Erase");
+		Assert.True(GlobalEventManager.HasRemovedAds());
+	}
+
+	[Fact]
+	public void AchievementsAndTheLeaderboardShowOnceSignedInAndTakeReports()
+	{
+		Local.SignInAccepted = false;
+		StartGame();
+		Local service = (Local)Social.Active;
+		Run("call ShowAchievements.DisplayAchievements");
+		Assert.Empty(service.screensShown);
+		Assert.Equal(2, service.signInPrompts);
+
+		Local.SignInAccepted = true;
+		StartGame();
+		service = (Local)Social.Active;
+		Run("call ShowAchievements.DisplayAchievements");
+		Run("call ShowLeaderboard.DisplayLeaderboard");
+		Assert.Equal(new[] { "achievements", "leaderboard" }, service.screensShown);
+		Run("call SocialManager.ReportProgress first_base 50");
+		Run("call SocialManager.SubmitScore 1200");
+		Assert.Equal(50.0, service.progress["first_base"]);
+		Assert.Equal(1200, Assert.Single(service.scores).Value);
+	}
+
 	[Fact]
 	public void ChoosingALanguageSchedulesTheReminderInThatLanguage()
 	{

@@ -78,6 +78,28 @@ public static class MainMenuScene
 		rateApp.promptDisplay.SetActive(false);
 
 		BuildOnline(canvas);
+		BuildStore(canvas);
+	}
+
+	// The store and the game service, kept for the whole game, and the achievement and leaderboard buttons.
+	// Made after the Sprout servers, whose connection the store's sale numbers need.
+	static void BuildStore(Transform _canvas)
+	{
+		GameObject store = new GameObject("Store");
+		SceneKit.Texts(store,
+			"ads_removed", "Ads removed. Thank you!", "Publicités supprimées. Merci !",
+			"purchased", "Purchased", "Acheté");
+		PelbeBexIAP iap = store.AddComponent<PelbeBexIAP>();
+		iap.androidProductIDs = new string[] { "synthium_package_1", "synthium_package_2", "synthium_package_3", "synthium_package_4", "synthium_package_5" };
+		iap.androidNonConsumableIDs = new string[] { "remove_ads" };
+		iap.iosProductIDs = new string[] { "synthiumPack1", "synthiumPack2", "synthiumPack3", "synthiumPack4", "synthiumPack5" };
+		iap.iosNonConsumableIDs = new string[] { "removeAds" };
+		store.AddComponent<SocialManager>().androidLeaderboard = "colony_score";
+
+		ShowAchievements achievements = SceneKit.Add<ShowAchievements>("AchievementsButton", _canvas);
+		achievements.gameObject.AddComponent<Button>().onClick.AddPersistentListener(achievements, "DisplayAchievements");
+		ShowLeaderboard leaderboard = SceneKit.Add<ShowLeaderboard>("LeaderboardButton", _canvas);
+		leaderboard.gameObject.AddComponent<Button>().onClick.AddPersistentListener(leaderboard, "DisplayLeaderboard");
 	}
 
 	// The Sprout servers, accounts and cloud saves, and the tester save panel.

@@ -1,12 +1,16 @@
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 
 /// <summary>
-/// The premium currency store screen, opened wherever the balance is short.
+/// The premium currency store screen, opened wherever the balance is short. It lists the store's
+/// premium packs, in PelbeBexIAP's product order, with their prices and sales.
 /// </summary>
 public class PremiumStoreController : MonoBehaviour
 {
 	public Text balanceLabel;
+	public Text[] priceLabels;
+	public Text[] saleLabels;
 
 	// MISC DATA ===============================================================================================
 	private const string STATE_NAME = "PremiumStoreOverlay";
@@ -20,6 +24,11 @@ public class PremiumStoreController : MonoBehaviour
 	{
 		Refresh();
 		GetUIController().ShowStateAsOverlay(STATE_NAME);
+
+		if (GoogleAnalyticsV4.instance != null)
+		{
+			GoogleAnalyticsV4.instance.LogScreen("Premium Store");
+		}
 	}
 
 	public void Hide()
@@ -28,11 +37,36 @@ public class PremiumStoreController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the balance as it is now (after a purchase, for one).
+	/// Shows the balance as it is now (after a purchase, for one), and each pack's price and sale.
 	/// </summary>
 	public void Refresh()
 	{
 		balanceLabel.text = string.Empty + PremiumCurrencyController.GetAmount();
+
+		PelbeBexIAP iap = FindObjectOfType<PelbeBexIAP>();
+		Product[] products = iap == null ? null : iap.GetProducts();
+
+		for (int i = 0; i < priceLabels.Length; i++)
+		{
+			priceLabels[i].text = products != null && i < products.Length ? iap.GetPriceString(products[i].definition.id) : "$--";
+			int sale = iap == null ? 0 : iap.GetSaleValue(i);
+			saleLabels[i].text = "+" + sale + "%";
+			saleLabels[i].gameObject.SetActive(sale > 0);
+		}
+	}
+
+	/// <summary>
+	/// A pack's button: buys the product at that index.
+	/// </summary>
+	public void Purchase(int _index)
+	{
+		PelbeBexIAP iap = FindObjectOfType<PelbeBexIAP>();
+		Product[] products = iap == null ? null : iap.GetProducts();
+
+		if (products != null && _index < products.Length)
+		{
+			iap.StartPurchase(products[_index].definition.id);
+		}
 	}
 
 	private UIController GetUIController()
