@@ -347,4 +347,23 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.Equal(600, PremiumCurrencyController.GetAmount());
 		RunUntil(() => OnServer(() => server.Sprout.SalesReported.Contains("synthium_package_2")));
 	}
+
+	[Fact]
+	public void WithTheServersDownAMessageFailsAndTheOverlayCloses()
+	{
+		server.Stop();
+		EnterBase();
+		FeedbackController feedback = Find<FeedbackController>();
+		Run("call FeedbackController.Show");
+		Run("frames 2");
+		Run("call FeedbackController.Hide");
+		Run("call FeedbackController.Show");
+		Run("frames 2");
+		feedback.bodyInput.EndEdit("Hello");
+		Run("call FeedbackController.SendSproutMessage");
+		Run("frames 2");
+		Assert.Equal("The message could not be sent.", feedback.sendingLabel.text);
+		Run("call FeedbackController.HideSendingPanel");
+		Run("call FeedbackController.Hide");
+	}
 }

@@ -179,7 +179,7 @@ public class SproutManager : MonoBehaviour
 	private SproutServerRequest Send(string _command, SproutServerType _server, SproutServerResponseHandler _handler, params string[] _fields)
 	{
 		PendingRequest request = new PendingRequest { command = _command, fields = _fields, handler = _handler };
-		request.handle = new SproutServerRequest { destinationServer = _server, responseHandler = _handler };
+		request.handle = new SproutServerRequest { destinationServer = _server, responseHandler = _handler, webRequest = WebRequest.CreateHttp(Address(_server)) };
 		if (started)
 		{
 			Dispatch(request);
@@ -205,11 +205,13 @@ public class SproutManager : MonoBehaviour
 		_request.handle.id = _request.transport.id;
 		_request.handle.data = _request.transport.data;
 		_request.handle.status = SproutServerRequestStatus.SENT;
-		if (_request.transport.webRequest != null)
-		{
-			_request.handle.webRequest = WebRequest.CreateHttp(_request.transport.webRequest.RequestUri);
-		}
 		pending.Add(_request);
+	}
+
+	private string Address(SproutServerType _server)
+	{
+		ServerProfile profile = serverManager.serverProfiles[serverManager.activeProfile];
+		return _server == SproutServerType.MESSAGE_SERVER ? profile.messageServerAddress : (_server == SproutServerType.STATS_SERVER ? profile.statsServerAddress : profile.userServerAddress);
 	}
 
 	// This method reads the answer of a finished request, then hands it to its caller.

@@ -104,6 +104,11 @@ public class FeedbackController : MonoBehaviour
 					activeRequest = null;
 					state = FeedbackState.NONE;
 				}
+				else if (activeRequest.status == SproutServerRequestStatus.FAILED || activeRequest.status == SproutServerRequestStatus.NO_CONNECTION)
+				{
+					activeRequest = null;
+					state = FeedbackState.NONE;
+				}
 			}
 		}
 
