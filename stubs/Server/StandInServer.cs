@@ -63,7 +63,17 @@ namespace MarsColonyServer
 				{
 					return;
 				}
-				ThreadPool.QueueUserWorkItem(_ => Answer(context));
+				ThreadPool.QueueUserWorkItem(_ =>
+				{
+					try
+					{
+						Answer(context);
+					}
+					catch (Exception) when (!listener.IsListening)
+					{
+						// Stopped while answering: the request goes unanswered.
+					}
+				});
 			}
 		}
 
