@@ -25,7 +25,7 @@ public class OnlineTests : GameTest, IDisposable
 		serverFolder = dataPath + "-server";
 		Directory.CreateDirectory(serverFolder);
 		Environment.SetEnvironmentVariable("MARS_COLONY_SERVER", "http://127.0.0.1:" + port);
-		server = new StandInServer(port, serverFolder, 2);
+		server = new StandInServer(port, serverFolder, 0);
 		server.Start();
 	}
 
@@ -244,6 +244,7 @@ public class OnlineTests : GameTest, IDisposable
 			writer.Write(System.Text.Encoding.ASCII.GetBytes(block));
 		}
 		File.WriteAllBytes(Path.Combine(serverFolder, "data.save"), blocks.ToArray());
+		server.Updates.Revision = 2;
 
 		StartGame();
 		Run("call MainMenuController.ContinueGame");
@@ -263,10 +264,11 @@ public class OnlineTests : GameTest, IDisposable
 	void EnterBaseOnline()
 	{
 		StartGame();
+		SecurePlayerPrefs.SetInt("tutorial_finished", 1);
 		Run("call MainMenuController.ContinueGame");
 		RunUntil(() => SceneManager.GetActiveScene().buildIndex == Scenes.PLANET_VIEW);
 		Run("call LoadLevel.LoadLevelNum 2");
-		Run("frames 10");
+		Run("frames 30");
 	}
 
 	[Fact]

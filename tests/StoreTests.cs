@@ -26,16 +26,8 @@ public class StoreTests : GameTest
 		Assert.Equal(0, PremiumCurrencyController.GetAmount());
 		Assert.False(Shown("PremiumPurchaseRewardScreen"));
 
-		Application.platform = RuntimePlatform.Android;
-		try
-		{
-			StandardPurchasingModule.ApproveNextPurchase("synthium_package_2");
-			Run("call PremiumStoreController.Purchase 1");
-		}
-		finally
-		{
-			Application.platform = RuntimePlatform.LinuxPlayer;
-		}
+		StandardPurchasingModule.ApproveNextPurchase("synthium_package_2");
+		Run("call PremiumStoreController.Purchase 1");
 		Assert.Equal(500, PremiumCurrencyController.GetAmount());
 		Assert.Equal("500", store.balanceLabel.text);
 		Assert.True(Shown("PremiumPurchaseRewardScreen"));
