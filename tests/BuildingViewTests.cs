@@ -163,6 +163,23 @@ public class BuildingViewTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void DemolishingTakesBackOnlyTheCapacityTheBuildingGave()
+	{
+		EnterWithCommandCenter();
+		int metalCap = resources.GetMaxResourceCount(ResourceType.METAL);
+		int silicaCap = resources.GetMaxResourceCount(ResourceType.SILICA);
+		int populationCap = resources.GetMaxResourceCount(ResourceType.POPULATION);
+		Build("HabitatPrefab", 62, 62);
+		Run("call MapController.ClearArea 62 62 1 1 false");
+		Assert.Equal(populationCap, resources.GetMaxResourceCount(ResourceType.POPULATION));
+
+		Tap(64, 64);
+		Run("call BuildingViewController.Demolish");
+		Assert.Equal(metalCap - 500, resources.GetMaxResourceCount(ResourceType.METAL));
+		Assert.Equal(silicaCap - 500, resources.GetMaxResourceCount(ResourceType.SILICA));
+	}
+
+	[Fact]
 	public void AHabitatWhoseColonistsWouldLoseTheirHomeIsNotDemolished()
 	{
 		TappedHabitat();
@@ -247,12 +264,13 @@ public class BuildingViewTests : BaseSceneTest
 		Assert.True(Showing("ResourceStoreOverlay"));
 		Assert.Equal("" + price, store.fillLabels[0].text);
 		Assert.Equal("" + quarterMetal, store.metalLabels[0].text);
+		Assert.Equal("10", store.fixedPriceLabel.text);
 
 		Run("call ResourceStoreController.PurchasePercent 0.25");
 		Assert.Equal(metal, resources.GetCurResourceCount(ResourceType.METAL));
 		Assert.True(Showing("PremiumStoreOverlay"));
 
-		Run("call PremiumCurrencyController.IncreaseAmount " + (price + 5));
+		Run("call PremiumCurrencyController.IncreaseAmount " + (price + 10));
 		Run("call ResourceStoreController.PurchasePercent 0.25");
 		Assert.Equal(metal + quarterMetal, resources.GetCurResourceCount(ResourceType.METAL));
 		Assert.Equal(silica + quarterSilica, resources.GetCurResourceCount(ResourceType.SILICA));

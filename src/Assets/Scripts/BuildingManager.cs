@@ -292,7 +292,7 @@ public class BuildingManager : ManagerBase {
                 }
             }
             if (controller.GetResourceCapType() != ResourceType.NONE) {
-                resourceController.ModResourceCap(controller.GetResourceCapType(), -controller.GetResourceCapIncrease());
+                controller.RemoveResourceCapMod();
             }
             if (_giveRefund) {
                 controller.GiveRefund();

@@ -86,7 +86,7 @@ public class ResourceStoreController : MonoBehaviour {
 
     public void PurchaseFlat()
     {
-        if(PremiumCurrencyController.SpendAmount(Mathf.CeilToInt(100.0f / gameParams.premium_perMetal)))
+        if(PremiumCurrencyController.SpendAmount(Mathf.CeilToInt(200.0f / gameParams.premium_perMetal)))
         {
             resourceController.ModResource(ResourceType.METAL, 100);
             resourceController.ModResource(ResourceType.SILICA, 100);
