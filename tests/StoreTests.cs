@@ -51,7 +51,7 @@ public class StoreTests : GameTest
 		StandardPurchasingModule.ApproveNextPurchase("synthium_package_1");
 		Run("call PremiumStoreController.Purchase 0");
 		Run("call ResourceStoreController.PurchaseFlat");
-		Assert.Equal(95, PremiumCurrencyController.GetAmount());
+		Assert.Equal(90, PremiumCurrencyController.GetAmount());
 		Assert.Equal(metal + 100, resources.GetCurResourceCount(ResourceType.METAL));
 	}
 

@@ -41,33 +41,6 @@ public static partial class BaseScene
 		PremiumSkipController skip = StatePanel<PremiumSkipController>("PremiumSkipOverlay");
 		ViewButton("BuyPremiumButton", skip, "PurchaseSkip");
 		ViewButton("CloseButton", skip, "Hide");
-
-		// The stores: premium currency, and metal and silica bought with it
-		GameObject hud = defaultViewDisplay();
-		PremiumStoreController premium = StatePanel<PremiumStoreController>("PremiumStoreOverlay");
-		ViewButton("CloseButton", premium, "Hide");
-		SceneKit.Add<Button>("PremiumStoreButton", hud.transform).onClick.AddPersistentListener(premium, "ShowStore");
-
-		ResourceStoreController store = StatePanel<ResourceStoreController>("ResourceStoreOverlay");
-		Transform storeDisplay = store.GetComponent<UIState>().display.transform;
-		store.purchaseButtons = new Button[4];
-		store.purchaseButtons[0] = ViewButton("FlatButton", store, "PurchaseFlat");
-		store.fixedPriceLabel.transform.SetParent(store.purchaseButtons[0].transform, false);
-		store.fillLabels = new Text[3];
-		store.metalLabels = new Text[3];
-		store.silicaLabels = new Text[3];
-		float[] shares = { 0.25f, 0.5f, 1f };
-		for (int i = 0; i < shares.Length; i++)
-		{
-			Button fill = SceneKit.Add<Button>("FillButton" + (i + 1), storeDisplay);
-			fill.onClick.AddPersistentListener(store, "PurchasePercent", shares[i]);
-			store.purchaseButtons[i + 1] = fill;
-			store.fillLabels[i] = SceneKit.Label("Cost", fill.transform, "");
-			store.metalLabels[i] = SceneKit.Label("Metal", fill.transform, "");
-			store.silicaLabels[i] = SceneKit.Label("Silica", fill.transform, "");
-		}
-		ViewButton("CloseButton", store, "Hide");
-		SceneKit.Add<Button>("ResourceStoreButton", hud.transform).onClick.AddPersistentListener(store, "ShowResourceStore");
 	}
 
 	static void BuildUpgradeOverlay()
