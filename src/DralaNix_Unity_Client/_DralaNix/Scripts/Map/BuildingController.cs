@@ -537,7 +537,8 @@ public class BuildingController : MonoBehaviour, IComparable
 
     void OnDisasterFailed()
     {
-        disasterManager.OnDisasterEnded();
+        if (disasterType != BuildingDisasterType.STORM)
+            disasterManager.OnDisasterEnded();
         HideDisasterIcon();
 
         for (int i = 0; i < activeSpecialists.Length; i++)

@@ -118,6 +118,7 @@ public class SandstormDisaster : MonoBehaviour, IDisaster
         {
             disasterManager.OnDisasterStarted();
             isHappening = true;
+            elapsedTime = 0.0f;
             duration = _duration == -1.0f ? Random.Range(gameParams.storm_minDuration, gameParams.storm_maxDuration) : _duration;
             displayParticles.Play();
             stormSource.Play();
