@@ -69,9 +69,9 @@ namespace MarsColonyServer
 					{
 						Answer(context);
 					}
-					catch (Exception) when (!listener.IsListening)
+					catch (Exception)
 					{
-						// Stopped while answering: the request goes unanswered.
+						// Stopped, or the client gone, while answering: the request goes unanswered.
 					}
 				});
 			}

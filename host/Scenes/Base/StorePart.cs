@@ -61,10 +61,10 @@ public static partial class BaseScene
 		SceneKit.Add<Button>("CloseButton", resourceDisplay).onClick.AddPersistentListener(resources, "Hide");
 		SceneKit.Add<Button>("ResourceStoreButton", hud).onClick.AddPersistentListener(resources, "ShowResourceStore");
 
-		// Remove ads, in the settings; the controller sits beside the settings' display, which is hidden at first
-		Transform settings = Object.FindObjectOfType<SettingsController>().transform.parent;
-		RemoveAdsController removeAds = SceneKit.Add<RemoveAdsController>("RemoveAds", settings.parent);
-		removeAds.button.transform.SetParent(settings, false);
+		// Remove ads, in the settings: the controller on the settings' state object, its button in the display
+		UIState settings = Object.FindObjectOfType<SettingsController>().GetComponent<UIState>();
+		RemoveAdsController removeAds = SceneKit.Add<RemoveAdsController>("RemoveAds", settings.transform);
+		removeAds.button.transform.SetParent(settings.display.transform, false);
 		removeAds.buttonLabel.transform.SetParent(removeAds.button.transform, false);
 		removeAds.button.onClick.AddPersistentListener(removeAds, "AttemptPurchase");
 	}
