@@ -95,11 +95,12 @@ public static partial class BaseScene
 		}
 
 		// Crew overlays: a rover's, and the launch pad's
-		UIState selection = SceneKit.State("SpecialistSelectionOverlay", Canvas);
-		BuildingInfoOverlayController roverCrew = SceneKit.Add<BuildingInfoOverlayController>("RoverCrew", selection.display.transform);
+		// The rover's sits on its state object, found by the rover lists while hidden
+		BuildingInfoOverlayController roverCrew = StatePanel<BuildingInfoOverlayController>("SpecialistSelectionOverlay");
+		Transform selection = roverCrew.GetComponent<UIState>().display.transform;
 		SceneKit.Texts(roverCrew.gameObject, "building_locked_prefix", "Level ", "Niveau ", "locked_suffix", " required", " requis");
-		roverCrew.specialistAssignmentScrollMenu = CrewMenu("IdleSpecialists", roverCrew.transform, row);
-		roverCrew.specialistSlotControllers = CrewSlots(roverCrew.transform);
+		roverCrew.specialistAssignmentScrollMenu = CrewMenu("IdleSpecialists", selection, row);
+		roverCrew.specialistSlotControllers = CrewSlots(selection);
 
 		UIState launchPad = SceneKit.State("LaunchPadOverlay", Canvas);
 		LaunchPadOverlayController padCrew = SceneKit.Add<LaunchPadOverlayController>("LaunchPadCrew", launchPad.display.transform);
