@@ -1,7 +1,11 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
+/// <summary>
+/// Rovers of a rover bay south of the Command Center; the metal vein lies north-west of it.
+/// </summary>
 public class RoverTests : BaseSceneTest
 {
 	RoverManager Rovers
@@ -9,47 +13,129 @@ public class RoverTests : BaseSceneTest
 		get { return Find<RoverManager>(); }
 	}
 
-	static string ScreenAt(Component _c)
+	/// <summary>A finished rover bay at the cell, its first rover built at once.</summary>
+	RoverController Bay(int _x = 62, int _z = 58)
 	{
-		return _c.transform.position.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + _c.transform.position.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		Run("call MapController.SpawnBuilding " + _x + " " + _z + " Buildings/RoverBayPrefab true 0 false 2 2");
+		Run("call UnlockDisplayController.Hide");
+		Run("frames 2");
+		return Rovers.GetRovers().Last();
+	}
+
+	/// <summary>Picks the rover in a tapped cell's popup; a rover without crew gets a new recruit dropped in its first seat.</summary>
+	void Deploy(int _x, int _z, int _rover = 0)
+	{
+		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		Run("touch " + At(_x, _z));
+		Run("call BuildingRaycaster.TestRay");
+		POIOverlayController popup = Find<POIOverlayController>();
+		popup.showRoverButton.Press();
+		Run("frames 1");
+		popup.roverMenu.GetComponentsInChildren<RoverDisplayListItem>()[_rover].selectButton.GetComponent<Button>().Press();
+		BuildingInfoOverlayController crew = Find<BuildingInfoOverlayController>();
+		if (crew.IsShowing())
+		{
+			Run("call ResourceController.ModResource POPULATION 5 false");
+			Run("frames 2");
+			Run("call SpecialistViewController.ShowRecruits");
+			Run("frames 1");
+			Run("call SpecialistDisplayListItem.ToggleSelected");
+			Run("call SpecialistRecruitController.RecruitSpecialist");
+			crew.Refresh();
+			crew.CheckSpecialistSelectionDragPosition(crew.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), crew.specialistSlotControllers[0]);
+			Run("call BuildingInfoOverlayController.Hide");
+		}
+		Run("frames 1");
+		popup.deployButton.Press();
+		Run("frames 1");
 	}
 
 	[Fact]
-	public void Explore()
+	public void ARoverBayBuildsItsRoverAndALostOneAgainOverTimeForItsPrice()
 	{
 		EnterWithCommandCenter();
-		Run("call MapController.SpawnBuilding 62 58 Buildings/RoverBayPrefab true 0 false 2 2");
-		Run("call UnlockDisplayController.Hide");
-		Run("call ResourceController.ModResource POPULATION 5 false");
+		RoverController first = Bay();
+		Assert.Equal("Light Rover 1", first.name);
+		Assert.Equal(100, first.GetCurrentHealth());
+		Assert.Equal(1, resources.GetCurResourceCount(ResourceType.ROVERS));
+
+		Rovers.RemoveRover(first);
 		Run("frames 2");
-		Run("call SpecialistViewController.ShowRecruits");
+		Assert.Equal(0, resources.GetCurResourceCount(ResourceType.ROVERS));
+		Run("call RoverViewController.Show");
 		Run("frames 1");
-		Run("call SpecialistDisplayListItem.ToggleSelected");
-		Run("call SpecialistRecruitController.RecruitSpecialist");
-		Run("frames 2");
-		RoverController r = Rovers.GetRovers()[0];
-		System.Console.WriteLine(r.name + " " + r.transform.position + " " + map.GetCellFromWorldPos(r.transform.position));
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
-		Run("touch " + At(60, 66));
-		Run("call BuildingRaycaster.TestRay");
-		Find<POIOverlayController>().showRoverButton.Press();
-		Run("frames 1");
-		Find<POIOverlayController>().roverMenu.GetComponentInChildren<RoverDisplayListItem>().selectButton.GetComponent<UnityEngine.UI.Button>().Press();
-		Run("frames 1");
-		System.Console.WriteLine(Run("show"));
-		SpecialistDisplayListItem spec = Find<BuildingInfoOverlayController>().specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>();
-		SpecialistSlotDisplayController slot = Find<BuildingInfoOverlayController>().specialistSlotControllers[0];
-		Find<BuildingInfoOverlayController>().CheckSpecialistSelectionDragPosition(spec, slot);
-		System.Console.WriteLine(r.GetNumAssignedSpecialists());
-		Run("call BuildingInfoOverlayController.Hide");
-		Run("frames 1");
-		System.Console.WriteLine(Find<POIOverlayController>().deployButton.interactable);
-		Find<POIOverlayController>().deployButton.Press();
-		for (int i = 0; i < 40; i++)
-		{
-			Run("wait 2");
-			System.Console.WriteLine(r.transform.position + " " + map.GetCellFromWorldPos(r.transform.position) + " cargo " + r.GetCargo() + " metal " + resources.GetCurResourceCount(ResourceType.METAL) + " idle " + r.IsIdle() + " cell " + map.GetMetalAtCell(60,66));
-		}
-		System.Console.WriteLine(Run("show"));
+		Run("call RoverDisplayListItem.TriggerBuildOverlay");
+		Assert.True(Showing("RoverBuildOverlay"));
+		Run("call RoverBuildOverlayController.PurchaseHeavyRover");
+		Assert.Equal(1000, resources.GetCurResourceCount(ResourceType.METAL));
+		Run("call RoverBuildOverlayController.PurchaseLightRover");
+		Assert.Equal(500, resources.GetCurResourceCount(ResourceType.METAL));
+		Assert.Equal(500, resources.GetCurResourceCount(ResourceType.SILICA));
+		Assert.Contains("roverConstructionOverlay/timeLabel", Run("show"));
+		Run("wait 29");
+		Assert.Empty(Rovers.GetRovers());
+		Run("wait 2");
+		Assert.Equal(1, resources.GetCurResourceCount(ResourceType.ROVERS));
+		Assert.Equal(100, Rovers.GetRovers()[0].GetCurrentHealth());
+	}
+
+	[Fact]
+	public void ACrewedRoverMinesTheVeinIntoItsCargoAndUnloadsAtHome()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Vector3 home = rover.transform.position;
+		Deploy(60, 66);
+		Assert.False(rover.IsIdle());
+		Assert.DoesNotContain("RoverNotification/displayObject", Run("show"));
+		Run("wait 6");
+		Assert.Equal(new Vector2(60, 66), map.GetCellFromWorldPos(rover.transform.position));
+		Assert.True(rover.GetCargo() > 0);
+		RoverStatusIcon icon = Find<RoverStatusIcon>();
+		Assert.Equal("RoverMineIcon", icon.displayIcon.sprite.name);
+		Assert.Equal(rover.GetCargoFillPercent(), icon.fillDisplay.fillAmount, 3);
+		Run("wait 25");
+		Assert.Equal(100, map.GetMetalAtCell(60, 66));
+		Assert.True(rover.IsIdle());
+		Assert.Equal(1100, resources.GetCurResourceCount(ResourceType.METAL));
+		Assert.Equal(0, rover.GetCargo());
+		Assert.True((rover.transform.position - home).magnitude < 1f);
+		Assert.False(icon.gameObject.activeSelf);
+		Assert.Contains("RoverNotification/displayObject/label: 1", Run("show"));
+	}
+
+	[Fact]
+	public void RoversClearDebrisAndDrawDeuteriumFromAWell()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Run("call MapController.SpawnPrefabAtCell 62 70 1 1 Debris0");
+		Assert.NotNull(map.GetObjectAtCell(62, 70));
+		Deploy(62, 70);
+		Run("wait 20");
+		Assert.NotNull(map.GetObjectAtCell(62, 70));
+		Run("wait 10");
+		Assert.Null(map.GetObjectAtCell(62, 70));
+
+		Run("call MapController.SpawnPrefabAtCell 66 70 1 1 DeuteriumWell");
+		Run("wait 10");
+		Assert.True(rover.IsIdle());
+		Deploy(66, 70);
+		Run("wait 40");
+		Assert.True(rover.IsIdle());
+		Assert.Equal(100, resources.GetCurResourceCount(ResourceType.DEUTERIUM));
+	}
+
+	[Fact]
+	public void ExploringUncoversTheWayAndComesBack()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Assert.Equal(MapCellVisibilityState.NOT_EXPLORED, map.GetVisibilityStateAtCell(62, 80));
+		Run("call MapController.SetHasDebrisAtCell 62 80 false");
+		Deploy(62, 80);
+		Run("wait 45");
+		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(62, 80));
+		Assert.True(rover.IsIdle());
 	}
 }

@@ -188,6 +188,7 @@ public static partial class BaseScene
 		caps[(int)ResourceType.MAINTENANCE] = 500;
 		caps[(int)ResourceType.POPULATION] = 10;
 		caps[(int)ResourceType.ROVER_SPACE] = 2;
+		caps[(int)ResourceType.ROVERS] = 100;
 		return caps;
 	}
 
