@@ -26,12 +26,27 @@ public class RoverTests : BaseSceneTest
 	void Deploy(int _x, int _z, int _rover = 0)
 	{
 		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
-		Run("touch " + At(_x, _z));
+		Deploy(At(_x, _z), _rover);
+	}
+
+	void Deploy(string _screenPoint, int _rover)
+	{
+		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		Run("touch " + _screenPoint);
 		Run("call BuildingRaycaster.TestRay");
 		POIOverlayController popup = Find<POIOverlayController>();
 		popup.showRoverButton.Press();
 		Run("frames 1");
 		popup.roverMenu.GetComponentsInChildren<RoverDisplayListItem>()[_rover].selectButton.GetComponent<Button>().Press();
+		Crew();
+		Run("frames 1");
+		popup.deployButton.Press();
+		Run("frames 1");
+	}
+
+	/// <summary>A new recruit dropped in the first seat of the rover whose crew overlay is showing.</summary>
+	void Crew()
+	{
 		BuildingInfoOverlayController crew = Find<BuildingInfoOverlayController>();
 		if (crew.IsShowing())
 		{
@@ -45,9 +60,6 @@ public class RoverTests : BaseSceneTest
 			crew.CheckSpecialistSelectionDragPosition(crew.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), crew.specialistSlotControllers[0]);
 			Run("call BuildingInfoOverlayController.Hide");
 		}
-		Run("frames 1");
-		popup.deployButton.Press();
-		Run("frames 1");
 	}
 
 	[Fact]
@@ -137,5 +149,158 @@ public class RoverTests : BaseSceneTest
 		Run("wait 45");
 		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(62, 80));
 		Assert.True(rover.IsIdle());
+	}
+
+	[Fact]
+	public void ARecalledRoverComesHomeWithItsCargoAndTheListFollowsIt()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Deploy(60, 66);
+		Run("wait 8");
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		RoverDisplayListItem row = Find<RoverViewController>().roverMenu.GetComponentInChildren<RoverDisplayListItem>();
+		Assert.True(row.recallDisplay.activeSelf);
+		Assert.Equal(rover.GetSpecialist(0).firstName + " " + rover.GetSpecialist(0).lastName, row.specialistNameLabels[0].text);
+		Assert.Equal(rover.GetCurrentHealthAsPercent(), row.healthFill.fillAmount);
+		int cargo = rover.GetCargo();
+		row.recallButton.GetComponent<Button>().Press();
+		Assert.True(rover.IsRecalling());
+		Assert.Equal("RoverHomeIcon", Find<RoverStatusIcon>().displayIcon.sprite.name);
+		Run("wait 10");
+		Assert.True(rover.IsIdle());
+		Assert.False(rover.IsRecalling());
+		Assert.True(resources.GetCurResourceCount(ResourceType.METAL) >= 1000 + cargo);
+		Assert.True(row.editDisplay.activeSelf);
+	}
+
+	[Fact]
+	public void ACrashedRoverIsRescuedWithinTheWindow()
+	{
+		EnterWithCommandCenter();
+		RoverController crashed = Bay(58, 58);
+		RoverController rescuer = Bay();
+		crashed.Crash();
+		Run("frames 1");
+		Assert.Equal("RoverFlippedIcon", Find<RoverStatusIcon>().displayIcon.sprite.name);
+		Vector3 point = Camera.main.WorldToScreenPoint(crashed.transform.position);
+		Deploy(point.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + point.y.ToString(System.Globalization.CultureInfo.InvariantCulture), 1);
+		Assert.False(rescuer.IsIdle());
+		Run("wait 25");
+		Assert.NotNull(Rovers.GetRoverByName(crashed.name));
+		Run("wait 10");
+		Assert.Null(Rovers.GetRoverByName(crashed.name));
+		Assert.True(Showing("RewardsScreen"));
+	}
+
+	[Fact]
+	public void AfterTheWindowACrashedRoversCrewIsLostWithIt()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("call RoverDisplayListItem.ShowSpecialistSelection");
+		Crew();
+		Assert.Single(Find<SpecialistManager>().GetSpecialists());
+		rover.Crash();
+		Run("call RoverController.CustomUpdate 599");
+		Assert.Single(Rovers.GetRovers());
+		Run("call RoverController.CustomUpdate 1");
+		Run("frames 1");
+		Assert.Empty(Rovers.GetRovers());
+		Assert.Empty(Find<SpecialistManager>().GetSpecialists());
+	}
+
+	[Fact]
+	public void AnUpgradePaysAndTakesItsTimeOrIsSkippedForPremiumCurrency()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("call RoverDisplayListItem.TriggerUpgrade");
+		Assert.True(Showing("UpgradeOverlay"));
+		Run("call UpgradeOverlayController.SoftUpgrade");
+		Assert.Equal(800, resources.GetCurResourceCount(ResourceType.METAL));
+		Assert.True(rover.IsUpgrading());
+		Run("wait 59");
+		Assert.Equal(0, rover.GetCurrentLevel());
+		Run("wait 2");
+		Assert.Equal(1, rover.GetCurrentLevel());
+		Assert.Equal(2, rover.GetMaxSpecialists());
+		Assert.Equal(2.5f, rover.GetComponent<PathFollower>().speed);
+
+		Run("call RoverDisplayListItem.TriggerUpgrade");
+		Run("call UpgradeOverlayController.SoftUpgrade");
+		Run("call RoverDisplayListItem.TriggerPremiumSkip");
+		Run("call PremiumSkipController.PurchaseSkip");
+		Assert.Equal(1, rover.GetCurrentLevel());
+		Run("call PremiumCurrencyController.IncreaseAmount 10");
+		Run("call PremiumSkipController.PurchaseSkip");
+		Assert.Equal(2, rover.GetCurrentLevel());
+		Assert.Equal(3, rover.GetMaxSpecialists());
+	}
+
+	[Fact]
+	public void RoversTheirCargoCrewAndQueuedWorkSurviveALoadAndAdvanceOffline()
+	{
+		EnterWithCommandCenter();
+		Bay();
+		Vector3 home = Bay(58, 58).transform.position;
+		Deploy(60, 66, 1);
+		Run("wait 8");
+		RoverController rover = Rovers.GetRovers()[1];
+		string crew = rover.GetSpecialist(0).firstName;
+		Assert.True(rover.GetCargo() > 0);
+		Run("focus off");
+
+		EnterBase(1);
+		map = Find<MapController>();
+		rover = Rovers.GetRovers()[1];
+		Assert.Equal(2, Rovers.GetRovers().Length);
+		Assert.Equal(crew, rover.GetSpecialist(0).firstName);
+		Assert.Null(Rovers.GetRovers()[0].GetSpecialist(0));
+		Assert.True(rover.GetCargo() > 0);
+		Assert.False(rover.IsIdle());
+		Run("call RoverManager.ResolvePassedTime 60");
+		Assert.True(rover.IsIdle());
+		Assert.Equal(1100, Find<ResourceController>().GetCurResourceCount(ResourceType.METAL));
+		Assert.Equal(100, map.GetMetalAtCell(60, 66));
+		Assert.True((rover.transform.position - home).magnitude < 1f);
+	}
+
+	[Fact]
+	public void ARoverWithoutCrewCannotBeDeployedNorUpgradedWhileWorkingOrShortOfResources()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		Run("touch " + At(60, 66));
+		Run("call BuildingRaycaster.TestRay");
+		POIOverlayController popup = Find<POIOverlayController>();
+		popup.showRoverButton.Press();
+		Run("frames 1");
+		popup.roverMenu.GetComponentInChildren<RoverDisplayListItem>().selectButton.GetComponent<Button>().Press();
+		Run("call BuildingInfoOverlayController.Hide");
+		Run("frames 1");
+		Assert.False(popup.deployButton.interactable);
+		popup.deployButton.Press();
+		Assert.True(rover.IsIdle());
+
+		Run("call ResourceController.SetResource METAL 100");
+		Assert.False(rover.AttemptUpgrade(false));
+		Run("call ResourceController.SetResource METAL 1000");
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("call RoverDisplayListItem.TriggerUpgrade");
+		Run("call UpgradeOverlayController.PremiumUpgrade");
+		Assert.Equal(0, rover.GetCurrentLevel());
+		Assert.Equal(1000, resources.GetCurResourceCount(ResourceType.METAL));
+		Run("call UpgradeOverlayController.Hide");
+		Deploy(60, 66);
+		Assert.False(rover.AttemptUpgrade(false));
+		Assert.Equal(1000, resources.GetCurResourceCount(ResourceType.METAL));
 	}
 }

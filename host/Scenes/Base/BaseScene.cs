@@ -14,7 +14,7 @@ public static partial class BaseScene
 	public const int ORDER_MAP = 10;
 	public const int ORDER_BUILDINGS = 20;
 	public const int ORDER_SPECIALISTS = 15;
-	public const int ORDER_ROVERS = 40;
+	public const int ORDER_ROVERS = 17;
 	public const int ORDER_GARAGES = 50;
 	public const int ORDER_OTHERS = 60;
 	public const int ORDER_TIME = 100;

@@ -73,7 +73,7 @@ public class RoverStatusIcon : MonoBehaviour {
 	{
 		displayIcon.enabled = false;		
 		ringDisplay.enabled = false;
-		objectPool.ReturnObjectToPool(GetComponent<PooledObject>());
+		GetComponent<PooledObject>().ReturnToPool();
 		roverController.ReleaseStatusIcon();
 		roverController = null;
 		isDisplayingStatus = false;

@@ -902,8 +902,15 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
         {
             if (CanUpgrade())
             {
+                if (_premium)
+                {
+                    if (!PremiumCurrencyController.SpendAmount(data.upgradePremiumCosts[curLevel])) return false;
+                }
+                else
+                {
                 resourceController.ModResource(ResourceType.METAL, -data.upgradeMetalCosts[curLevel]);
                 resourceController.ModResource(ResourceType.SILICA, -data.upgradeSilicaCosts[curLevel]);
+                }
 
                 isUpgrading = true;
                 elapsedUpgradeTime = 0;
