@@ -10,23 +10,6 @@ public abstract class BaseSceneTest : GameTest
 	protected MapController map;
 	protected ResourceController resources;
 
-	protected BaseSceneTest()
-	{
-		// The tutorial and the rover panel come with their own parts of the base; until they are there, blank ones stand in.
-		Engine.RegisterScene(Scenes.BASE, "Base", () =>
-		{
-			BaseScene.Build();
-			if (UnityEngine.Object.FindObjectOfType<TutorialController>() == null)
-			{
-				new GameObject("TutorialController").AddComponent<TutorialController>();
-			}
-			if (UnityEngine.Object.FindObjectOfType<RoverInfoDisplayController>() == null)
-			{
-				SceneKit.Add<RoverInfoDisplayController>("RoverInfo", BaseScene.Canvas);
-			}
-		});
-	}
-
 	protected void EnterWithCommandCenter()
 	{
 		EnterBase(1);

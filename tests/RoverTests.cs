@@ -303,4 +303,23 @@ public class RoverTests : BaseSceneTest
 		Assert.False(rover.AttemptUpgrade(false));
 		Assert.Equal(1000, resources.GetCurResourceCount(ResourceType.METAL));
 	}
+
+	[Fact]
+	public void AWorkingRoverCrashesAndAnotherRoverRescuesItsCrewForAReward()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Bay(66, 58);
+		Find<RoverCrashDisaster>().crashChance = 2f;
+		Find<ParametersManager>().parameters.buildings_timeBetweenDisasterChecks = 3f;
+		Deploy(60, 66);
+		Run("wait 3.1");
+		Assert.True(rover.crashDisplay.activeSelf);
+		Find<RoverCrashDisaster>().crashChance = 0f;
+		Vector2 cell = map.GetCellFromWorldPos(rover.transform.position);
+		Deploy((int)cell.x, (int)cell.y, 1);
+		Run("wait 60");
+		Assert.True(rover == null);
+		Assert.Equal("You recovered the stranded Specialists!", Find<RewardsScreenController>().descriptionLabel.text);
+	}
 }
