@@ -105,21 +105,7 @@ public static class MainMenuScene
 	// The Sprout servers, accounts and cloud saves, and the tester save panel.
 	static void BuildOnline(Transform _canvas)
 	{
-		string server = SceneKit.ServerAddress;
-		GameObject sprout = SceneKit.Obj("Sprout");
-		SproutServerManager serverManager = sprout.AddComponent<SproutServerManager>();
-		serverManager.connectionTestTimeoutMS = 3000;
-		serverManager.serverProfiles = new ServerProfile[]
-		{
-			new ServerProfile
-			{
-				appName = "mars_colony",
-				messageServerAddress = server + "/sprout/message",
-				statsServerAddress = server + "/sprout/stats",
-				userServerAddress = server + "/sprout/user"
-			}
-		};
-		sprout.AddComponent<SproutManager>();
+		GameObject sprout = SceneKit.Sprout();
 		sprout.AddComponent<PelbeBexSprout>();
 
 		// Account panel: the sign-in button opens it
@@ -197,7 +183,7 @@ public static class MainMenuScene
 
 		// Tester saves: five taps on the hidden corner open the panel
 		TesterSaveUploader tester = SceneKit.Add<TesterSaveUploader>("TesterSaveUploader", _canvas);
-		tester.URL = server + "/sprout/admin/jobs/upload_tester_save.php";
+		tester.URL = SceneKit.ServerAddress + "/sprout/admin/jobs/upload_tester_save.php";
 		SceneKit.Add<Button>("TapArea", tester.transform).onClick.AddPersistentListener(tester, "Tap");
 		tester.idField.onEndEdit.AddPersistentListener(tester, "UpdateID");
 		foreach (Component part in new Component[] { tester.nameField, tester.idField, tester.hidePanel })

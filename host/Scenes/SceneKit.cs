@@ -67,4 +67,24 @@ public static class SceneKit
 		texts.translations = list.ToArray();
 		return texts;
 	}
+
+	/// <summary>The Sprout client: its transport with one server profile pointing at this machine, and SproutManager.</summary>
+	public static GameObject Sprout()
+	{
+		GameObject sprout = Obj("Sprout");
+		SproutServerManager serverManager = sprout.AddComponent<SproutServerManager>();
+		serverManager.connectionTestTimeoutMS = 3000;
+		serverManager.serverProfiles = new ServerProfile[]
+		{
+			new ServerProfile
+			{
+				appName = "mars_colony",
+				messageServerAddress = ServerAddress + "/sprout/message",
+				statsServerAddress = ServerAddress + "/sprout/stats",
+				userServerAddress = ServerAddress + "/sprout/user"
+			}
+		};
+		sprout.AddComponent<SproutManager>();
+		return sprout;
+	}
 }

@@ -9,21 +9,7 @@ public static partial class BaseScene
 {
 	static partial void BuildOnline()
 	{
-		string server = SceneKit.ServerAddress;
-		GameObject sprout = SceneKit.Obj("Sprout");
-		SproutServerManager serverManager = sprout.AddComponent<SproutServerManager>();
-		serverManager.connectionTestTimeoutMS = 3000;
-		serverManager.serverProfiles = new ServerProfile[]
-		{
-			new ServerProfile
-			{
-				appName = "mars_colony",
-				messageServerAddress = server + "/sprout/message",
-				statsServerAddress = server + "/sprout/stats",
-				userServerAddress = server + "/sprout/user"
-			}
-		};
-		sprout.AddComponent<SproutManager>();
+		GameObject sprout = SceneKit.Sprout();
 
 		// The feedback overlay is a UI state named after its object
 		UIState state = SceneKit.State("FeedbackOverlay", Canvas);
