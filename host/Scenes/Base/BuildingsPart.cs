@@ -92,6 +92,10 @@ public static partial class BaseScene
 		for (int i = 0; i < TIP_CONVERSATIONS.Length; i++)
 		{
 			cautions.cautionDisplays[i] = SceneKit.Obj("Caution_" + (TipType)i, cautions.transform);
+			cautions.cautionDisplays[i].AddComponent<Image>();
+			UIRepeatingFlash flash = cautions.cautionDisplays[i].AddComponent<UIRepeatingFlash>();
+			flash.flashColour = Color.red;
+			flash.runOnStart = true;
 			cautions.cautionDisplays[i].SetActive(false);
 		}
 
@@ -178,6 +182,15 @@ public static partial class BaseScene
 		snapper.canBuildColour = new Color(0.5f, 1f, 0.5f, 0.75f);
 		snapper.cantBuildColour = new Color(1f, 0.5f, 0.5f, 0.75f);
 		snapper.buildingModeGridDisplay.SetActive(false);
+		// The footprint under the preview turns the colour of whether it can be built, and passes it to its arrows
+		snapper.buildingModeGridDisplay.AddComponent<SpriteRenderer>();
+		SpriteRendererColourSwap swap = snapper.buildingModeGridDisplay.AddComponent<SpriteRendererColourSwap>();
+		swap.colourNames = new[] { "can_build", "cant_build" };
+		swap.colours = new[] { snapper.canBuildColour, snapper.cantBuildColour };
+		snapper.colourSwaps = new[] { swap };
+		GameObject arrows = SpriteChild("Arrows", snapper.buildingModeGridDisplay.transform, "MoveArrows");
+		arrows.SetActive(true);
+		snapper.buildingModeGridDisplay.AddComponent<PropagateColourChange>().targets = new[] { arrows.GetComponent<SpriteRenderer>() };
 		snapper.enabled = false;
 		return go;
 	}
