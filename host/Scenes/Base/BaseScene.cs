@@ -149,10 +149,10 @@ public static partial class BaseScene
 		BuildRovers();
 		BuildMissions();
 		BuildDisasters();
-		BuildTutorial();
 		BuildOnline();
 		BuildStore();
 		BuildPresetBases();
+		BuildTutorial();
 	}
 
 	static partial void BuildMap();
