@@ -48,7 +48,7 @@ public static partial class BaseScene
 		}
 		GameObject confirm = TutorialKit.ButtonCalling<NewBuildingViewController>("ConfirmPurchase", "ConfirmBuildButton", Canvas).gameObject;
 		GameObject buildMenu = buildView != null ? buildView.buildingMenu : SceneKit.Obj("BuildMenu", Canvas);
-		buildMenu.SetActive(false);
+		buildMenu.SetActive(false); // closed until the build button opens it: the stages wait for it to open
 		HorizontalScrollMenu buildCards = buildView != null ? buildView.buildingScrollMenu : SceneKit.Add<HorizontalScrollMenu>("BuildCards", buildMenu.transform);
 
 		TutorialArrow arrow = SceneKit.Add<TutorialArrow>("TutorialArrow", Canvas);
