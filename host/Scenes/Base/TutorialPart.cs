@@ -70,7 +70,7 @@ public static partial class BaseScene
 		stage0.buildBuildingButton = build.gameObject;
 		stage0.buildButton = build;
 		stage0.confirmBuildingButton = confirm;
-		stage0.buyPremiumButton = TutorialKit.SkipButton();
+		stage0.buyPremiumButton = TutorialKit.ButtonCalling<PremiumSkipController>("PurchaseSkip", "BuyPremiumButton", Canvas).gameObject;
 		stage0.buildMenuDisplay = buildMenu;
 		stage0.newBuildingMenu = buildCards;
 		stage0.deleteBuildingButton = new[] { TutorialKit.ButtonCalling<BuildingViewController>("Demolish", "DemolishButton", Canvas), SceneKit.Add<Button>("DemolishConfirmButton", Canvas) };
@@ -118,25 +118,6 @@ public static partial class BaseScene
 		{
 			Button found = Array.Find(UnityEngine.Object.FindObjectsOfType<Button>(), b => b.onClick.persistentCalls.Exists(c => c.target is T && c.method == _method));
 			return found != null ? found : SceneKit.Add<Button>(_name, _parent);
-		}
-
-		/// <summary>The buy button of the premium skip popup (tapping a building under construction), made here if
-		/// no earlier part made the popup.</summary>
-		public static GameObject SkipButton()
-		{
-			PremiumSkipController skip = UnityEngine.Object.FindObjectOfType<PremiumSkipController>();
-			if (skip == null)
-			{
-				UIState state = SceneKit.State("PremiumSkipOverlay", Canvas);
-				skip = SceneKit.Add<PremiumSkipController>("PremiumSkipController", Canvas);
-				foreach (Component part in new Component[] { skip.nameLabel, skip.timeLabel, skip.costLabel, skip.progressBar })
-				{
-					part.transform.SetParent(state.display.transform, false);
-				}
-				SceneKit.Add<Button>("BuyButton", state.display.transform).onClick.AddPersistentListener(skip, "PurchaseSkip");
-				SceneKit.Add<Button>("CloseButton", state.display.transform).onClick.AddPersistentListener(skip, "Hide");
-			}
-			return ButtonCalling<PremiumSkipController>("PurchaseSkip", "BuyPremiumButton", Canvas).gameObject;
 		}
 
 		/// <summary>A prefab as the tutorial names it: only its name is used.</summary>
