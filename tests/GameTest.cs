@@ -37,6 +37,7 @@ public abstract class GameTest : IDisposable
 			}
 		}
 		UnityEngine.Purchasing.StandardPurchasingModule.Reset();
+		UnityEngine.Random.InitState(7);
 		Scenes.Start();
 	}
 
