@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-public class MissionTests : GameTest
+public class MissionTests : BaseSceneTest
 {
 	MissionManager Missions
 	{
@@ -62,6 +62,56 @@ public class MissionTests : GameTest
 
 		Run("call MissionManager.ResolvePassedTime " + BaseScene.MISSION_RESPAWN_SECONDS);
 		Assert.Equal(MissionState.NEW, Missions.GetInboxMissions()[0].activeState);
+	}
+
+	/// <summary>A new base with the Command Center that tracks a mission of the type: the first inbox mission is accepted, the last
+	/// one of the pool comes in its slot, and the one of the type is accepted too.</summary>
+	MissionPhase Track(MissionPhaseType _type)
+	{
+		EnterWithCommandCenter();
+		Missions.AcceptMission(Missions.GetInboxMissions()[0]);
+		Run("call MissionManager.ResolvePassedTime " + BaseScene.MISSION_RESPAWN_SECONDS);
+		Mission mission = Array.Find(Missions.GetInboxMissions(), m => m.GetActivePhase().type == _type);
+		if (mission != null)
+		{
+			Missions.AcceptMission(mission);
+		}
+		return Array.Find(Missions.GetTrackedMissions(), m => m != null && m.GetActivePhase().type == _type).GetActivePhase();
+	}
+
+	[Fact]
+	public void AScanBuildingAndRoverUpgradesAndAMetalHarvestAdvanceTheirTrackedMissions()
+	{
+		MissionPhase phase = Track(MissionPhaseType.SCAN);
+		Run("call ScanController.StartScan");
+		Run("call ScanAreaController.SetCanMove true");
+		Run("touch " + At(79, 64));
+		Run("call ScanController.AttemptScan");
+		Assert.Equal(1, phase.curNum);
+
+		phase = Track(MissionPhaseType.UPGRADE_BUILDING);
+		Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
+		Run("touch " + At(62, 62));
+		Run("call BuildingRaycaster.TestRay");
+		Run("wait 2");
+		Run("call BuildingViewController.ShowUpgrade");
+		Run("call UpgradeOverlayController.SoftUpgrade");
+		Assert.Equal(1, phase.curNum);
+
+		phase = Track(MissionPhaseType.UPGRADE_ROVER);
+		Bay();
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("call RoverDisplayListItem.TriggerUpgrade");
+		Run("call UpgradeOverlayController.SoftUpgrade");
+		Assert.Equal(1, phase.curNum);
+
+		phase = Track(MissionPhaseType.COLLECT);
+		Bay();
+		Deploy(60, 66);
+		Run("wait 31");
+		Assert.Equal(100, phase.curNum);
 	}
 
 	[Fact]

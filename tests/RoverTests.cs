@@ -13,55 +13,6 @@ public class RoverTests : BaseSceneTest
 		get { return Find<RoverManager>(); }
 	}
 
-	/// <summary>A finished rover bay at the cell, its first rover built at once.</summary>
-	RoverController Bay(int _x = 62, int _z = 58)
-	{
-		Run("call MapController.SpawnBuilding " + _x + " " + _z + " Buildings/RoverBayPrefab true 0 false 2 2");
-		Run("call UnlockDisplayController.Hide");
-		Run("frames 2");
-		return Rovers.GetRovers().Last();
-	}
-
-	/// <summary>Picks the rover in a tapped cell's popup; a rover without crew gets a new recruit dropped in its first seat.</summary>
-	void Deploy(int _x, int _z, int _rover = 0)
-	{
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
-		Deploy(At(_x, _z), _rover);
-	}
-
-	void Deploy(string _screenPoint, int _rover)
-	{
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
-		Run("touch " + _screenPoint);
-		Run("call BuildingRaycaster.TestRay");
-		POIOverlayController popup = Find<POIOverlayController>();
-		popup.showRoverButton.Press();
-		Run("frames 1");
-		popup.roverMenu.GetComponentsInChildren<RoverDisplayListItem>()[_rover].selectButton.GetComponent<Button>().Press();
-		Crew();
-		Run("frames 1");
-		popup.deployButton.Press();
-		Run("frames 1");
-	}
-
-	/// <summary>A new recruit dropped in the first seat of the rover whose crew overlay is showing.</summary>
-	void Crew()
-	{
-		BuildingInfoOverlayController crew = Find<BuildingInfoOverlayController>();
-		if (crew.IsShowing())
-		{
-			Run("call ResourceController.ModResource POPULATION 5 false");
-			Run("frames 2");
-			Run("call SpecialistViewController.ShowRecruits");
-			Run("frames 1");
-			Run("call SpecialistDisplayListItem.ToggleSelected");
-			Run("call SpecialistRecruitController.RecruitSpecialist");
-			crew.Refresh();
-			crew.CheckSpecialistSelectionDragPosition(crew.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), crew.specialistSlotControllers[0]);
-			Run("call BuildingInfoOverlayController.Hide");
-		}
-	}
-
 	[Fact]
 	public void ARoverBayBuildsItsRoverAndALostOneAgainOverTimeForItsPrice()
 	{
