@@ -1,11 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
 
-public class SpecialistTests : GameTest
+public class SpecialistTests : BaseSceneTest
 {
 	SpecialistManager Manager
 	{
@@ -138,6 +139,130 @@ public class SpecialistTests : GameTest
 		Run("frames 30");
 		Assert.Equal(1f, Manager.GetSpecialists()[0].GetCurrentHealthPercent());
 		Assert.All(Manager.GetRecruits(), r => Assert.True(r.id > recruitIds.Max()));
+	}
+
+	/// <summary>Drags from the middle of one piece of the interface to the middle of another, or to a screen point.</summary>
+	void Drop(Component _from, Component _to)
+	{
+		Drop(_from, _to.transform.position);
+	}
+
+	void Drop(Component _from, Vector3 _to)
+	{
+		Vector3 from = _from.transform.position;
+		Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, _to.x, _to.y));
+	}
+
+	/// <summary>A finished habitat at 62 62 with the colony's specialists recruited and its training view open.</summary>
+	TrainingBuildingInfoView HabitatView(int _recruits)
+	{
+		for (int i = 0; i < _recruits; i++)
+		{
+			GrowAndRecruit();
+		}
+		Run("call UnlockDisplayController.Hide");
+		Run("touch " + At(62, 62));
+		Run("call BuildingRaycaster.TestRay");
+		Run("call BuildingViewController.ShowInfo");
+		Run("frames 1");
+		return Find<TrainingBuildingInfoView>();
+	}
+
+	[Fact]
+	public void DroppingASpecialistOnASlotAssignsItAndDroppingItElsewhereOrRecallingItFreesIt()
+	{
+		EnterWithCommandCenter();
+		BuildingController habitat = Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
+		TrainingBuildingInfoView view = HabitatView(1);
+		SpecialistController specialist = Manager.GetSpecialists()[0];
+		float progress = habitat.GetResourceGenProgress();
+		Drop(view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), view.specialistSlotControllers[0]);
+		Assert.Equal(habitat, specialist.assignedBuilding);
+		Assert.Equal(specialist.firstName + " " + specialist.lastName, view.specialistSlotControllers[0].nameLabel.text);
+		float bonus = specialist.GetActiveSkill().data.bonuses[specialist.GetActiveSkill().curLevel];
+		Assert.Equal(bonus, habitat.GetRawSpecialistBonus(), 4);
+		Assert.True(habitat.GetResourceGenProgress() > progress / (1f - bonus));
+
+		Drop(view.specialistSlotControllers[0], new Vector3(1000f, 600f, 0f));
+		Assert.Null(specialist.assignedBuilding);
+		Assert.Equal(0f, habitat.GetRawSpecialistBonus());
+
+		// A rover's crew overlay takes the drop the same way; the list's recall frees the seat
+		Run("call TrainingBuildingInfoView.Hide");
+		Run("call MapController.SpawnBuilding 62 58 Buildings/RoverBayPrefab true 0 false 2 2");
+		Run("call UnlockDisplayController.Hide");
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("call RoverDisplayListItem.ShowSpecialistSelection");
+		BuildingInfoOverlayController crew = Find<BuildingInfoOverlayController>();
+		Drop(crew.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), crew.specialistSlotControllers[0]);
+		RoverController rover = specialist.assignedRover;
+		Assert.Equal(specialist, rover.GetSpecialist(0));
+		Assert.Equal(1f + specialist.GetActiveSkill().data.bonuses[specialist.GetActiveSkill().curLevel], rover.GetCurrentSpecialistBonus(), 4);
+
+		Run("call BuildingInfoOverlayController.Hide");
+		Run("call SpecialistViewController.ShowRoverSpecialists");
+		Run("frames 1");
+		Run("call SpecialistDisplayListItem.RecallSpecialist");
+		Assert.Null(rover.GetSpecialist(0));
+		Assert.Equal(1f, rover.GetCurrentSpecialistBonus());
+		Assert.Single(Manager.GetIdleSpecialists());
+	}
+
+	[Fact]
+	public void TrainingLevelsTheSkillUpShownOnceIdleOnesHealAndAWornOutOneDies()
+	{
+		EnterWithCommandCenter();
+		BuildingController habitat = Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
+		TrainingBuildingInfoView view = HabitatView(2);
+		SpecialistDisplayListItem row = view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>();
+		SpecialistController trainee = row.GetSpec();
+		SpecialistController idle = Manager.GetIdleSpecialists().First(s => s != trainee);
+		Drop(row, view.specialistSlotControllers[0]);
+		SpecialistSkill social = trainee.GetActiveSkill();
+		int level = social.curLevel;
+		social.curProgress = social.data.trainingTimes[level] - 1;
+		idle.SetCurHealth(10);
+		float health = idle.GetCurrentHealthPercent();
+		Run("wait 2");
+		Assert.Equal(level + 1, social.curLevel);
+		Assert.True(idle.GetCurrentHealthPercent() > health);
+
+		Assert.True(trainee.DisplaySocialLevelUp());
+		Run("call TrainingBuildingInfoView.Hide");
+		Run("call SpecialistViewController.ShowActiveSpecialists");
+		Run("frames 2");
+		Assert.True(Find<ScrollMenu>().GetComponentInChildren<SpecialistDisplayListItem>().myAnimator.GetCurrentAnimatorStateInfo(0).IsName("LevelUpGlow"));
+		Assert.False(trainee.DisplaySocialLevelUp());
+		Run("call SpecialistViewController.Hide");
+
+		// Worked with no health left in a building that does not train, a specialist dies
+		Run("call MapController.SpawnBuilding 66 60 Buildings/SolarPrefab true 0 false 1 1");
+		Run("call UnlockDisplayController.Hide");
+		idle.AssignToBuilding(Find<BuildingManager>().GetControllerInCell(66, 60), 0);
+		idle.SetCurHealth(0);
+		Run("frames 2");
+		Assert.DoesNotContain(idle, Manager.GetSpecialists());
+		Assert.Contains("We lost a specialist", Run("show"));
+	}
+
+	[Fact]
+	public void ALockedSlotRefusesADropAndATakenOneSendsItsOccupantBackToIdle()
+	{
+		EnterWithCommandCenter();
+		Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
+		TrainingBuildingInfoView view = HabitatView(2);
+		SpecialistController first = Manager.GetIdleSpecialists()[0];
+		Drop(view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), view.specialistSlotControllers[1]);
+		Assert.Equal(2, Manager.GetIdleSpecialists().Length);
+
+		Drop(view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), view.specialistSlotControllers[0]);
+		Drop(view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), view.specialistSlotControllers[0]);
+		Assert.Equal(new[] { first }, Manager.GetIdleSpecialists());
+		Assert.NotNull(Manager.GetSpecialists().First(s => s != first).assignedBuilding);
 	}
 
 	[Fact]

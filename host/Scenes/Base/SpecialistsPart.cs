@@ -150,6 +150,7 @@ public static partial class BaseScene
 	static ScrollMenu CrewMenu(string _name, Transform _parent, GameObject _row)
 	{
 		ScrollMenu menu = SceneKit.Add<ScrollMenu>(_name, _parent);
+		menu.transform.localPosition = new Vector3(200f, 800f, 0f);
 		menu.buttonPrefab = _row;
 		menu.buttonHeight = 120;
 		menu.verticalMargin = 10f;
