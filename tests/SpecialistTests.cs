@@ -153,9 +153,12 @@ public class SpecialistTests : BaseSceneTest
 		Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, _to.x, _to.y));
 	}
 
-	/// <summary>A finished habitat at 62 62 with the colony's specialists recruited and its training view open.</summary>
+	/// <summary>Builds a habitat at 62 62, recruits _recruits specialists and opens the habitat's training view.</summary>
 	TrainingBuildingInfoView HabitatView(int _recruits)
 	{
+		EnterWithCommandCenter();
+		Build("HabitatPrefab", 62, 62);
+		Run("wait 11");
 		for (int i = 0; i < _recruits; i++)
 		{
 			GrowAndRecruit();
@@ -171,10 +174,8 @@ public class SpecialistTests : BaseSceneTest
 	[Fact]
 	public void DroppingASpecialistOnASlotAssignsItAndDroppingItElsewhereOrRecallingItFreesIt()
 	{
-		EnterWithCommandCenter();
-		BuildingController habitat = Build("HabitatPrefab", 62, 62);
-		Run("wait 11");
 		TrainingBuildingInfoView view = HabitatView(1);
+		BuildingController habitat = Find<BuildingManager>().GetControllerInCell(62, 62);
 		SpecialistController specialist = Manager.GetSpecialists()[0];
 		float progress = habitat.GetResourceGenProgress();
 		Drop(view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), view.specialistSlotControllers[0]);
@@ -213,9 +214,6 @@ public class SpecialistTests : BaseSceneTest
 	[Fact]
 	public void TrainingLevelsTheSkillUpShownOnceIdleOnesHealAndAWornOutOneDies()
 	{
-		EnterWithCommandCenter();
-		BuildingController habitat = Build("HabitatPrefab", 62, 62);
-		Run("wait 11");
 		TrainingBuildingInfoView view = HabitatView(2);
 		SpecialistDisplayListItem row = view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>();
 		SpecialistController trainee = row.GetSpec();
@@ -251,9 +249,6 @@ public class SpecialistTests : BaseSceneTest
 	[Fact]
 	public void ALockedSlotRefusesADropAndATakenOneSendsItsOccupantBackToIdle()
 	{
-		EnterWithCommandCenter();
-		Build("HabitatPrefab", 62, 62);
-		Run("wait 11");
 		TrainingBuildingInfoView view = HabitatView(2);
 		SpecialistController first = Manager.GetIdleSpecialists()[0];
 		Drop(view.specialistAssignmentScrollMenu.GetComponentInChildren<SpecialistDisplayListItem>(), view.specialistSlotControllers[1]);
