@@ -10,6 +10,7 @@ public abstract class RoverAction
 	protected int roverIndex;
 	protected int stage;
 	protected float elapsed;
+	protected Vector2 cell;
 
 	protected RoverController rover;
 	protected PathFollower pathFollower;
@@ -17,9 +18,10 @@ public abstract class RoverAction
 
 	private bool isDriving;
 
-	public RoverAction(int _roverIndex)
+	public RoverAction(int _roverIndex, Vector2 _cell = default(Vector2))
 	{
 		roverIndex = _roverIndex;
+		cell = _cell;
 		rover = GameObject.FindObjectOfType<RoverManager>().GetRoverWithID(_roverIndex);
 		pathFollower = rover.GetComponent<PathFollower>();
 		mapController = GameObject.FindObjectOfType<MapController>();
@@ -67,12 +69,15 @@ public abstract class RoverAction
 	{
 		_writer.Write(stage);
 		_writer.Write(elapsed);
+		_writer.Write(cell.x);
+		_writer.Write(cell.y);
 	}
 
 	public virtual void Load(BinaryReader _reader)
 	{
 		stage = _reader.ReadInt32();
 		elapsed = _reader.ReadSingle();
+		cell = new Vector2(_reader.ReadSingle(), _reader.ReadSingle());
 	}
 
 	// ==== DRIVING ====================================================================================
@@ -193,16 +198,5 @@ public abstract class RoverAction
 	protected Vector3 GetCellPosition(Vector2 _cell)
 	{
 		return mapController.GetWorldPosFromCell((int)_cell.x, (int)_cell.y, 1, 1);
-	}
-
-	protected static void WriteCell(BinaryWriter _writer, Vector2 _cell)
-	{
-		_writer.Write(_cell.x);
-		_writer.Write(_cell.y);
-	}
-
-	protected static Vector2 ReadCell(BinaryReader _reader)
-	{
-		return new Vector2(_reader.ReadSingle(), _reader.ReadSingle());
 	}
 }

@@ -6,12 +6,10 @@ using System.IO;
 /// </summary>
 public class RoverClearDebrisAction : RoverAction
 {
-	private Vector2 cell;
 	private float duration;
 
-	public RoverClearDebrisAction(int _roverIndex, Vector2 _cell, float _duration) : base(_roverIndex)
+	public RoverClearDebrisAction(int _roverIndex, Vector2 _cell, float _duration) : base(_roverIndex, _cell)
 	{
-		cell = _cell;
 		duration = _duration;
 	}
 
@@ -47,14 +45,12 @@ public class RoverClearDebrisAction : RoverAction
 	public override void Save(BinaryWriter _writer)
 	{
 		base.Save(_writer);
-		WriteCell(_writer, cell);
 		_writer.Write(duration);
 	}
 
 	public override void Load(BinaryReader _reader)
 	{
 		base.Load(_reader);
-		cell = ReadCell(_reader);
 		duration = _reader.ReadSingle();
 	}
 }

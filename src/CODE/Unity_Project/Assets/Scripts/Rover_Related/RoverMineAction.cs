@@ -8,11 +8,9 @@ using System.Collections.Generic;
 /// </summary>
 public class RoverMineAction : RoverAction
 {
-	private Vector2 cell;
 
-	public RoverMineAction(int _roverIndex, Vector2 _cell) : base(_roverIndex)
+	public RoverMineAction(int _roverIndex, Vector2 _cell) : base(_roverIndex, _cell)
 	{
-		cell = _cell;
 	}
 
 	protected override bool Step(ref float _deltaTime, bool _offline)
@@ -104,16 +102,9 @@ public class RoverMineAction : RoverAction
 		return GetTripTime(cell, rover.GetRemainingCargoCapacity() / GetMineRate());
 	}
 
-	public override void Save(BinaryWriter _writer)
-	{
-		base.Save(_writer);
-		WriteCell(_writer, cell);
-	}
-
 	public override void Load(BinaryReader _reader)
 	{
 		base.Load(_reader);
-		cell = ReadCell(_reader);
 		if (stage == 1)
 		{
 			mapController.SetIsBeingMined((int)cell.x, (int)cell.y, true);

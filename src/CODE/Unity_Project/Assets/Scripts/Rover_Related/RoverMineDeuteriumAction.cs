@@ -1,16 +1,13 @@
 using UnityEngine;
-using System.IO;
 
 /// <summary>
 /// Drives to a deuterium well, draws deuterium into the cargo and brings it home.
 /// </summary>
 public class RoverMineDeuteriumAction : RoverAction
 {
-	private Vector2 cell;
 
-	public RoverMineDeuteriumAction(int _roverIndex, Vector2 _cell) : base(_roverIndex)
+	public RoverMineDeuteriumAction(int _roverIndex, Vector2 _cell) : base(_roverIndex, _cell)
 	{
-		cell = _cell;
 	}
 
 	private DeuteriumWellController GetWell()
@@ -55,17 +52,5 @@ public class RoverMineDeuteriumAction : RoverAction
 	public override float GetRemainingTime()
 	{
 		return GetTripTime(cell, rover.GetRemainingCargoCapacity() / GetMineRate());
-	}
-
-	public override void Save(BinaryWriter _writer)
-	{
-		base.Save(_writer);
-		WriteCell(_writer, cell);
-	}
-
-	public override void Load(BinaryReader _reader)
-	{
-		base.Load(_reader);
-		cell = ReadCell(_reader);
 	}
 }

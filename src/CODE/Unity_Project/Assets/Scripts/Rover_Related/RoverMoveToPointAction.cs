@@ -7,15 +7,13 @@ using System.IO;
 public class RoverMoveToPointAction : RoverAction
 {
 	private int width, length;
-	private Vector2 cell;
 	private Vector3 position;
 	private bool isClearingDebris;
 
-	public RoverMoveToPointAction(int _roverIndex, int _width, int _length, Vector2 _cell, Vector3 _position, bool _isClearingDebris) : base(_roverIndex)
+	public RoverMoveToPointAction(int _roverIndex, int _width, int _length, Vector2 _cell, Vector3 _position, bool _isClearingDebris) : base(_roverIndex, _cell)
 	{
 		width = _width;
 		length = _length;
-		cell = _cell;
 		position = _position;
 		isClearingDebris = _isClearingDebris;
 	}
@@ -35,7 +33,6 @@ public class RoverMoveToPointAction : RoverAction
 		base.Save(_writer);
 		_writer.Write(width);
 		_writer.Write(length);
-		WriteCell(_writer, cell);
 		_writer.Write(position.x);
 		_writer.Write(position.y);
 		_writer.Write(position.z);
@@ -47,7 +44,6 @@ public class RoverMoveToPointAction : RoverAction
 		base.Load(_reader);
 		width = _reader.ReadInt32();
 		length = _reader.ReadInt32();
-		cell = ReadCell(_reader);
 		position = new Vector3(_reader.ReadSingle(), _reader.ReadSingle(), _reader.ReadSingle());
 		isClearingDebris = _reader.ReadBoolean();
 	}

@@ -6,13 +6,11 @@ using System.IO;
 /// </summary>
 public class RoverRescueAction : RoverAction
 {
-	private Vector2 cell;
 	private int crashedRoverIndex;
 	private float duration;
 
-	public RoverRescueAction(int _roverIndex, Vector2 _cell, int _crashedRoverIndex) : base(_roverIndex)
+	public RoverRescueAction(int _roverIndex, Vector2 _cell, int _crashedRoverIndex) : base(_roverIndex, _cell)
 	{
-		cell = _cell;
 		crashedRoverIndex = _crashedRoverIndex;
 		duration = GameObject.FindObjectOfType<ParametersManager>().GetParameters().crash_rescueDuration;
 	}
@@ -47,14 +45,12 @@ public class RoverRescueAction : RoverAction
 	public override void Save(BinaryWriter _writer)
 	{
 		base.Save(_writer);
-		WriteCell(_writer, cell);
 		_writer.Write(crashedRoverIndex);
 	}
 
 	public override void Load(BinaryReader _reader)
 	{
 		base.Load(_reader);
-		cell = ReadCell(_reader);
 		crashedRoverIndex = _reader.ReadInt32();
 	}
 }
