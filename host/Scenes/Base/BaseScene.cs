@@ -49,6 +49,27 @@ public static partial class BaseScene
 		persistentSystems.Add(_system);
 	}
 
+	/// <summary>A data file shipped beside the program, as the scene's TextAsset.</summary>
+	static TextAsset DataFile(string _file)
+	{
+		return TextAsset.FromFile(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", _file));
+	}
+
+	/// <summary>Prefabs the core's ObjectPool hands out by name.</summary>
+	static void AddPooledPrefabs(params GameObject[] _prefabs)
+	{
+		ObjectPool pool = Object.FindObjectOfType<ObjectPool>();
+		List<GameObject> prefabs = new List<GameObject>(pool.prefabs);
+		prefabs.AddRange(_prefabs);
+		pool.prefabs = prefabs.ToArray();
+	}
+
+	/// <summary>A UI state an earlier part made.</summary>
+	static UIState StateNamed(string _name)
+	{
+		return System.Array.Find(Object.FindObjectsOfType<UIState>(), s => s.name == _name);
+	}
+
 	public static void Build()
 	{
 		handlers.Clear();

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -33,12 +32,8 @@ public static partial class BaseScene
 		GameObject feedback = SceneKit.Obj("FeedbackCollection", mapAndBuildingPrefabs);
 		feedback.AddComponent<ResourceCollectionFeedbackManager>().iconSprites = Sprites("ICON_CollectFood", "ICON_CollectPower", "ICON_CollectMetal", "ICON_CollectSilica", "ICON_CollectDueterium", "ICON_CollectPeople", "ICON_CollectMaintenance");
 		GameObject card = BuildingCardPrefab();
-		GameObject[] pooled = new GameObject[pool.prefabs.Length + notifications.Length + 2];
-		pool.prefabs.CopyTo(pooled, 0);
-		notifications.CopyTo(pooled, pool.prefabs.Length);
-		pooled[pooled.Length - 2] = feedback;
-		pooled[pooled.Length - 1] = card;
-		pool.prefabs = pooled;
+		AddPooledPrefabs(notifications);
+		AddPooledPrefabs(feedback, card);
 
 		// The manager, with one prefab for each building of the data file, in its order
 		GameObject managerObject = new GameObject("BuildingManager");
@@ -53,7 +48,7 @@ public static partial class BaseScene
 			"specialist", "Specialists", "Spécialistes",
 			"rover_capacity", "Rovers", "Rovers");
 		BuildingManager manager = managerObject.AddComponent<BuildingManager>();
-		manager.buildingFile = TextAsset.FromFile(Path.Combine(AppContext.BaseDirectory, "Data", "Buildings.xml"));
+		manager.buildingFile = DataFile("Buildings.xml");
 		manager.uiObjectPool = pool;
 		BuildingData[] data = BuildingXMLLoader.Load(manager.buildingFile.bytes).data;
 		manager.buildingPrefabs = new GameObject[data.Length];
@@ -100,12 +95,12 @@ public static partial class BaseScene
 		}
 
 		DialogueController dialogue = SceneKit.Add<DialogueController>("DialogueController", Canvas);
-		dialogue.conversationFile = TextAsset.FromFile(Path.Combine(AppContext.BaseDirectory, "Data", "Conversations.xml"));
+		dialogue.conversationFile = DataFile("Conversations.xml");
 		SceneKit.Add<Button>("NextButton", dialogue.dialogueDisplay.transform).onClick.AddPersistentListener(dialogue, "NextLine");
 
 		TipManager tips = new GameObject("TipManager").AddComponent<TipManager>();
 		tips.convoNames = TIP_CONVERSATIONS;
-		tips.secondsBetween = 600;
+		tips.secondsBetween = SECONDS_BETWEEN_TIPS;
 		AddHandler(tips.gameObject, ORDER_OTHERS);
 		AddPersistentSystem(tips.gameObject);
 
@@ -114,7 +109,10 @@ public static partial class BaseScene
 		{
 			new Achievement { name = "Builder", name_FR = "Bâtisseur", type = AchievementType.BUILD_BUILDINGS, target = 10 },
 			new Achievement { name = "Surveyor", name_FR = "Géomètre", type = AchievementType.SCAN, target = 5 },
-			new Achievement { name = "Engineer", name_FR = "Ingénieur", type = AchievementType.UPGRADE_BUILDING, target = 3, isCumulative = false }
+			new Achievement { name = "Engineer", name_FR = "Ingénieur", type = AchievementType.UPGRADE_BUILDING, target = 3, isCumulative = false },
+			new Achievement { name = "First Steps", name_FR = "Premiers pas", description = "Finish the tutorial", description_FR = "Terminez le tutoriel", type = AchievementType.TUTORIAL, target = 1 },
+			new Achievement { name = "On Duty", name_FR = "En service", description = "Complete 5 missions", description_FR = "Accomplissez 5 missions", type = AchievementType.COMPLETE_MISSION, target = 5 },
+			new Achievement { name = "Chronicler", name_FR = "Chroniqueur", description = "Complete a story event", description_FR = "Terminez un événement de l'histoire", type = AchievementType.COMPLETE_STORY, target = 1 }
 		};
 	}
 

@@ -181,14 +181,7 @@ public static partial class BaseScene
 	/// <summary>The HUD's display, made by the core as the "DefaultView" state.</summary>
 	static GameObject defaultViewDisplay()
 	{
-		foreach (UIState state in Object.FindObjectsOfType<UIState>())
-		{
-			if (state.name == "DefaultView")
-			{
-				return state.display;
-			}
-		}
-		return null;
+		return StateNamed("DefaultView").display;
 	}
 
 	/// <summary>A UI state whose panel component sits on the state's object, its widgets inside the display.</summary>

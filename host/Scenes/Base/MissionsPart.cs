@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,45 +13,19 @@ public static partial class BaseScene
 
 	static partial void BuildMissions()
 	{
-		Transform hud = MissionKit.StateNamed("DefaultView").display.transform;
-		MissionKit.Shared<DialogueController>("DialogueController", Canvas).conversationFile = MissionKit.Data("Conversations.xml");
-
-		TipManager tips = MissionKit.Shared<TipManager>("TipManager", null);
-		tips.convoNames = TIP_CONVERSATIONS;
-		tips.secondsBetween = SECONDS_BETWEEN_TIPS;
-		MissionKit.Handler(tips.gameObject, true);
-
-		AchievementManager achievements = MissionKit.Shared<AchievementManager>("AchievementManager", null);
-		if (achievements.achievements.Length == 0)
-		{
-			achievements.achievements = new[]
-			{
-				new Achievement { name = "First Steps", name_FR = "Premiers pas", description = "Finish the tutorial", description_FR = "Terminez le tutoriel", type = AchievementType.TUTORIAL, target = 1 },
-				new Achievement { name = "On Duty", name_FR = "En service", description = "Complete 5 missions", description_FR = "Accomplissez 5 missions", type = AchievementType.COMPLETE_MISSION, target = 5 },
-				new Achievement { name = "Chronicler", name_FR = "Chroniqueur", description = "Complete a story event", description_FR = "Terminez un événement de l'histoire", type = AchievementType.COMPLETE_STORY, target = 1 }
-			};
-		}
-		if (UnityEngine.Object.FindObjectOfType<RewardsScreenController>() == null)
-		{
-			MissionKit.Screen<RewardsScreenController>("RewardsScreen");
-		}
-		if (UnityEngine.Object.FindObjectOfType<UnlockDisplayController>() == null)
-		{
-			UnlockDisplayController unlock = MissionKit.Screen<UnlockDisplayController>("UnlockScreen");
-			SceneKit.Texts(unlock.gameObject, "ok", "OK", "OK", "next", "Next", "Suivant");
-		}
-
+		Transform hud = StateNamed("DefaultView").display.transform;
 		MissionManager missions = new GameObject("MissionManager").AddComponent<MissionManager>();
-		missions.missionXML = MissionKit.Data("Missions.xml");
+		missions.missionXML = DataFile("Missions.xml");
 		missions.numDailyMissions = DAILY_MISSIONS;
 		missions.secondsToRespawn = MISSION_RESPAWN_SECONDS;
-		MissionKit.Handler(missions.gameObject, true);
+		AddHandler(missions.gameObject, ORDER_OTHERS);
+		AddPersistentSystem(missions.gameObject);
 
 		JournalManager journal = new GameObject("JournalManager").AddComponent<JournalManager>();
-		journal.xmlFile = MissionKit.Data("Journals.xml");
+		journal.xmlFile = DataFile("Journals.xml");
 		journal.unlockIcon = new Sprite { name = "JournalIcon" };
 		SceneKit.Texts(journal.gameObject, "unlocked", "Unlocked", "Débloqué", "journal", "Journal", "Journal", "comm_prompt", "Read it in the communications screen.", "Lisez-le dans l'écran des communications.");
-		MissionKit.Handler(journal.gameObject, false);
+		AddHandler(journal.gameObject, ORDER_OTHERS);
 
 		CommunicationsViewController comms = BuildCommunications();
 		Button commsButton = SceneKit.Add<Button>("CommsButton", hud);
@@ -74,9 +46,10 @@ public static partial class BaseScene
 
 	static CommunicationsViewController BuildCommunications()
 	{
-		CommunicationsViewController comms = MissionKit.Screen<CommunicationsViewController>("CommunicationsView");
-		MissionKit.StateNamed("CommunicationsView").disableMovement = true;
-		Transform display = MissionKit.StateNamed("CommunicationsView").display.transform;
+		CommunicationsViewController comms = StatePanel<CommunicationsViewController>("CommunicationsView");
+		UIState state = comms.GetComponent<UIState>();
+		state.disableMovement = true;
+		Transform display = state.display.transform;
 		SceneKit.Add<Button>("CloseButton", display).onClick.AddPersistentListener(comms, "HideCommunications");
 
 		string[] tabNames = { "InboxTab", "JournalTab", "BiosTab", "AchievementsTab" };
@@ -123,67 +96,16 @@ public static partial class BaseScene
 		return comms;
 	}
 
-	/// <summary>Finding and making the objects the parts share.</summary>
+	/// <summary>The communications screen's menus and rows.</summary>
 	static class MissionKit
 	{
-		/// <summary>A data file as the scene's TextAsset.</summary>
-		public static TextAsset Data(string _file)
-		{
-			string path = Path.Combine(AppContext.BaseDirectory, "Data", _file);
-			return TextAsset.FromFile(File.Exists(path) ? path : Path.Combine(AppContext.BaseDirectory, "Assets", "_PelbeBex", "Data", _file));
-		}
-
-		/// <summary>The object an earlier part made, else a new one.</summary>
-		public static T Shared<T>(string _name, Transform _parent) where T : Component
-		{
-			T found = UnityEngine.Object.FindObjectOfType<T>();
-			return found != null ? found : SceneKit.Add<T>(_name, _parent);
-		}
-
-		/// <summary>
-		/// A popup state and its controller; the controller stays active to be found and called while
-		/// the popup is hidden, what it shows is in the state's display.
-		/// </summary>
-		public static T Screen<T>(string _state) where T : Component
-		{
-			Transform display = SceneKit.State(_state, Canvas).display.transform;
-			T screen = SceneKit.Add<T>(typeof(T).Name, Canvas);
-			while (screen.transform.childCount > 0)
-			{
-				screen.transform.GetChild(0).SetParent(display, false);
-			}
-			return screen;
-		}
-
-		public static UIState StateNamed(string _name)
-		{
-			return Array.Find(UnityEngine.Object.FindObjectsOfType<UIState>(), s => s.name == _name);
-		}
-
-		/// <summary>Saved (and, when persistent, told of passed time) once, however many parts name it.</summary>
-		public static void Handler(GameObject _system, bool _persistent)
-		{
-			if (!handlers.Exists(h => h.Value == _system))
-			{
-				AddHandler(_system, ORDER_OTHERS);
-			}
-			if (_persistent && !persistentSystems.Contains(_system))
-			{
-				AddPersistentSystem(_system);
-			}
-		}
-
 		public static ScrollMenu Menu(string _name, GameObject _tab, GameObject _prefab)
 		{
 			ScrollMenu menu = SceneKit.Add<ScrollMenu>(_name, _tab.transform);
 			menu.buttonPrefab = _prefab;
 			menu.buttonHeight = 100;
 			menu.verticalMargin = 10f;
-			ObjectPool pool = UnityEngine.Object.FindObjectOfType<ObjectPool>();
-			GameObject[] prefabs = pool.prefabs;
-			Array.Resize(ref prefabs, prefabs.Length + 1);
-			prefabs[prefabs.Length - 1] = _prefab;
-			pool.prefabs = prefabs;
+			AddPooledPrefabs(_prefab);
 			return menu;
 		}
 

@@ -67,11 +67,7 @@ public static partial class BaseScene
 		message.SetActive(false);
 		feedback.messagePrefab = message;
 
-		ObjectPool pool = Object.FindObjectOfType<ObjectPool>();
-		List<GameObject> prefabs = new List<GameObject>(pool.prefabs);
-		prefabs.Add(row);
-		prefabs.Add(message);
-		pool.prefabs = prefabs.ToArray();
+		AddPooledPrefabs(row, message);
 
 		Transform hud = Object.FindObjectOfType<UIController>().startState.display.transform;
 		SceneKit.Add<Button>("FeedbackButton", hud).onClick.AddPersistentListener(feedback, "Show");

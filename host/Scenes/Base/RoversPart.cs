@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,7 +15,7 @@ public static partial class BaseScene
 		ObjectPool pool = UnityEngine.Object.FindObjectOfType<ObjectPool>();
 		GameObject hud = defaultViewDisplay();
 		GameObject row = RoverRow();
-		pool.prefabs = AppendPrefab(AppendPrefab(pool.prefabs, row), RoverStatusPrefab());
+		AddPooledPrefabs(row, RoverStatusPrefab());
 
 		// Manager
 		GameObject managerObject = new GameObject("RoverManager");
@@ -24,7 +23,7 @@ public static partial class BaseScene
 			"rover_unlock_title", "Rover ready to build!", "Rover prêt à construire !",
 			"rover_unlock_body", "Your rover bay has room for a new rover.", "Votre hangar a de la place pour un nouveau rover.");
 		RoverManager manager = managerObject.AddComponent<RoverManager>();
-		manager.roverDataFile = TextAsset.FromFile(Path.Combine(AppContext.BaseDirectory, "Data", "Rovers.xml"));
+		manager.roverDataFile = DataFile("Rovers.xml");
 		manager.roverPrefab = RoverPrefab();
 		manager.unlockSprite = new Sprite { name = "RoverUnlock" };
 		manager.roverSprites = BlankSprites("Rover", 3);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -22,12 +20,9 @@ public static partial class BaseScene
 		specialistPrefab.AddComponent<SpecialistController>();
 		GameObject row = SpecialistRow(prefabs);
 		ObjectPool pool = UnityEngine.Object.FindObjectOfType<ObjectPool>();
-		pool.prefabs = AppendPrefab(pool.prefabs, row);
+		AddPooledPrefabs(row);
 
-		if (UnityEngine.Object.FindObjectOfType<EventSystem>() == null)
-		{
-			new GameObject("EventSystem").AddComponent<EventSystem>();
-		}
+		new GameObject("EventSystem").AddComponent<EventSystem>();
 
 		// Manager
 		GameObject managerObject = new GameObject("SpecialistManager");
@@ -36,9 +31,9 @@ public static partial class BaseScene
 			"unlock_body", "Your colony has grown: recruit a new specialist.", "Votre colonie a grandi : recrutez un nouveau spécialiste.");
 		SpecialistManager manager = managerObject.AddComponent<SpecialistManager>();
 		manager.specialistPrefab = specialistPrefab;
-		manager.maleNameList = TextAsset.FromFile(SpecialistDataFile("MaleNames.txt"));
-		manager.femaleNameList = TextAsset.FromFile(SpecialistDataFile("FemaleNames.txt"));
-		manager.skillsXML = TextAsset.FromFile(SpecialistDataFile("Skills.xml"));
+		manager.maleNameList = DataFile("MaleNames.txt");
+		manager.femaleNameList = DataFile("FemaleNames.txt");
+		manager.skillsXML = DataFile("Skills.xml");
 		manager.slotSprite = new Sprite { name = "SpecialistSlot" };
 		manager.bodySprite = new Sprite { name = "SpecialistBody" };
 		manager.maleHairSprites = BlankSprites("MaleHair", 3);
@@ -108,11 +103,6 @@ public static partial class BaseScene
 		padCrew.specialistSlotControllers = CrewSlots(padCrew.transform);
 	}
 
-	static string SpecialistDataFile(string _file)
-	{
-		return Path.Combine(AppContext.BaseDirectory, "Data", _file);
-	}
-
 	static Sprite[] BlankSprites(string _name, int _count)
 	{
 		Sprite[] sprites = new Sprite[_count];
@@ -121,14 +111,6 @@ public static partial class BaseScene
 			sprites[i] = new Sprite { name = _name + i };
 		}
 		return sprites;
-	}
-
-	static GameObject[] AppendPrefab(GameObject[] _list, GameObject _item)
-	{
-		GameObject[] list = new GameObject[_list.Length + 1];
-		_list.CopyTo(list, 0);
-		list[_list.Length] = _item;
-		return list;
 	}
 
 	/// <summary>The row prefab of every specialist list: looks, health, four skills and the assignment.</summary>

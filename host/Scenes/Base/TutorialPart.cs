@@ -31,10 +31,9 @@ public static partial class BaseScene
 
 	static partial void BuildTutorial()
 	{
-		Transform hud = MissionKit.StateNamed("DefaultView").display.transform;
+		Transform hud = StateNamed("DefaultView").display.transform;
 		// The dialogue box and the instruction show their lines only while they show
-		DialogueController dialogue = MissionKit.Shared<DialogueController>("DialogueController", Canvas);
-		dialogue.conversationFile = MissionKit.Data("Conversations.xml");
+		DialogueController dialogue = UnityEngine.Object.FindObjectOfType<DialogueController>();
 		dialogue.speakerLabel.transform.SetParent(dialogue.dialogueDisplay.transform, false);
 		dialogue.lineLabel.transform.SetParent(dialogue.dialogueDisplay.transform, false);
 		dialogue.instructLabel.transform.SetParent(dialogue.instructDisplay.transform, false);
@@ -93,7 +92,7 @@ public static partial class BaseScene
 		stage1.roverPrefab = TutorialKit.PrefabNamed("RoverBayPrefab");
 		SceneKit.Texts(stage1.gameObject, TUTORIAL_TEXTS);
 		tutorial.stages = new TutorialStageBase[] { stage0, stage1 };
-		MissionKit.Handler(tutorialObject, false);
+		AddHandler(tutorialObject, ORDER_OTHERS);
 
 		GameObject storyObject = new GameObject("StoryEventManager");
 		StoryEvent1 story1 = SceneKit.Add<StoryEvent1>("StoryEvent1", storyObject.transform);
@@ -108,7 +107,7 @@ public static partial class BaseScene
 		story1.buildMenuDisplay = buildMenu;
 		SceneKit.Texts(story1.gameObject, TUTORIAL_TEXTS);
 		storyObject.AddComponent<StoryEventManager>().storyEvents = new StoryEventController[] { story1 };
-		MissionKit.Handler(storyObject, false);
+		AddHandler(storyObject, ORDER_OTHERS);
 	}
 
 	static class TutorialKit
