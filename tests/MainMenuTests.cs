@@ -21,11 +21,13 @@ public class MainMenuTests : GameTest
 		Run("call MainMenuController.ShowDefaultButtons");
 		Assert.True(Menu.defaultButtons.activeSelf);
 		Assert.True(Find<LanguageManager>().IsFrench());
+		Assert.Contains("Nouvelle partie", Commands.Show());
 
 		StartGame();
 		Assert.False(Menu.languageButtons.activeSelf);
 		Assert.True(Menu.defaultButtons.activeSelf);
 		Assert.True(Find<LanguageManager>().IsFrench());
+		Assert.Contains("Connectez-vous pour sauvegarder vos colonies.", Commands.Show());
 	}
 
 	[Fact]

@@ -79,6 +79,22 @@ public static class MainMenuScene
 
 		BuildOnline(canvas);
 		BuildStore(canvas);
+
+		// The menu's labels in English and French
+		SceneKit.Translations(canvas,
+			"New Game", "Nouvelle partie",
+			"Continue", "Continuer",
+			"Credits", "Crédits",
+			"Restore Purchases", "Restaurer les achats",
+			"Checking for updates...", "Recherche de mises à jour...",
+			"Loading...", "Chargement...",
+			"Enjoying Mars Colony? Please rate it!", "Vous aimez Mars Colony ? Donnez-lui une note !",
+			"Rate", "Noter",
+			"Later", "Plus tard",
+			"No thanks", "Non merci",
+			"Sign in to back up your colonies.", "Connectez-vous pour sauvegarder vos colonies.",
+			"Wrong username or password.", "Nom d'utilisateur ou mot de passe incorrect.",
+			"Your colony could not be loaded. Please send your save to the testers' server.", "Votre colonie n'a pas pu être chargée. Veuillez envoyer votre sauvegarde au serveur des testeurs.");
 	}
 
 	// The store and the game service, kept for the whole game, and the achievement and leaderboard buttons.

@@ -68,6 +68,21 @@ public static class SceneKit
 		return texts;
 	}
 
+	/// <summary>Keeps the labels under _root in the active language: pairs of a label's English text and its French one.</summary>
+	public static void Translations(Transform _root, params string[] _englishFrench)
+	{
+		foreach (Text label in _root.GetComponentsInChildren<Text>(true))
+		{
+			int i = Array.IndexOf(_englishFrench, label.text);
+			if (i >= 0)
+			{
+				TranslationController translation = label.gameObject.AddComponent<TranslationController>();
+				translation.englishText = _englishFrench[i];
+				translation.frenchText = _englishFrench[i + 1];
+			}
+		}
+	}
+
 	/// <summary>The Sprout client: its transport with one server profile pointing at this machine, and SproutManager.</summary>
 	public static GameObject Sprout()
 	{
