@@ -39,6 +39,12 @@ public class BaseTests : GameTest
 
 		EnterBase();
 		Assert.Equal(640, Resources.GetCurResourceCount(ResourceType.METAL));
+
+		File.WriteAllBytes(DataFile("pelbebexbase0b.save"), new byte[] { 1, 2, 3 });
+		EnterBase();
+		Run("frames 30");
+		Assert.Equal(Scenes.BASE, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+		Assert.Equal(750, Resources.GetCurResourceCount(ResourceType.METAL));
 	}
 
 	[Fact]

@@ -61,6 +61,7 @@ public class DataManager : MonoBehaviour
         if (primarySaveExists && backupSaveExists)
         {
             usingPrimarySave = File.GetLastWriteTime(FILE_PATH) >= File.GetLastWriteTime(BACKUP_PATH);
+            usingPrimarySave ^= loadAttempts == 2;//the second retry loads the other file
         }
         else
         {
