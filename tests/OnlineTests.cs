@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using MarsColonyServer;
@@ -335,9 +337,10 @@ public class OnlineTests : GameTest, IDisposable
 	[Fact]
 	public void APackOnSaleGrantsTheServersExtraAndReportsTheSale()
 	{
-		lock (server.Gate)
+		using (HttpClient admin = new HttpClient())
 		{
-			server.Sprout.SalePercents["synthium_package_2"] = 20;
+			Dictionary<string, string> sale = new Dictionary<string, string> { { "product", "synthium_package_2" }, { "percent", "20" } };
+			admin.PostAsync(Environment.GetEnvironmentVariable("MARS_COLONY_SERVER") + StandInServer.SPROUT_ADMIN_SALE, new FormUrlEncodedContent(sale)).Wait();
 		}
 		EnterBaseOnline();
 		PremiumStoreController store = Find<PremiumStoreController>();

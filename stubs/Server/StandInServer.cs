@@ -17,6 +17,7 @@ namespace MarsColonyServer
 		public const string SPROUT_MESSAGE = "/sprout/message";
 		public const string SPROUT_STATS = "/sprout/stats";
 		public const string SPROUT_ADMIN_REPLY = "/sprout/admin/reply";
+		public const string SPROUT_ADMIN_SALE = "/sprout/admin/sale";
 		public const string TESTER_SAVES = "/sprout/admin/jobs/upload_tester_save.php";
 		public const string SAVE_FAILURE_REPORT = "/admin/jobs/report_save_failure.php";
 
@@ -121,6 +122,9 @@ namespace MarsColonyServer
 					return Sprout.Answer(_path, _form, _context.Request.Cookies["PHPSESSID"], _context.Response);
 				case SPROUT_ADMIN_REPLY:
 					return Sprout.AddAdminReply(int.Parse(Field(_form, "thread_id")), Field(_form, "author"), Field(_form, "message"));
+				case SPROUT_ADMIN_SALE:
+					Sprout.SalePercents[Field(_form, "product")] = int.Parse(Field(_form, "percent"));
+					return "success";
 				case TESTER_SAVES:
 					return TesterSaves.Answer(_form);
 				case SAVE_FAILURE_REPORT:
