@@ -22,6 +22,7 @@ public class StoreTests : GameTest
 		Assert.Equal("$4.99", store.priceLabels[1].text);
 		Assert.False(store.saleLabels[1].gameObject.activeSelf);
 		Assert.Contains("Premium Store", GoogleAnalyticsV4.instance.screens);
+		Assert.StartsWith("no public method", Commands.Run("call StandardPurchasingModule.ApproveNextPurchase synthium_package_2"));
 		Run("call PremiumStoreController.Purchase 1");
 		Assert.Equal(0, PremiumCurrencyController.GetAmount());
 		Assert.False(Shown("PremiumPurchaseRewardScreen"));

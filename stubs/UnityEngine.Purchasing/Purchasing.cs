@@ -138,7 +138,7 @@ namespace UnityEngine.Purchasing
         }
 
         /// <summary>Called by tests only: the player pays for the next purchase of this product.</summary>
-        public static void ApproveNextPurchase(string _productId)
+        internal static void ApproveNextPurchase(string _productId)
         {
             approved.Add(_productId);
         }
