@@ -50,6 +50,7 @@ namespace Area730.Notifications
 
         public static void scheduleNotification(NotificationInstance _notification)
         {
+            UnityEngine.Debug.Log("Notifications: scheduled in " + _notification.delay + ": " + _notification.title + " - " + _notification.body);
             scheduled.RemoveAll(n => n.id == _notification.id);
             scheduled.Add(_notification);
         }

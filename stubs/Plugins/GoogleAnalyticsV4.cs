@@ -12,11 +12,13 @@ public class GoogleAnalyticsV4
 
     public void LogScreen(string _title)
     {
+        UnityEngine.Debug.Log("Google Analytics: LogScreen " + _title);
         screens.Add(_title);
     }
 
     public void LogEvent(EventHitBuilder _builder)
     {
+        UnityEngine.Debug.Log("Google Analytics: LogEvent " + _builder.category + " " + _builder.action + " " + _builder.label + " " + _builder.value);
         events.Add(_builder);
     }
 

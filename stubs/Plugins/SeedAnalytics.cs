@@ -17,6 +17,7 @@ public class SeedAnalytics
 
     public void StartSession()
     {
+        UnityEngine.Debug.Log("SeedAnalytics: StartSession");
         if (!sessionActive)
         {
             sessionActive = true;
@@ -26,6 +27,7 @@ public class SeedAnalytics
 
     public void StopSession()
     {
+        UnityEngine.Debug.Log("SeedAnalytics: StopSession");
         if (sessionActive)
         {
             sessionActive = false;

@@ -12,6 +12,7 @@ namespace UnityEngine.Analytics
 
         public static AnalyticsResult CustomEvent(string _name, IDictionary<string, object> _data)
         {
+            Debug.Log("Unity Analytics: CustomEvent " + _name + (_data == null ? "" : " " + string.Join(" ", _data)));
             if (string.IsNullOrEmpty(_name))
             {
                 return AnalyticsResult.InvalidData;

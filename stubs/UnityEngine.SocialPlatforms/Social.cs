@@ -78,6 +78,7 @@ namespace UnityEngine.SocialPlatforms
         {
             signInPrompts++;
             authenticated = SignInAccepted;
+            Debug.Log(GetType().Name + ": Authenticate, " + (authenticated ? "signed in" : "refused"));
             _callback(authenticated);
         }
 
@@ -88,6 +89,7 @@ namespace UnityEngine.SocialPlatforms
 
         public void ReportProgress(string _id, double _progress, Action<bool> _callback)
         {
+            Debug.Log(GetType().Name + ": ReportProgress " + _id + " " + _progress);
             if (authenticated)
             {
                 progress[_id] = _progress;
@@ -97,6 +99,7 @@ namespace UnityEngine.SocialPlatforms
 
         public void ReportScore(long _score, string _board, Action<bool> _callback)
         {
+            Debug.Log(GetType().Name + ": ReportScore " + _score + " " + _board);
             if (authenticated)
             {
                 scores.Add(new KeyValuePair<string, long>(_board, _score));
@@ -106,11 +109,13 @@ namespace UnityEngine.SocialPlatforms
 
         public void ShowAchievementsUI()
         {
+            Debug.Log(GetType().Name + ": ShowAchievementsUI");
             screensShown.Add("achievements");
         }
 
         public void ShowLeaderboardUI()
         {
+            Debug.Log(GetType().Name + ": ShowLeaderboardUI");
             screensShown.Add("leaderboard");
         }
 

@@ -115,6 +115,7 @@ namespace UnityEngine
 
         public static void OpenURL(string _url)
         {
+            Debug.Log("OpenURL " + _url);
             OpenedURLs.Add(_url);
         }
 
