@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using Xunit;
 
 /// <summary>
@@ -56,6 +57,9 @@ public class BuildingViewTests : BaseSceneTest
 		Assert.Equal(1, habitat.GetCurrentLevel());
 		Assert.Equal(cap + 10, resources.GetMaxResourceCount(ResourceType.POPULATION));
 		Assert.False(Showing("UpgradeOverlay"));
+		Local service = (Local)Social.Active;
+		Assert.Equal(10.0, service.progress[GPGSids.achievement_craftsman_i]);
+		Assert.Equal(33.0, service.progress[GPGSids.achievement_new_and_improved_i]);
 	}
 
 	[Fact]

@@ -107,12 +107,12 @@ public static partial class BaseScene
 		AchievementManager achievements = new GameObject("AchievementManager").AddComponent<AchievementManager>();
 		achievements.achievements = new[]
 		{
-			new Achievement { name = "Builder", name_FR = "Bâtisseur", type = AchievementType.BUILD_BUILDINGS, target = 10 },
-			new Achievement { name = "Surveyor", name_FR = "Géomètre", type = AchievementType.SCAN, target = 5 },
-			new Achievement { name = "Engineer", name_FR = "Ingénieur", type = AchievementType.UPGRADE_BUILDING, target = 3, isCumulative = false },
-			new Achievement { name = "First Steps", name_FR = "Premiers pas", description = "Finish the tutorial", description_FR = "Terminez le tutoriel", type = AchievementType.TUTORIAL, target = 1 },
-			new Achievement { name = "On Duty", name_FR = "En service", description = "Complete 5 missions", description_FR = "Accomplissez 5 missions", type = AchievementType.COMPLETE_MISSION, target = 5 },
-			new Achievement { name = "Chronicler", name_FR = "Chroniqueur", description = "Complete a story event", description_FR = "Terminez un événement de l'histoire", type = AchievementType.COMPLETE_STORY, target = 1 }
+			new Achievement { name = "Builder", name_FR = "Bâtisseur", type = AchievementType.BUILD_BUILDINGS, target = 10, platformId = GPGSids.achievement_craftsman_i },
+			new Achievement { name = "Surveyor", name_FR = "Géomètre", type = AchievementType.SCAN, target = 5, platformId = GPGSids.achievement_i_see_everything_i },
+			new Achievement { name = "Engineer", name_FR = "Ingénieur", type = AchievementType.UPGRADE_BUILDING, target = 3, isCumulative = false, platformId = GPGSids.achievement_new_and_improved_i },
+			new Achievement { name = "First Steps", name_FR = "Premiers pas", description = "Finish the tutorial", description_FR = "Terminez le tutoriel", type = AchievementType.TUTORIAL, target = 1, platformId = GPGSids.achievement_tutorial },
+			new Achievement { name = "On Duty", name_FR = "En service", description = "Complete 5 missions", description_FR = "Accomplissez 5 missions", type = AchievementType.COMPLETE_MISSION, target = 5, platformId = GPGSids.achievement_diligent_i },
+			new Achievement { name = "Chronicler", name_FR = "Chroniqueur", description = "Complete a story event", description_FR = "Terminez un événement de l'histoire", type = AchievementType.COMPLETE_STORY, target = 1, platformId = GPGSids.achievement_a_terrible_accident }
 		};
 	}
 
