@@ -128,6 +128,12 @@ public class TutorialTests : BaseSceneTest
 		Assert.True(Find<BuildingManager>().IsBuildingUnlocked("Buildings/SolarPrefab"));
 		Assert.Equal(1, Find<JournalManager>().GetNumUnread());
 		Assert.Equal("Keep the colony growing", Find<ObjectiveOverlayController>().objectiveLabel.text);
+
+		GameParameters p = Find<ParametersManager>().parameters;
+		p.storm_minTimeBetween = 0f;
+		p.storm_maxTimeBetween = p.buildings_timeBetweenDisasterChecks = 1f;
+		Run("wait 2");
+		Assert.True(Find<SandstormDisaster>().IsHappening());
 	}
 
 	[Fact]

@@ -300,6 +300,7 @@ public class StoryEvent1 : StoryEventController
 		resourceController.ModResource(ResourceType.METAL, 500);
 		state = Story1State.FINISHED;
 		buildingManager.SetDisastersActive(true);
+		FindObjectOfType<SandstormDisaster>().SetCanRandomlyHappen(true);
 
         //Release the tutorial locks and unlock the next journal entry
         tutorialController.LockAllBuildings(false);
