@@ -177,7 +177,6 @@ public class TutorialTests : BaseSceneTest
 	/// <summary>Stage 0 as a player goes: reads, opens the menu, picks and places the habitat, taps it and rushes it.</summary>
 	void PlayStageZero()
 	{
-		Run("call PremiumCurrencyController.IncreaseAmount 1");
 		Talk();
 		Build(62, 62);
 		TapBuilding("HabitatPrefab");

@@ -83,6 +83,7 @@ public class PremiumSkipController : MonoBehaviour
 
 	/// <summary>
 	/// The buy button: takes the price and finishes at once, or opens the store when the balance is short.
+	/// While the tutorial runs, the skip is free.
 	/// </summary>
 	public void PurchaseSkip()
 	{
@@ -91,7 +92,7 @@ public class PremiumSkipController : MonoBehaviour
 			return;
 		}
 
-		if (!PremiumCurrencyController.SpendAmount(cost))
+		if (!FindObjectOfType<TutorialController>().IsRunning() && !PremiumCurrencyController.SpendAmount(cost))
 		{
 			storeController.ShowStore();
 			return;
