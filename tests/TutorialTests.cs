@@ -159,18 +159,25 @@ public class TutorialTests : BaseSceneTest
 	}
 
 	[Fact]
-	public void StoryEventWaitsForItsPopulationOutsideSkyView()
+	public void StoryEventWaitsForItsPopulationOutsideSkyViewAndAGreenhouse()
 	{
 		SecurePlayerPrefs.SetInt("tutorial_finished", 1);
 		EnterBase();
 		Run("call ResourceController.SetResource POPULATION " + (BaseScene.STORY1_POPULATION - 1));
 		Run("frames 2");
 		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
+		Vector3 ground = Find<PlayerController>().transform.position;
 		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
 		Run("call ResourceController.SetResource POPULATION " + BaseScene.STORY1_POPULATION);
 		Run("frames 2");
 		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
 		Assert.False(Find<DialogueController>().IsConversationRunning());
+
+		Find<PlayerController>().transform.position = ground;
+		Run("frames 2");
+		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
+		Run("call MapController.SpawnBuilding 62 62 Buildings/GreenhousePrefab true 0 false 1 1");
+		Assert.Equal("= True", Run("call StoryEvent1.IsReady"));
 	}
 
 	// HELPERS =================================================================================================

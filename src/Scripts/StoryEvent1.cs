@@ -385,7 +385,7 @@ public class StoryEvent1 : StoryEventController
 	
 	public override bool IsReady()
 	{
-        return state == 0 && resourceController.GetCurResourceCount(ResourceType.POPULATION, false) >= populationToStart && !playerController.IsInSkyView();
+        return state == 0 && resourceController.GetCurResourceCount(ResourceType.POPULATION, false) >= populationToStart && !playerController.IsInSkyView() && buildingManager.GetBuildingsOfType("Buildings/GreenhousePrefab") != null;
 	}
 	
 	/// <summary>
