@@ -151,7 +151,49 @@ public static class Commands
 		{
 			return _word;
 		}
+		if (typeof(UnityEngine.Object).IsAssignableFrom(_type))
+		{
+			return SceneObject(_word, _type);
+		}
 		return System.Convert.ChangeType(_word, _type, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>The active object of that name (or its component, or the texture its renderer shows), else an engine
+	/// object of that name that an active component holds, such as a texture.</summary>
+	static UnityEngine.Object SceneObject(string _name, Type _type)
+	{
+		GameObject named = GameObject.Find(_name);
+		if (named != null)
+		{
+			if (_type == typeof(GameObject))
+			{
+				return named;
+			}
+			if (typeof(Component).IsAssignableFrom(_type))
+			{
+				return named.GetComponent(_type);
+			}
+			Renderer renderer = named.GetComponentInChildren<Renderer>();
+			if (renderer != null && _type.IsInstanceOfType(renderer.material.mainTexture))
+			{
+				return renderer.material.mainTexture;
+			}
+		}
+		foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+		{
+			foreach (FieldInfo field in behaviour.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+			{
+				object value = field.GetValue(behaviour);
+				foreach (object held in value as Array ?? new[] { value })
+				{
+					if (_type.IsInstanceOfType(held) && ((UnityEngine.Object)held).name == _name)
+					{
+						return (UnityEngine.Object)held;
+					}
+				}
+			}
+		}
+		throw new ArgumentException("no object or texture " + _name);
 	}
 
 	static string Press(string _name)

@@ -155,7 +155,7 @@ public class MapTests : BaseSceneTest
 	}
 
 	[Fact]
-	public void TheNoiseToolDrawsAndSavesAResourceTextureAgainOnEachClick()
+	public void TheNoiseToolDrawsAndSavesAResourceTextureAgainOnEachClickAndItsVeinsGoToAFile()
 	{
 		StartGame();
 		Run("call SceneManager.LoadScene 3");
@@ -168,6 +168,10 @@ public class MapTests : BaseSceneTest
 		Run("touch 100 100");
 		Assert.True(File.Exists(png));
 		Assert.NotSame(drawn, Find<NoiseTest>().cubeRenderer.material.mainTexture);
+
+		Run("call ResourceVein.GetResourceVeinsFromMap NoiseTest 16 " + DataFile("noise.veins") + " -1");
+		ResourceVein.GetResourceVeinsFromMap((Texture2D)Find<NoiseTest>().cubeRenderer.material.mainTexture, 16, DataFile("expected.veins"));
+		Assert.Equal(File.ReadAllBytes(DataFile("expected.veins")), File.ReadAllBytes(DataFile("noise.veins")));
 	}
 
 	[Fact]
