@@ -128,6 +128,12 @@ public class TutorialTests : BaseSceneTest
 		Assert.True(Find<BuildingManager>().IsBuildingUnlocked("Buildings/SolarPrefab"));
 		Assert.Equal(1, Find<JournalManager>().GetNumUnread());
 		Assert.Equal("Keep the colony growing", Find<ObjectiveOverlayController>().objectiveLabel.text);
+
+		GameParameters p = Find<ParametersManager>().parameters;
+		p.storm_minTimeBetween = 0f;
+		p.storm_maxTimeBetween = p.buildings_timeBetweenDisasterChecks = 1f;
+		Run("wait 2");
+		Assert.True(Find<SandstormDisaster>().IsHappening());
 	}
 
 	[Fact]
@@ -153,25 +159,31 @@ public class TutorialTests : BaseSceneTest
 	}
 
 	[Fact]
-	public void StoryEventWaitsForItsPopulationOutsideSkyView()
+	public void StoryEventWaitsForItsPopulationOutsideSkyViewAndAGreenhouse()
 	{
 		SecurePlayerPrefs.SetInt("tutorial_finished", 1);
 		EnterBase();
 		Run("call ResourceController.SetResource POPULATION " + (BaseScene.STORY1_POPULATION - 1));
 		Run("frames 2");
 		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
+		Vector3 ground = Find<PlayerController>().transform.position;
 		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
 		Run("call ResourceController.SetResource POPULATION " + BaseScene.STORY1_POPULATION);
 		Run("frames 2");
 		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
 		Assert.False(Find<DialogueController>().IsConversationRunning());
+
+		Find<PlayerController>().transform.position = ground;
+		Run("frames 2");
+		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
+		Run("call MapController.SpawnBuilding 62 62 Buildings/GreenhousePrefab true 0 false 1 1");
+		Assert.Equal("= True", Run("call StoryEvent1.IsReady"));
 	}
 
 	// HELPERS =================================================================================================
 	/// <summary>Stage 0 as a player goes: reads, opens the menu, picks and places the habitat, taps it and rushes it.</summary>
 	void PlayStageZero()
 	{
-		Run("call PremiumCurrencyController.IncreaseAmount 1");
 		Talk();
 		Build(62, 62);
 		TapBuilding("HabitatPrefab");

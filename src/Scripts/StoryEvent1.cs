@@ -300,6 +300,7 @@ public class StoryEvent1 : StoryEventController
 		resourceController.ModResource(ResourceType.METAL, 500);
 		state = Story1State.FINISHED;
 		buildingManager.SetDisastersActive(true);
+		FindObjectOfType<SandstormDisaster>().SetCanRandomlyHappen(true);
 
         //Release the tutorial locks and unlock the next journal entry
         tutorialController.LockAllBuildings(false);
@@ -384,7 +385,7 @@ public class StoryEvent1 : StoryEventController
 	
 	public override bool IsReady()
 	{
-        return state == 0 && resourceController.GetCurResourceCount(ResourceType.POPULATION, false) >= populationToStart && !playerController.IsInSkyView();
+        return state == 0 && resourceController.GetCurResourceCount(ResourceType.POPULATION, false) >= populationToStart && !playerController.IsInSkyView() && buildingManager.GetBuildingsOfType("Buildings/GreenhousePrefab") != null;
 	}
 	
 	/// <summary>
