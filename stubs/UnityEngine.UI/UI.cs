@@ -15,31 +15,15 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-
-        public RectTransform rectTransform
-        {
-            get { return transform as RectTransform; }
-        }
-
-        public void CrossFadeAlpha(float _alpha, float _duration, bool _ignoreTimeScale)
-        {
-            color = new Color(color.r, color.g, color.b, _alpha);
-        }
     }
 
     public class MaskableGraphic : Graphic { }
-
-    public enum TextAnchor
-    {
-        UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight
-    }
 
     public class Text : MaskableGraphic
     {
         [SerializeField]
         protected string m_Text = "";
         public int fontSize = 14;
-        public TextAnchor alignment;
 
         public virtual string text
         {
@@ -56,21 +40,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple, Sliced, Tiled, Filled
-        }
-
         public Sprite sprite;
-        public Sprite overrideSprite;
-        public Type type;
         public float fillAmount = 1f;
-        public bool preserveAspect;
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
     }
 
     public class Selectable : UIBehaviour
@@ -129,12 +100,6 @@ namespace UnityEngine.UI
                 }
             }
         }
-
-        public float normalizedValue
-        {
-            get { return Mathf.InverseLerp(minValue, maxValue, m_Value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
     }
 
     public class Toggle : Selectable
@@ -170,8 +135,6 @@ namespace UnityEngine.UI
 
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public Text textComponent;
-        public int characterLimit;
         [SerializeField]
         string m_Text = "";
 

@@ -13,8 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get; private set; }
 
@@ -40,8 +38,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild = true;
-
         public static void Log(object _message)
         {
             Console.Error.WriteLine(_message);
@@ -77,9 +73,6 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor,
-        WindowsEditor,
-        LinuxPlayer,
         IPhonePlayer,
         Android,
         OSXPlayer
@@ -104,11 +97,8 @@ namespace UnityEngine
 
         public static RuntimePlatform platform = RuntimePlatform.Android;
         public static bool isPlaying = true;
-        public static bool isEditor = false;
         public static string bundleIdentifier = "com.pelbebex.marscolony";
-        public static string identifier { get { return bundleIdentifier; } }
         public static string version = "1.0";
-        public static int targetFrameRate = 60;
 
         /// <summary>Addresses the game asked the system to open, newest last.</summary>
         public static readonly List<string> OpenedURLs = new List<string>();
@@ -125,14 +115,6 @@ namespace UnityEngine
     {
         public static int width = 1920;
         public static int height = 1080;
-        public static float dpi = 160f;
-        public static int sleepTimeout;
-    }
-
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class SystemInfo
@@ -233,12 +215,6 @@ namespace UnityEngine
             {
                 Save();
             }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
 
         public static void SetInt(string _key, int _value)

@@ -33,7 +33,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string method;
             public float time;
-            public float repeat;
         }
 
         // SCENES ==============================================================================================
@@ -156,14 +155,7 @@ namespace UnityEngine
                 }
                 else if (Time.time >= invoke.time && invokes.Contains(invoke))
                 {
-                    if (invoke.repeat > 0f)
-                    {
-                        invoke.time += invoke.repeat;
-                    }
-                    else
-                    {
-                        invokes.Remove(invoke);
-                    }
+                    invokes.Remove(invoke);
                     CallByName(invoke.owner, invoke.method);
                 }
             }

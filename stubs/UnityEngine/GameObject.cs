@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
         internal bool keepOnLoad;
-        internal bool wasActivated;
         Transform ownTransform;
 
         public string tag = "Untagged";
@@ -260,31 +259,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string _tag)
-        {
-            foreach (GameObject go in Engine.AllObjects())
-            {
-                if (go.tag == _tag && go.activeInHierarchy)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string _tag)
-        {
-            List<GameObject> found = new List<GameObject>();
-            foreach (GameObject go in Engine.AllObjects())
-            {
-                if (go.tag == _tag && go.activeInHierarchy)
-                {
-                    found.Add(go);
-                }
-            }
-            return found.ToArray();
         }
     }
 

@@ -55,11 +55,6 @@ namespace UnityEngine
             return buttonsUp[_button];
         }
 
-        public static float GetAxis(string _axis)
-        {
-            return 0f;
-        }
-
         /// <summary>Sets the state of the next frame: where the mouse is and whether its button is held.</summary>
         public static void SetMouse(Vector3 _position, bool _held)
         {

@@ -26,10 +26,5 @@ namespace UnityEngine
         {
             System.Array.Copy(_positions, positions, Mathf.Min(_positions.Length, positions.Length));
         }
-
-        public Vector3 GetPosition(int _index)
-        {
-            return positions[_index];
-        }
     }
 }

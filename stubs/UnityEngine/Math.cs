@@ -127,17 +127,11 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector3 _a, Vector3 _b) { return (_a - _b).magnitude; }
-        public static float Dot(Vector3 _a, Vector3 _b) { return _a.x * _b.x + _a.y * _b.y + _a.z * _b.z; }
         public static Vector3 Cross(Vector3 _a, Vector3 _b) { return new Vector3(_a.y * _b.z - _a.z * _b.y, _a.z * _b.x - _a.x * _b.z, _a.x * _b.y - _a.y * _b.x); }
         public static Vector3 Scale(Vector3 _a, Vector3 _b) { return new Vector3(_a.x * _b.x, _a.y * _b.y, _a.z * _b.z); }
         public static Vector3 Lerp(Vector3 _a, Vector3 _b, float _t) { _t = Mathf.Clamp01(_t); return _a + (_b - _a) * _t; }
         public static Vector3 Min(Vector3 _a, Vector3 _b) { return new Vector3(Mathf.Min(_a.x, _b.x), Mathf.Min(_a.y, _b.y), Mathf.Min(_a.z, _b.z)); }
         public static Vector3 Max(Vector3 _a, Vector3 _b) { return new Vector3(Mathf.Max(_a.x, _b.x), Mathf.Max(_a.y, _b.y), Mathf.Max(_a.z, _b.z)); }
-        public static float Angle(Vector3 _a, Vector3 _b)
-        {
-            float d = Mathf.Sqrt(_a.sqrMagnitude * _b.sqrMagnitude);
-            return d < 1e-10f ? 0f : Mathf.Acos(Mathf.Clamp(Dot(_a, _b) / d, -1f, 1f)) * Mathf.Rad2Deg;
-        }
         public static Vector3 MoveTowards(Vector3 _cur, Vector3 _target, float _maxDelta)
         {
             Vector3 d = _target - _cur;
@@ -295,7 +289,6 @@ namespace UnityEngine
         public static Color blue { get { return new Color(0, 0, 1, 1); } }
         public static Color yellow { get { return new Color(1, 0.92f, 0.016f, 1); } }
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
-        public static Color gray { get { return grey; } }
         public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
         public static Color Lerp(Color _a, Color _b, float _t)
@@ -367,7 +360,6 @@ namespace UnityEngine
         public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
 
         public static float Sqrt(float _f) { return (float)Math.Sqrt(_f); }
         public static float Abs(float _f) { return Math.Abs(_f); }
@@ -376,7 +368,6 @@ namespace UnityEngine
         public static float Cos(float _f) { return (float)Math.Cos(_f); }
         public static float Tan(float _f) { return (float)Math.Tan(_f); }
         public static float Asin(float _f) { return (float)Math.Asin(_f); }
-        public static float Acos(float _f) { return (float)Math.Acos(_f); }
         public static float Atan(float _f) { return (float)Math.Atan(_f); }
         public static float Atan2(float _y, float _x) { return (float)Math.Atan2(_y, _x); }
         public static float Pow(float _f, float _p) { return (float)Math.Pow(_f, _p); }
@@ -386,7 +377,6 @@ namespace UnityEngine
         public static float Log10(float _f) { return (float)Math.Log10(_f); }
         public static float Sign(float _f) { return _f >= 0f ? 1f : -1f; }
         public static float Floor(float _f) { return (float)Math.Floor(_f); }
-        public static float Ceil(float _f) { return (float)Math.Ceiling(_f); }
         public static float Round(float _f) { return (float)Math.Round(_f, MidpointRounding.ToEven); }
         public static int FloorToInt(float _f) { return (int)Math.Floor(_f); }
         public static int CeilToInt(float _f) { return (int)Math.Ceiling(_f); }
@@ -403,13 +393,8 @@ namespace UnityEngine
         public static int Clamp(int _v, int _min, int _max) { return _v < _min ? _min : _v > _max ? _max : _v; }
         public static float Clamp01(float _v) { return Clamp(_v, 0f, 1f); }
         public static float Lerp(float _a, float _b, float _t) { return _a + (_b - _a) * Clamp01(_t); }
-        public static float LerpUnclamped(float _a, float _b, float _t) { return _a + (_b - _a) * _t; }
-        public static float InverseLerp(float _a, float _b, float _v) { return _a != _b ? Clamp01((_v - _a) / (_b - _a)) : 0f; }
         public static float MoveTowards(float _cur, float _target, float _maxDelta) { return Abs(_target - _cur) <= _maxDelta ? _target : _cur + Sign(_target - _cur) * _maxDelta; }
         public static float Repeat(float _t, float _length) { return Clamp(_t - Floor(_t / _length) * _length, 0f, _length); }
-        public static float PingPong(float _t, float _length) { _t = Repeat(_t, _length * 2f); return _length - Abs(_t - _length); }
-        public static bool Approximately(float _a, float _b) { return Abs(_b - _a) < Max(1e-6f * Max(Abs(_a), Abs(_b)), Epsilon * 8f); }
-        public static float SmoothStep(float _from, float _to, float _t) { _t = Clamp01(_t); _t = -2f * _t * _t * _t + 3f * _t * _t; return _to * _t + _from * (1f - _t); }
     }
 
     public static class Random
@@ -439,30 +424,6 @@ namespace UnityEngine
         public static float Range(float _min, float _max)
         {
             return _min + (float)generator.NextDouble() * (_max - _min);
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = generator.NextDouble() * Math.PI * 2;
-                double radius = Math.Sqrt(generator.NextDouble());
-                return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do
-                {
-                    v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                }
-                while (v.sqrMagnitude > 1f);
-                return v;
-            }
         }
     }
 }

@@ -46,11 +46,6 @@ namespace UnityEngine
             triggers.Add(_name);
         }
 
-        public void ResetTrigger(string _name)
-        {
-            triggers.Remove(_name);
-        }
-
         /// <summary>Whether the trigger was set and not reset.</summary>
         public bool IsTriggerSet(string _name)
         {
@@ -60,12 +55,6 @@ namespace UnityEngine
         public void SetBool(string _name, bool _value)
         {
             bools[_name] = _value;
-        }
-
-        public bool GetBool(string _name)
-        {
-            bool value;
-            return bools.TryGetValue(_name, out value) && value;
         }
     }
 
@@ -99,11 +88,8 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public float volume = 1f;
         public float pitch = 1f;
-        public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public bool isPlaying { get; private set; }
 
@@ -123,11 +109,6 @@ namespace UnityEngine
         }
 
         public void Stop()
-        {
-            isPlaying = false;
-        }
-
-        public void Pause()
         {
             isPlaying = false;
         }
@@ -170,17 +151,12 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material material = new Material();
-        public Material sharedMaterial;
-        public Material[] materials = new Material[0];
-        public int sortingOrder;
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
     }
 
     public class MeshRenderer : Renderer { }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's MonoBehaviour: coroutines stepped by the frame loop, and Invoke,
-// InvokeRepeating and CancelInvoke on scaled time.
+// Stand-in for Unity's MonoBehaviour: coroutines stepped by the frame loop, and Invoke and
+// CancelInvoke on scaled time.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -9,8 +9,6 @@ namespace UnityEngine
     {
         internal bool awoken;
         internal bool started;
-
-        public bool useGUILayout = true;
 
         public static void print(object _message)
         {
@@ -80,12 +78,7 @@ namespace UnityEngine
         // INVOKE ==============================================================================================
         public void Invoke(string _methodName, float _time)
         {
-            Engine.invokes.Add(new Engine.PendingInvoke { owner = this, method = _methodName, time = Time.time + _time, repeat = -1f });
-        }
-
-        public void InvokeRepeating(string _methodName, float _time, float _repeatRate)
-        {
-            Engine.invokes.Add(new Engine.PendingInvoke { owner = this, method = _methodName, time = Time.time + _time, repeat = _repeatRate });
+            Engine.invokes.Add(new Engine.PendingInvoke { owner = this, method = _methodName, time = Time.time + _time });
         }
 
         public void CancelInvoke()
@@ -232,10 +225,6 @@ namespace UnityEngine
         }
     }
 
-    public class WaitForEndOfFrame : YieldInstruction { }
-
-    public class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -256,7 +245,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public bool allowSceneActivation = true;
 
         public float progress
         {

@@ -6,13 +6,6 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public enum TextureFormat
-    {
-        RGBA32,
-        ARGB32,
-        RGB24
-    }
-
     public class Texture2D : Texture
     {
         Color[] pixels;
@@ -23,8 +16,6 @@ namespace UnityEngine
             height = _height;
             pixels = new Color[_width * _height];
         }
-
-        public Texture2D(int _width, int _height, TextureFormat _format, bool _mipmap) : this(_width, _height) { }
 
         public Color GetPixel(int _x, int _y)
         {

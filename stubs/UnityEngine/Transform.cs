@@ -53,30 +53,6 @@ namespace UnityEngine
             return children[_index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int _index)
-        {
-            if (parentTransform != null)
-            {
-                parentTransform.children.Remove(this);
-                parentTransform.children.Insert(Mathf.Clamp(_index, 0, parentTransform.children.Count), this);
-            }
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
         public void SetParent(Transform _parent)
         {
             SetParent(_parent, true);
@@ -116,14 +92,6 @@ namespace UnityEngine
             }
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray())
-            {
-                child.SetParent(null);
-            }
-        }
-
         public Transform Find(string _name)
         {
             if (string.IsNullOrEmpty(_name))
@@ -144,18 +112,6 @@ namespace UnityEngine
         public Transform FindChild(string _name)
         {
             return Find(_name);
-        }
-
-        public bool IsChildOf(Transform _parent)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform)
-            {
-                if (t == _parent)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         public IEnumerator GetEnumerator()
@@ -191,12 +147,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
@@ -223,11 +173,6 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(rotation) * (_point - position);
             Vector3 scale = lossyScale;
             return new Vector3(scale.x == 0 ? 0 : local.x / scale.x, scale.y == 0 ? 0 : local.y / scale.y, scale.z == 0 ? 0 : local.z / scale.z);
-        }
-
-        public Vector3 TransformDirection(Vector3 _direction)
-        {
-            return rotation * _direction;
         }
 
         public void Translate(Vector3 _translation)
@@ -277,24 +222,13 @@ namespace UnityEngine
 
     public enum Space
     {
-        World,
-        Self
+        World
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin;
-        public Vector2 offsetMax;
-
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
 
         public Vector2 anchoredPosition
         {
@@ -302,27 +236,9 @@ namespace UnityEngine
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { return localPosition; }
-            set { localPosition = value; }
-        }
-
         public Rect rect
         {
             get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis _axis, float _size)
-        {
-            if (_axis == Axis.Horizontal)
-            {
-                sizeDelta = new Vector2(_size, sizeDelta.y);
-            }
-            else
-            {
-                sizeDelta = new Vector2(sizeDelta.x, _size);
-            }
         }
     }
 }
