@@ -99,7 +99,6 @@ public static partial class BaseScene
 
 		UIState launchPad = SceneKit.State("LaunchPadOverlay", Canvas);
 		LaunchPadOverlayController padCrew = SceneKit.Add<LaunchPadOverlayController>("LaunchPadCrew", launchPad.display.transform);
-		padCrew.specialistAssignmentScrollMenu = CrewMenu("IdleSpecialists", padCrew.transform, row);
 		padCrew.specialistSlotControllers = CrewSlots(padCrew.transform);
 	}
 

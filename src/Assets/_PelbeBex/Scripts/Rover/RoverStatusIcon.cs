@@ -13,11 +13,9 @@ public class RoverStatusIcon : MonoBehaviour {
 	public Vector3 offSet;
 	
 	private bool isDisplayingStatus;
-	private ObjectPool objectPool;
 	private PlayerController playerController;
 	
 	void Start () {
-		objectPool = FindObjectOfType<ObjectPool>();
 		playerController = FindObjectOfType<PlayerController>();
 	}
 	
