@@ -3,8 +3,7 @@ using UnityEngine;
 /// <summary>
 /// A ScrollMenu laid out in one row, whose buttons can be looked up by the building they show.
 /// </summary>
-public class HorizontalScrollMenu : ScrollMenu
-{
+public class HorizontalScrollMenu : ScrollMenu {
 	public int buttonWidth;
 
 	// MISC DATA ===============================================================================================
@@ -13,15 +12,13 @@ public class HorizontalScrollMenu : ScrollMenu
 
 
 	// MISC METHODS ============================================================================================
-	public new GameObject[] CreateMenu(int _numButtons)
-	{
+	public new GameObject[] CreateMenu(int _numButtons) {
 		rowButtons = base.CreateMenu(_numButtons);
 
 		RectTransform myRect = GetComponent<RectTransform>();
 		myRect.sizeDelta = new Vector2(horizontalMargin + (buttonWidth + horizontalMargin) * _numButtons + vertDeadSpace, myRect.sizeDelta.y);
 
-		for (int i = 0; i < rowButtons.Length; i++)
-		{
+		for (int i = 0; i < rowButtons.Length; i++) {
 			RectTransform buttonRect = rowButtons[i].GetComponent<RectTransform>();
 			buttonRect.sizeDelta = new Vector2(buttonWidth, buttonRect.sizeDelta.y);
 			buttonRect.anchoredPosition = new Vector2(horizontalMargin + (buttonWidth + horizontalMargin) * i, -verticalMargin);
@@ -30,17 +27,11 @@ public class HorizontalScrollMenu : ScrollMenu
 		return rowButtons;
 	}
 
-	/// <summary>
-	/// The card showing the building of that prefab name, or null.
-	/// </summary>
-	public GameObject GetButtonByPrefab(string _prefabName)
-	{
-		for (int i = 0; i < rowButtons.Length; i++)
-		{
+	public GameObject GetButtonByPrefab(string _prefabName) {
+		for (int i = 0; i < rowButtons.Length; i++) {
 			BuildingInfoController card = rowButtons[i].GetComponent<BuildingInfoController>();
 
-			if (card != null && card.GetPrefabName() == _prefabName)
-			{
+			if (card != null && card.GetPrefabName() == _prefabName) {
 				return rowButtons[i];
 			}
 		}

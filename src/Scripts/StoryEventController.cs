@@ -15,10 +15,6 @@ public class StoryEventController : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Called by the StoryEventManager when the event begins (with _startStory), or when it is loaded mid-way.
-	/// Plays the opening conversation on a real start.
-	/// </summary>
 	public virtual void OnStart(bool _startStory)
 	{
 		if (dialogueController == null)

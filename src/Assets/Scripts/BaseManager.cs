@@ -30,9 +30,6 @@ public static class BaseManager
 		return false;
 	}
 
-	/// <summary>
-	/// Erases every base, and the shipments under way between them.
-	/// </summary>
 	public static void ClearBases()
 	{
 		File.Delete(Application.persistentDataPath + ResourceShipmentManager.SAVE_FILE);

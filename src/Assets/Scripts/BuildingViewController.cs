@@ -32,9 +32,6 @@ public class BuildingViewController : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
 	void Start()
 	{
 		Initialize();
@@ -71,9 +68,6 @@ public class BuildingViewController : MonoBehaviour
 		uiController.ShowStateAsOverlay(STATE_NAME);
 	}
 
-	/// <summary>
-	/// Brings the panel up to date with the building's state (after a build, upgrade or info view).
-	/// </summary>
 	public void Refresh()
 	{
 		if (activeBuilding == null)

@@ -88,9 +88,6 @@ public class DialogueController : MonoBehaviour
 		ShowLine();
 	}
 
-	/// <summary>
-	/// The dialogue box's button: shows the next line, or ends the conversation after the last.
-	/// </summary>
 	public void NextLine()
 	{
 		if (activeConversation == null)

@@ -15,9 +15,6 @@ public class LanguageManager : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Reads the stored choice before anything asks for it
-	/// </summary>
 	void Awake()
 	{
 		activeLanguage = (ActiveLanguage)SecurePlayerPrefs.GetInt("language");

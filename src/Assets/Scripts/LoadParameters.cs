@@ -19,9 +19,6 @@ public class LoadParameters : MonoBehaviour
 
 	public int baseAvailableIn;
 	public PresetBuilding[] buildings;
-	/// <summary>
-	/// Resource counts, indexed by ResourceType.
-	/// </summary>
 	public int[] resourceCounts;
 
 

@@ -9,14 +9,8 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class PlanetViewController : MonoBehaviour
 {
-	/// <summary>
-	/// One per base, in base order.
-	/// </summary>
 	public ResourceController[] baseResourceControllers;
 
-	/// <summary>
-	/// The save each base's resources were read from; null for a base not founded yet or whose save can't be read.
-	/// </summary>
 	private string[] savePaths;
 
 
@@ -66,9 +60,6 @@ public class PlanetViewController : MonoBehaviour
 		return (!File.Exists(backup) || File.GetLastWriteTime(primary) >= File.GetLastWriteTime(backup)) ? primary : backup;
 	}
 
-	/// <summary>
-	/// Writes each base's resources back into its save, keeping the rest of the save as it is.
-	/// </summary>
 	public void SaveResourceControllers()
 	{
 		for (int i = 0; i < baseResourceControllers.Length; i++)
@@ -96,9 +87,6 @@ public class PlanetViewController : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Enters a base: DataManager, MapController and BuildingManager read "current_base".
-	/// </summary>
 	public void EnterBase(int _base)
 	{
 		SaveResourceControllers();

@@ -25,18 +25,12 @@ public class PlayerController : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
 	void Start()
 	{
 		moveSensitivity = GetMoveSensitivity();
 		isInSkyView = IsInSkyView();
 	}
 
-	/// <summary>
-	/// Update is called once per frame
-	/// </summary>
 	void Update()
 	{
 		if (Input.GetMouseButtonDown(0))
@@ -116,9 +110,6 @@ public class PlayerController : MonoBehaviour
 		return transform.position.y > mapIconHeight;
 	}
 
-	/// <summary>
-	/// Whether the current touch has dragged the camera, so that it is not taken as a tap.
-	/// </summary>
 	public bool HasMoved()
 	{
 		return hasMoved;
@@ -129,9 +120,6 @@ public class PlayerController : MonoBehaviour
 		viewChangedHandlers.Add(_handler);
 	}
 
-	/// <summary>
-	/// Glides the camera over a point of the map, keeping its height.
-	/// </summary>
 	public void FocusOnPosition(Vector3 _position)
 	{
 		focusTarget = new Vector3(_position.x, transform.position.y, _position.z);
@@ -143,9 +131,6 @@ public class PlayerController : MonoBehaviour
 		FocusOnPosition(_point.position);
 	}
 
-	/// <summary>
-	/// Moves the camera straight down to ground view over a point.
-	/// </summary>
 	public void SnapToPositionOnGround(Vector3 _position)
 	{
 		isFocusing = false;

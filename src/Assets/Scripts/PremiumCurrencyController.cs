@@ -21,9 +21,6 @@ public static class PremiumCurrencyController
 		SecurePlayerPrefs.Save();
 	}
 
-	/// <summary>
-	/// Takes the amount if the balance covers it; returns whether it did.
-	/// </summary>
 	public static bool SpendAmount(int _amount)
 	{
 		if (GetAmount() < _amount)

@@ -37,9 +37,6 @@ public class PremiumSkipController : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
 	void Start()
 	{
 		uiController = FindObjectOfType<UIController>();
@@ -81,9 +78,6 @@ public class PremiumSkipController : MonoBehaviour
 		uiController.ShowStateAsOverlay(STATE_NAME);
 	}
 
-	/// <summary>
-	/// The buy button: takes the price and finishes at once, or opens the store when the balance is short.
-	/// </summary>
 	public void PurchaseSkip()
 	{
 		if (onPurchased == null)
@@ -110,9 +104,6 @@ public class PremiumSkipController : MonoBehaviour
 		uiController.HideOverlay(STATE_NAME);
 	}
 
-	/// <summary>
-	/// Whether what the offer was for has ended meanwhile (finished, or its object removed).
-	/// </summary>
 	private bool IsTargetFinished()
 	{
 		if (target == null)

@@ -36,9 +36,6 @@ public class PremiumStoreController : MonoBehaviour
 		GetUIController().HideOverlay(STATE_NAME);
 	}
 
-	/// <summary>
-	/// Shows the balance as it is now (after a purchase, for one), and each pack's price and sale.
-	/// </summary>
 	public void Refresh()
 	{
 		balanceLabel.text = string.Empty + PremiumCurrencyController.GetAmount();
@@ -55,9 +52,6 @@ public class PremiumStoreController : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// A pack's button: buys the product at that index.
-	/// </summary>
 	public void Purchase(int _index)
 	{
 		PelbeBexIAP iap = FindObjectOfType<PelbeBexIAP>();

@@ -53,9 +53,6 @@ public class ResourceCollectionFeedbackManager : MonoBehaviour
 
 
 	// MISC METHODS ============================================================================================
-	/// <summary>
-	/// Starts the flight from the building's place on screen to where the feedback was put.
-	/// </summary>
 	public void FeedbackOverBuilding(GameObject _building, string _iconName, int _amount)
 	{
 		for (int i = 0; i < iconSprites.Length; i++)

@@ -11,9 +11,6 @@ public class ResourceCollectionIconController : MonoBehaviour
 
 
 	// MISC METHODS ============================================================================================
-	/// <summary>
-	/// The icon's button.
-	/// </summary>
 	public void Collect()
 	{
 		if (buildingController != null)

@@ -19,9 +19,6 @@ public class ResourceController : MonoBehaviour, IDataHandler
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
 	void Awake()
 	{
 		if (counts == null)

@@ -68,9 +68,6 @@ public class TutorialController : MonoBehaviour, IDataHandler
 
 
 	// LOCKS ===================================================================================================
-	/// <summary>
-	/// Locked buildings can't be tapped.
-	/// </summary>
 	public void LockAllBuildings(bool _lock)
 	{
 		BuildingController[] buildings = FindObjectsOfType<BuildingController>();
@@ -107,9 +104,6 @@ public class TutorialController : MonoBehaviour, IDataHandler
 		}
 	}
 
-	/// <summary>
-	/// Frozen buildings don't produce.
-	/// </summary>
 	public void FreezeAllBuildings(bool _freeze)
 	{
 		BuildingController[] buildings = FindObjectsOfType<BuildingController>();

@@ -30,9 +30,6 @@ public class TutorialStageBase : MonoBehaviour
 	{
 	}
 
-	/// <summary>
-	/// Called when one of the stage's conversations has been read to the end.
-	/// </summary>
 	protected virtual void OnDialogueFinished()
 	{
 	}

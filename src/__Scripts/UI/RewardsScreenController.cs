@@ -64,9 +64,6 @@ public class RewardsScreenController : MonoBehaviour
 		Queue(reward);
 	}
 
-	/// <summary>
-	/// The popup's button: gives the shown reward, then shows the next one or closes.
-	/// </summary>
 	public void Claim()
 	{
 		if (activeReward == null)

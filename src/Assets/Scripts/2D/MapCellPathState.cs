@@ -3,7 +3,7 @@
 /// </summary>
 public enum MapCellPathState
 {
-	PASSABLE = 0,
-	IMPASSABLE,
-	EXIT,
+    PASSABLE = 0,
+    IMPASSABLE,
+    EXIT,
 }

@@ -3,6 +3,6 @@
 /// </summary>
 public enum MapCellVisibilityState
 {
-	NOT_EXPLORED = 0,
-	DEEP_EXPLORED,
+    NOT_EXPLORED = 0,
+    DEEP_EXPLORED,
 }

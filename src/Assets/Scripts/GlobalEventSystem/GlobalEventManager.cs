@@ -6,80 +6,77 @@ using System.IO;
 /// </summary>
 public class GlobalEventManager : MonoBehaviour
 {
-	// MISC DATA ===============================================================================================
-	private static bool adsRemoved;
+    // MISC DATA ===============================================================================================
+    private static bool adsRemoved;
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
-	void Start()
-	{
-		Initialize();
-	}
+    void Start()
+    {
+        Initialize();
+    }
 
 
 
-	// SAVE / LOAD =============================================================================================
-	static string FilePath()
-	{
-		return Application.persistentDataPath + "/globalEvents.save";
-	}
+    // SAVE / LOAD =============================================================================================
+    static string FilePath()
+    {
+        return Application.persistentDataPath + "/globalEvents.save";
+    }
 
-	public static bool SaveExists()
-	{
-		return File.Exists(FilePath());
-	}
+    public static bool SaveExists()
+    {
+        return File.Exists(FilePath());
+    }
 
-	static void Load()
-	{
-		adsRemoved = false;
+    static void Load()
+    {
+        adsRemoved = false;
 
-		if (SaveExists())
-		{
-			using (BinaryReader reader = new BinaryReader(File.OpenRead(FilePath())))
-			{
-				adsRemoved = reader.ReadBoolean();
-			}
-		}
-	}
+        if (SaveExists())
+        {
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(FilePath())))
+            {
+                adsRemoved = reader.ReadBoolean();
+            }
+        }
+    }
 
-	static void Save()
-	{
-		using (BinaryWriter writer = new BinaryWriter(File.Create(FilePath())))
-		{
-			writer.Write(adsRemoved);
-		}
-	}
+    static void Save()
+    {
+        using (BinaryWriter writer = new BinaryWriter(File.Create(FilePath())))
+        {
+            writer.Write(adsRemoved);
+        }
+    }
 
-	public void Initialize()
-	{
-		Load();
-	}
+    public void Initialize()
+    {
+        Load();
+    }
 
-	public static void ClearData()
-	{
-		if (SaveExists())
-		{
-			File.Delete(FilePath());
-		}
+    public static void ClearData()
+    {
+        if (SaveExists())
+        {
+            File.Delete(FilePath());
+        }
 
-		adsRemoved = false;
-	}
+        adsRemoved = false;
+    }
 
 
 
-	// MISC METHODS ============================================================================================
-	public static bool HasRemovedAds()
-	{
-		Load();
-		return adsRemoved;
-	}
+    // MISC METHODS ============================================================================================
+    public static bool HasRemovedAds()
+    {
+        Load();
+        return adsRemoved;
+    }
 
-	public static void SetAdsRemoved(bool _removed)
-	{
-		adsRemoved = _removed;
-		Save();
-	}
+    public static void SetAdsRemoved(bool _removed)
+    {
+        adsRemoved = _removed;
+        Save();
+    }
 }

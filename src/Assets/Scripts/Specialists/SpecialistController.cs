@@ -30,7 +30,6 @@ public class SpecialistController : MonoBehaviour
 		CustomUpdate(Time.deltaTime);
 	}
 
-	// ==== HEALTH =====================================================================================
 	public void SetMaxHealth(int _maxHealth)
 	{
 		maxHealth = _maxHealth;
@@ -51,7 +50,6 @@ public class SpecialistController : MonoBehaviour
 		return maxHealth <= 0 ? 0f : health / maxHealth;
 	}
 
-	// ==== SKILLS =====================================================================================
 	private SpecialistSkill GetSkill(string _name)
 	{
 		for (int i = 0; skills != null && i < skills.Length; ++i)
@@ -70,9 +68,6 @@ public class SpecialistController : MonoBehaviour
 		return skill == null ? -1 : System.Array.IndexOf(skills, skill);
 	}
 
-	/// <summary>
-	/// The skill the current assignment uses, or null while idle.
-	/// </summary>
 	public SpecialistSkill GetActiveSkill()
 	{
 		if (assignedBuilding != null)
@@ -126,7 +121,6 @@ public class SpecialistController : MonoBehaviour
 	public void MarkProductionLevelsSeen() { MarkLevelsSeen("Production"); }
 	public void MarkSocialLevelsSeen() { MarkLevelsSeen("Social"); }
 
-	// ==== ASSIGNMENT =================================================================================
 	public void AssignToBuilding(BuildingController _building, int _slot)
 	{
 		RemoveFromRover();
@@ -175,7 +169,6 @@ public class SpecialistController : MonoBehaviour
 		}
 	}
 
-	// ==== UPDATE =====================================================================================
 	/// <summary>
 	/// Trains the active skill in a training building, tires while working, heals while resting.
 	/// A specialist worked down to no health dies.
@@ -229,7 +222,6 @@ public class SpecialistController : MonoBehaviour
 		}
 	}
 
-	// ==== DATA =======================================================================================
 	public void Save(BinaryWriter _writer)
 	{
 		_writer.Write(id);

@@ -4,8 +4,7 @@ using System.IO;
 /// <summary>
 /// A deuterium well on the map: rovers draw its deuterium; once dry its POI is off until it has refilled.
 /// </summary>
-public class DeuteriumWellController : MonoBehaviour
-{
+public class DeuteriumWellController : MonoBehaviour {
 	public int maxDeuterium = 100;
 	public float rechargeDuration = 600f;
 
@@ -16,26 +15,19 @@ public class DeuteriumWellController : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
-	void Awake()
-	{
+	void Awake() {
 		poi = GetComponent<POIController>();
 		deuteriumCount = maxDeuterium;
 	}
 
-	void Update()
-	{
-		if (deuteriumCount > 0)
-		{
+	void Update() {
+		if (deuteriumCount > 0) {
 			return;
 		}
 
 		elapsedRechargeTime += Time.deltaTime;
 
-		if (elapsedRechargeTime >= rechargeDuration)
-		{
+		if (elapsedRechargeTime >= rechargeDuration) {
 			deuteriumCount = maxDeuterium;
 			elapsedRechargeTime = 0f;
 			poi.enabled = true;
@@ -45,21 +37,15 @@ public class DeuteriumWellController : MonoBehaviour
 
 
 	// MISC METHODS ============================================================================================
-	public int GetDeuteriumCount()
-	{
+	public int GetDeuteriumCount() {
 		return deuteriumCount;
 	}
 
-	/// <summary>
-	/// Takes up to the amount out of the well and returns what was taken; a dry well starts refilling.
-	/// </summary>
-	public int TakeDeuterium(int _amount)
-	{
+	public int TakeDeuterium(int _amount) {
 		int taken = Mathf.Clamp(_amount, 0, deuteriumCount);
 		deuteriumCount -= taken;
 
-		if (deuteriumCount == 0)
-		{
+		if (deuteriumCount == 0) {
 			elapsedRechargeTime = 0f;
 			poi.enabled = false;
 		}
@@ -67,22 +53,19 @@ public class DeuteriumWellController : MonoBehaviour
 		return taken;
 	}
 
-	public string GetRemainingTime()
-	{
+	public string GetRemainingTime() {
 		return Utility.SecondsToTimeString(rechargeDuration - elapsedRechargeTime, true);
 	}
 
 
 
 	// SAVE/LOAD ===============================================================================================
-	public void Save(BinaryWriter _writer)
-	{
+	public void Save(BinaryWriter _writer) {
 		_writer.Write(deuteriumCount);
 		_writer.Write(elapsedRechargeTime);
 	}
 
-	public void Load(BinaryReader _reader)
-	{
+	public void Load(BinaryReader _reader) {
 		deuteriumCount = _reader.ReadInt32();
 		elapsedRechargeTime = _reader.ReadSingle();
 		poi.enabled = deuteriumCount > 0;

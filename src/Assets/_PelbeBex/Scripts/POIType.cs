@@ -1,8 +1,7 @@
 /// <summary>
 /// What a point of interest on the map offers a rover (saved as its int value).
 /// </summary>
-public enum POIType
-{
+public enum POIType {
 	MINING_METALS = 0,
 	MINING_SILICAS,
 	MINING_BOTH,

@@ -3,6 +3,6 @@
 /// </summary>
 public enum ResourceVeinType
 {
-	METAL = 0,
-	SILICA,
+    METAL = 0,
+    SILICA,
 }

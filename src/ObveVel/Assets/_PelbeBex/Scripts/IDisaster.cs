@@ -6,8 +6,8 @@ using UnityEngine;
 /// </summary>
 public interface IDisaster
 {
-	bool StartIfAble(Object _controller);
-	bool CheckIfHappened(Object _controller, bool _startIfHappened);
-	void Save(BinaryWriter _writer);
-	void Load(BinaryReader _reader);
+    bool StartIfAble(Object _controller);
+    bool CheckIfHappened(Object _controller, bool _startIfHappened);
+    void Save(BinaryWriter _writer);
+    void Load(BinaryReader _reader);
 }

@@ -3,7 +3,7 @@
 /// </summary>
 public enum JournalState
 {
-	LOCKED,
-	UNREAD,
-	READ
+    LOCKED,
+    UNREAD,
+    READ
 }

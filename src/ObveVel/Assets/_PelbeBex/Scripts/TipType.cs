@@ -3,9 +3,9 @@
 /// </summary>
 public enum TipType
 {
-	DAMAGED_ROVER,
-	DEAD_SPECIALIST,
-	LOW_POWER,
-	STUCK_ROVER,
-	LAST
+    DAMAGED_ROVER,
+    DEAD_SPECIALIST,
+    LOW_POWER,
+    STUCK_ROVER,
+    LAST
 }

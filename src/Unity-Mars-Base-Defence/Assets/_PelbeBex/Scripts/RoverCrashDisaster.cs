@@ -6,9 +6,6 @@ using UnityEngine;
 /// </summary>
 public class RoverCrashDisaster : MonoBehaviour, IDisaster
 {
-    /// <summary>
-    /// Chance, at each disaster check, that a working rover crashes.
-    /// </summary>
     public float crashChance;
 
     private bool CanCrash(RoverController _rover)

@@ -908,8 +908,8 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
                 }
                 else
                 {
-                resourceController.ModResource(ResourceType.METAL, -data.upgradeMetalCosts[curLevel]);
-                resourceController.ModResource(ResourceType.SILICA, -data.upgradeSilicaCosts[curLevel]);
+                    resourceController.ModResource(ResourceType.METAL, -data.upgradeMetalCosts[curLevel]);
+                    resourceController.ModResource(ResourceType.SILICA, -data.upgradeSilicaCosts[curLevel]);
                 }
 
                 isUpgrading = true;
