@@ -67,15 +67,7 @@ public class BaseTests : GameTest
 	{
 		EnterBase();
 		Run("focus off");
-		byte[] save = File.ReadAllBytes(DataFile("pelbebexbase0.save"));
-		string stored = DateTime.Now.ToString();
-		int at = save.Length - stored.Length - 1;
-		using (BinaryWriter writer = new BinaryWriter(File.Open(DataFile("pelbebexbase0.save"), FileMode.Open)))
-		{
-			writer.Seek(at, SeekOrigin.Begin);
-			writer.Write(DateTime.Now.AddHours(-2).ToString());
-		}
-
+		AgeSaves(TimeSpan.FromHours(2));
 		StartGame();
 		Run("call MainMenuController.ContinueGame");
 		Run("wait 6");

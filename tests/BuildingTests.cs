@@ -100,11 +100,6 @@ public abstract class BaseSceneTest : GameTest
 			Run("call BuildingInfoOverlayController.Hide");
 		}
 	}
-
-	protected bool Showing(string _state)
-	{
-		return System.Array.Find(UnityEngine.Object.FindObjectsOfType<UIState>(), s => s.name == _state).display.activeSelf;
-	}
 }
 
 public class BuildingTests : BaseSceneTest

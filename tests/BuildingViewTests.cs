@@ -230,12 +230,6 @@ public class BuildingViewTests : BaseSceneTest
 		EnterWithCommandCenter();
 		Run("call BuildingManager.UnlockBuilding Buildings/RoverBayPrefab true");
 		BuildingController bay = Build("RoverBayPrefab", 60, 60);
-		// The rover bay's garage comes with the rovers' part of the base; until it is there, a bare one stands in.
-		if (bay.GetComponent<RoverGarageController>() == null)
-		{
-			bay.gameObject.AddComponent<RoverGarageController>();
-			Run("frames 1");
-		}
 		Find<BuildingManager>().DisplayBuildingInfo(bay);
 		Run("call BuildingViewController.ShowInfo");
 		Run("frames 1");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -70,9 +71,44 @@ public abstract class GameTest : IDisposable
 		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
+	protected bool Showing(string _state)
+	{
+		return System.Array.Find(UnityEngine.Object.FindObjectsOfType<UIState>(), s => s.name == _state).display.activeSelf;
+	}
+
 	protected string DataFile(string _name)
 	{
 		return Path.Combine(dataPath, _name);
+	}
+
+	/// <summary>Moves every date written in the saves back by _age, as if the game had been closed that long.</summary>
+	protected void AgeSaves(TimeSpan _age)
+	{
+		foreach (string file in Directory.GetFiles(dataPath, "pelbebexbase*.save"))
+		{
+			DateTime written = File.GetLastWriteTime(file);
+			byte[] bytes = File.ReadAllBytes(file);
+			MemoryStream aged = new MemoryStream();
+			for (int i = 0; i < bytes.Length; i++)
+			{
+				int length = bytes[i];
+				DateTime date;
+				if (length >= 8 && length < 40 && i + length < bytes.Length &&
+					DateTime.TryParse(Encoding.UTF8.GetString(bytes, i + 1, length), out date) && Encoding.UTF8.GetString(bytes, i + 1, length).Contains(':'))
+				{
+					byte[] older = Encoding.UTF8.GetBytes((date - _age).ToString());
+					aged.WriteByte((byte)older.Length);
+					aged.Write(older, 0, older.Length);
+					i += length;
+				}
+				else
+				{
+					aged.WriteByte(bytes[i]);
+				}
+			}
+			File.WriteAllBytes(file, aged.ToArray());
+			File.SetLastWriteTime(file, written);
+		}
 	}
 
 	public void Dispose()

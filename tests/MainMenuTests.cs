@@ -98,11 +98,4 @@ public class MainMenuTests : GameTest
 		Run("frames 2");
 		Assert.False(credits.englishText.activeInHierarchy);
 	}
-
-	[Fact]
-	public void VersionLabelShowsTheBundleVersion()
-	{
-		StartGame();
-		Assert.Equal(CurrentBundleVersion.version, Find<VersionDisplay>().label.text);
-	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -300,35 +299,5 @@ public class SpecialistTests : BaseSceneTest
 		Run("call SpecialistDisplayListItem.RecallSpecialist");
 		Assert.Single(Manager.GetIdleSpecialists());
 		Assert.Equal("Idle", Find<SpecialistDisplayListItem>().assignmentLabel.text);
-	}
-
-	/// <summary>Moves every date written in the saves back by _age, as if the game had been closed that long.</summary>
-	void AgeSaves(TimeSpan _age)
-	{
-		foreach (string file in Directory.GetFiles(dataPath, "pelbebexbase*.save"))
-		{
-			DateTime written = File.GetLastWriteTime(file);
-			byte[] bytes = File.ReadAllBytes(file);
-			MemoryStream aged = new MemoryStream();
-			for (int i = 0; i < bytes.Length; i++)
-			{
-				int length = bytes[i];
-				DateTime date;
-				if (length >= 8 && length < 40 && i + length < bytes.Length &&
-					DateTime.TryParse(Encoding.UTF8.GetString(bytes, i + 1, length), out date) && Encoding.UTF8.GetString(bytes, i + 1, length).Contains(':'))
-				{
-					byte[] older = Encoding.UTF8.GetBytes((date - _age).ToString());
-					aged.WriteByte((byte)older.Length);
-					aged.Write(older, 0, older.Length);
-					i += length;
-				}
-				else
-				{
-					aged.WriteByte(bytes[i]);
-				}
-			}
-			File.WriteAllBytes(file, aged.ToArray());
-			File.SetLastWriteTime(file, written);
-		}
 	}
 }

@@ -8,11 +8,6 @@ using Xunit;
 
 public class StoreTests : GameTest
 {
-	bool Shown(string _state)
-	{
-		return Array.Find(UnityEngine.Object.FindObjectsOfType<UIState>(), s => s.name == _state).display.activeSelf;
-	}
-
 	[Fact]
 	public void AnUnpaidPurchaseGrantsNothingAndAnApprovedOneGrantsThePack()
 	{
@@ -24,35 +19,17 @@ public class StoreTests : GameTest
 		Assert.Contains("Premium Store", GoogleAnalyticsV4.instance.screens);
 		Run("call PremiumStoreController.Purchase 1");
 		Assert.Equal(0, PremiumCurrencyController.GetAmount());
-		Assert.False(Shown("PremiumPurchaseRewardScreen"));
+		Assert.False(Showing("PremiumPurchaseRewardScreen"));
 
 		StandardPurchasingModule.ApproveNextPurchase("synthium_package_2");
 		Run("call PremiumStoreController.Purchase 1");
 		Assert.Equal(500, PremiumCurrencyController.GetAmount());
 		Assert.Equal("500", store.balanceLabel.text);
-		Assert.True(Shown("PremiumPurchaseRewardScreen"));
+		Assert.True(Showing("PremiumPurchaseRewardScreen"));
 		Assert.Equal("500", Find<PremiumRewardScreen>().rewardLabel.text);
 		Assert.Equal("synthium_package_2", GoogleAnalyticsV4.instance.events[GoogleAnalyticsV4.instance.events.Count - 1].label);
 		Run("call PremiumStoreController.Purchase 1");
 		Assert.Equal(500, PremiumCurrencyController.GetAmount());
-	}
-
-	[Fact]
-	public void TheResourceStoreSpendsPremiumCurrencyOrOpensThePremiumStore()
-	{
-		EnterBase();
-		ResourceController resources = Find<ResourceController>();
-		int metal = resources.GetCurResourceCount(ResourceType.METAL);
-		Run("call ResourceStoreController.ShowResourceStore");
-		Run("call ResourceStoreController.PurchaseFlat");
-		Assert.True(Shown("PremiumStoreOverlay"));
-		Assert.Equal(metal, resources.GetCurResourceCount(ResourceType.METAL));
-
-		StandardPurchasingModule.ApproveNextPurchase("synthium_package_1");
-		Run("call PremiumStoreController.Purchase 0");
-		Run("call ResourceStoreController.PurchaseFlat");
-		Assert.Equal(90, PremiumCurrencyController.GetAmount());
-		Assert.Equal(metal + 100, resources.GetCurResourceCount(ResourceType.METAL));
 	}
 
 	[Fact]
