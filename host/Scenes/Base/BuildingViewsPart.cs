@@ -11,13 +11,6 @@ public static partial class BaseScene
 
 	static partial void BuildBuildingViews()
 	{
-		// Buildings with a skill take specialists, and show the training view
-		BuildingManager manager = Object.FindObjectOfType<BuildingManager>();
-		BuildingData[] data = BuildingXMLLoader.Load(manager.buildingFile.bytes).data;
-		for (int i = 0; i < data.Length; i++)
-		{
-			manager.buildingPrefabs[i].GetComponent<BuildingController>().canHaveSpecialists = !string.IsNullOrEmpty(data[i].associatedSkill);
-		}
 		BuildingViewController view = Object.FindObjectOfType<BuildingViewController>();
 		SceneKit.Add<Button>("InfoButton", view.actionPanel.transform).onClick.AddPersistentListener(view, "ShowInfo");
 

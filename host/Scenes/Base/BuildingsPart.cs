@@ -148,6 +148,8 @@ public static partial class BaseScene
 		building.displayMeshesTop = new[] { top };
 		building.displayMeshes = building.displayMeshesGround;
 		building.myCollider = box;
+		// Buildings with a skill take specialists, and show the training view
+		building.canHaveSpecialists = !string.IsNullOrEmpty(_data.associatedSkill);
 		building.upgradeParticles.AddComponent<ParticleSystem>();
 		building.upgradeParticles.SetActive(false);
 		building.smokeEffect.SetActive(false);
