@@ -37,9 +37,6 @@ public class PremiumSkipController : MonoBehaviour
 
 
 
-	/// <summary>
-	/// Use this for initialization
-	/// </summary>
 	void Start()
 	{
 		uiController = FindObjectOfType<UIController>();
@@ -111,9 +108,6 @@ public class PremiumSkipController : MonoBehaviour
 		uiController.HideOverlay(STATE_NAME);
 	}
 
-	/// <summary>
-	/// Whether what the offer was for has ended meanwhile (finished, or its object removed).
-	/// </summary>
 	private bool IsTargetFinished()
 	{
 		if (target == null)
