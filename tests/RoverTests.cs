@@ -107,6 +107,18 @@ public class RoverTests : BaseSceneTest
 	{
 		EnterWithCommandCenter();
 		RoverController rover = Bay();
+		Vector3 home = rover.transform.position;
+
+		// Recalled at once, while still in its bay's cell, it stays at its bay
+		Deploy(67, 60);
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("press recallButton");
+		Run("wait 2");
+		Assert.True(rover.IsIdle());
+		Assert.True((rover.transform.position - home).magnitude < 1f);
+		Run("call RoverViewController.Hide");
+
 		Deploy(60, 66);
 		Run("wait 8");
 		Run("call RoverViewController.Show");

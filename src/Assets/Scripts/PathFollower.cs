@@ -175,7 +175,7 @@ public class PathFollower : MonoBehaviour
 		if( (int)myCell.x == (int)_destCell.x && (int)myCell.y == (int)_destCell.y )
 		{
 			isMoving = false;
-			transform.position = destination;
+			transform.position = _destination;
 			return;
 		}
 
