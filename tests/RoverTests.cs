@@ -162,6 +162,7 @@ public class RoverTests : BaseSceneTest
 	{
 		EnterWithCommandCenter();
 		RoverController rover = Bay();
+		RoverController survivor = Bay(58, 58);
 		Run("call RoverViewController.Show");
 		Run("frames 1");
 		Run("call RoverDisplayListItem.ShowSpecialistSelection");
@@ -169,11 +170,21 @@ public class RoverTests : BaseSceneTest
 		Assert.Single(Find<SpecialistManager>().GetSpecialists());
 		rover.Crash();
 		Run("call RoverController.CustomUpdate 599");
-		Assert.Single(Rovers.GetRovers());
+		Assert.Equal(2, Rovers.GetRovers().Length);
 		Run("call RoverController.CustomUpdate 1");
 		Run("frames 1");
-		Assert.Empty(Rovers.GetRovers());
+		Assert.Equal(new[] { survivor }, Rovers.GetRovers());
 		Assert.Empty(Find<SpecialistManager>().GetSpecialists());
+
+		// The bay builds a new rover: it takes a number of its own, and the crewed survivor is the one sent
+		Run("call ResourceController.SetResource POWER 500");
+		Run("wait 31");
+		RoverController rebuilt = Rovers.GetRovers()[1];
+		Assert.Equal("Light Rover 3", rebuilt.name);
+		Run("call RoverViewController.Hide");
+		Deploy(60, 66);
+		Assert.False(survivor.IsIdle());
+		Assert.True(rebuilt.IsIdle());
 	}
 
 	[Fact]

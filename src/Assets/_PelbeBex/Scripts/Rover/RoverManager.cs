@@ -96,15 +96,15 @@ public class RoverManager : ManagerBase {
 		}
 
 		GameObject go = Instantiate(roverPrefab) as GameObject;
-		go.name = roverFactory.data[_type].name + " " + (rovers.Count + 1); // note, rovers.count right here is the index List count, rather than index 0 based and is used to print rover number
+		go.name = roverFactory.data[_type].name + " " + (RoverController.idCount + 1); // note, idCount right here is the next 0 based index, + 1 to print rover number
 		go.transform.position = _hangarPosition;
 		RoverController rc = go.GetComponent<RoverController>();
 		rc.roverType = _type;
 		rc.SetData(roverFactory.data[_type]);
-		rc.index = rovers.Count;
+		rc.index = RoverController.idCount++;
 		rc.ModHealth(roverFactory.data[_type].maxHealth);
 		rovers.Add(rc);
-		return rovers.Count;
+		return rc.index + 1;
 	}
 
 	/// <summary>
