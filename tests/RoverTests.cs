@@ -27,11 +27,11 @@ public class RoverTests : BaseSceneTest
 		Assert.Equal(0, resources.GetCurResourceCount(ResourceType.ROVERS));
 		Run("call RoverViewController.Show");
 		Run("frames 1");
-		Run("call RoverDisplayListItem.TriggerBuildOverlay");
+		Run("press BuildButton");
 		Assert.True(Showing("RoverBuildOverlay"));
-		Run("call RoverBuildOverlayController.PurchaseHeavyRover");
+		Run("press PurchaseHeavyRoverButton");
 		Assert.Equal(1000, resources.GetCurResourceCount(ResourceType.METAL));
-		Run("call RoverBuildOverlayController.PurchaseLightRover");
+		Run("press PurchaseLightRoverButton");
 		Assert.Equal(500, resources.GetCurResourceCount(ResourceType.METAL));
 		Assert.Equal(500, resources.GetCurResourceCount(ResourceType.SILICA));
 		Assert.Contains("roverConstructionOverlay/timeLabel", Run("show"));
@@ -40,6 +40,7 @@ public class RoverTests : BaseSceneTest
 		Run("wait 2");
 		Assert.Equal(1, resources.GetCurResourceCount(ResourceType.ROVERS));
 		Assert.Equal(100, Rovers.GetRovers()[0].GetCurrentHealth());
+		Assert.Equal("no active button BuildButton", Commands.Run("press BuildButton"));
 	}
 
 	[Fact]

@@ -134,7 +134,9 @@ public static partial class BaseScene
 		item.editButton.onClick.AddPersistentListener(item, "ShowSpecialistSelection");
 		item.recallButton.gameObject.AddComponent<Button>().onClick.AddPersistentListener(item, "RecallRover");
 		item.selectButton.AddComponent<Button>().onClick.AddPersistentListener(item, "SelectToggle");
-		SceneKit.Add<Button>("BuildButton", row.transform).onClick.AddPersistentListener(item, "TriggerBuildOverlay");
+		Button build = SceneKit.Add<Button>("BuildButton", row.transform);
+		build.onClick.AddPersistentListener(item, "TriggerBuildOverlay");
+		build.gameObject.SetActive(false); // the rover list shows it on a free slot's row
 		SceneKit.Add<Button>("SkipButton", item.roverConstructionOverlay.transform).onClick.AddPersistentListener(item, "TriggerPremiumSkip");
 		item.selectionDisplay.SetActive(false);
 		item.roverConstructionOverlay.SetActive(false);

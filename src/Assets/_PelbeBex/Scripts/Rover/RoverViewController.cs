@@ -50,6 +50,12 @@ public class RoverViewController : MonoBehaviour
 		{
 			items[rovers.Length + i].GetComponent<RoverDisplayListItem>().DisplayPurchase(slots[i], rovers.Length + i);
 		}
+
+		// Only a free slot's row can be bought
+		for (int i = 0; i < items.Length; i++)
+		{
+			items[i].transform.Find("BuildButton").gameObject.SetActive(i >= rovers.Length);
+		}
 	}
 
 	public void UpgradeRover(RoverController _rover)
