@@ -32,7 +32,9 @@ public class MainMenuTests : GameTest
 	public void NewGameWithoutASaveChecksForUpdatesThenOpensThePlanetView()
 	{
 		StartGame();
-		Run("call MainMenuController.StartNewGame true");
+		Run("call LanguageChooser.SetToEnglish");
+		Run("call MainMenuController.ShowDefaultButtons");
+		Run("press NewGame");
 		Assert.False(Menu.confirmDeleteWindow.activeSelf);
 		Assert.True(Find<UpdateManager>().IsUpdating());
 		Run("wait 6");
@@ -49,15 +51,15 @@ public class MainMenuTests : GameTest
 		Run("frames 1");
 		Assert.True(Menu.continueButton.activeSelf);
 
-		Run("call MainMenuController.StartNewGame true");
+		Run("press NewGame");
 		Assert.True(Menu.confirmDeleteWindow.activeSelf);
 		Assert.StartsWith("Cette évaluation", Menu.confirmLabel.text);
-		Run("call MainMenuController.CancelDelete");
+		Run("press Cancel");
 		Assert.False(Menu.confirmDeleteWindow.activeSelf);
 		Assert.True(File.Exists(DataFile("pelbebexbase0.save")));
 
-		Run("call MainMenuController.StartNewGame true");
-		Run("call MainMenuController.ConfirmDelete");
+		Run("press NewGame");
+		Run("press Confirm");
 		Assert.False(File.Exists(DataFile("pelbebexbase0.save")));
 		Assert.True(GlobalEventManager.HasRemovedAds());
 		Assert.True(Find<UpdateManager>().IsUpdating());
@@ -68,14 +70,15 @@ public class MainMenuTests : GameTest
 	[Fact]
 	public void NoTutorialGameAndEraseWithoutAsking()
 	{
+		SecurePlayerPrefs.SetInt("language", (int)LanguageManager.ActiveLanguage.LANGUAGE_ENGLISH);
 		StartGame();
-		Run("call MainMenuController.StartNewGame_NoTutorial true");
+		Run("press NewGameNoTutorial");
 		Assert.Equal(1, SecurePlayerPrefs.GetInt("tutorial_finished"));
 
 		File.WriteAllBytes(DataFile("pelbebexbase3b.save"), new byte[] { 1 });
 		File.WriteAllBytes(DataFile("autosave3.save"), new byte[] { 1 });
 		Assert.True(BaseManager.SaveExists());
-		Run("call MainMenuController.Erase");
+		Run("press Erase");
 		Assert.False(BaseManager.SaveExists());
 		Assert.False(File.Exists(DataFile("autosave3.save")));
 		Assert.False(SecurePlayerPrefs.HasKey("tutorial_finished"));
@@ -86,7 +89,8 @@ public class MainMenuTests : GameTest
 	{
 		StartGame();
 		Run("call LanguageChooser.SetToEnglish");
-		Run("call CreditsController.ShowCredits");
+		Run("call MainMenuController.ShowDefaultButtons");
+		Run("press Credits");
 		CreditsController credits = Find<CreditsController>();
 		Assert.True(credits.englishText.activeInHierarchy);
 		Assert.False(credits.frenchText.activeSelf);
@@ -94,7 +98,7 @@ public class MainMenuTests : GameTest
 		Assert.InRange(credits.creditsScroll.anchoredPosition.y, 59f, 61f);
 		Assert.Contains("Credits", Commands.Show());
 
-		Run("call CreditsController.Hide");
+		Run("press CloseButton");
 		Run("frames 2");
 		Assert.False(credits.englishText.activeInHierarchy);
 	}

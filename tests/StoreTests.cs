@@ -129,7 +129,7 @@ public class StoreTests : GameTest
 			Assert.Equal(start == 3, rate.promptDisplay.activeSelf);
 		}
 
-		Run("call RateApp.RateAppFromURL");
+		Run("press Rate");
 		Assert.Equal("http://play.google.com/store/apps/details?id=" + Application.bundleIdentifier, Application.OpenedURLs[Application.OpenedURLs.Count - 1]);
 		Assert.False(rate.promptDisplay.activeSelf);
 
@@ -146,7 +146,7 @@ public class StoreTests : GameTest
 		SecurePlayerPrefs.SetInt("launch_count", 2);
 		StartGame();
 		Assert.True(Find<RateApp>().promptDisplay.activeSelf);
-		Run("call RateApp.DelayPrompts");
+		Run("press Later");
 		Assert.False(Find<RateApp>().promptDisplay.activeSelf);
 		StartGame();
 		StartGame();
@@ -154,7 +154,7 @@ public class StoreTests : GameTest
 		StartGame();
 		Assert.True(Find<RateApp>().promptDisplay.activeSelf);
 
-		Run("call RateApp.DisablePrompts");
+		Run("press Never");
 		SecurePlayerPrefs.SetInt("launch_count", 2);
 		StartGame();
 		Assert.False(Find<RateApp>().promptDisplay.activeSelf);

@@ -25,10 +25,14 @@ public static class MainMenuScene
 		SceneKit.Label("English", menu.languageButtons.transform, "English");
 		SceneKit.Label("Francais", menu.languageButtons.transform, "Français");
 		SceneKit.Label("NewGame", menu.defaultButtons.transform, "New Game");
+		SceneKit.Label("NewGameNoTutorial", menu.defaultButtons.transform, "New Game without the tutorial");
 		SceneKit.Label("Credits", menu.defaultButtons.transform, "Credits");
+		SceneKit.Label("Erase", menu.defaultButtons.transform, "Erase");
 		SceneKit.Label("Label", menu.continueButton.transform, "Continue");
 		menu.continueButton.SetActive(false);
 		menu.confirmLabel.transform.SetParent(menu.confirmDeleteWindow.transform, false);
+		SceneKit.Label("Confirm", menu.confirmDeleteWindow.transform, "Yes");
+		SceneKit.Label("Cancel", menu.confirmDeleteWindow.transform, "No");
 		menu.confirmDeleteWindow.SetActive(false);
 		SceneKit.Label("Label", menu.restorePurchasesButton.transform, "Restore Purchases");
 
@@ -59,6 +63,7 @@ public static class MainMenuScene
 		creditsController.frenchText.transform.SetParent(creditsController.creditsScroll, false);
 		creditsController.englishText.AddComponent<Text>().text = ENGLISH_CREDITS;
 		creditsController.frenchText.AddComponent<Text>().text = FRENCH_CREDITS;
+		SceneKit.Add<Button>("CloseButton", credits.display.transform).onClick.AddPersistentListener(creditsController, "Hide");
 
 		// Loading screen overlay
 		UIState loading = SceneKit.State("LoadingScreen", canvas);
@@ -77,8 +82,27 @@ public static class MainMenuScene
 		SceneKit.Label("Never", rateApp.promptDisplay.transform, "No thanks");
 		rateApp.promptDisplay.SetActive(false);
 
+		// The labels the player taps
+		Transform buttons = menu.defaultButtons.transform;
+		Wire(buttons.Find("NewGame"), menu, "StartNewGame", true);
+		Wire(buttons.Find("NewGameNoTutorial"), menu, "StartNewGame_NoTutorial", true);
+		Wire(buttons.Find("Credits"), creditsController, "ShowCredits");
+		Wire(buttons.Find("Erase"), menu, "Erase");
+		Wire(menu.continueButton.transform, menu, "ContinueGame");
+		Wire(menu.confirmDeleteWindow.transform.Find("Confirm"), menu, "ConfirmDelete");
+		Wire(menu.confirmDeleteWindow.transform.Find("Cancel"), menu, "CancelDelete");
+		Wire(rateApp.promptDisplay.transform.Find("Rate"), rateApp, "RateAppFromURL");
+		Wire(rateApp.promptDisplay.transform.Find("Later"), rateApp, "DelayPrompts");
+		Wire(rateApp.promptDisplay.transform.Find("Never"), rateApp, "DisablePrompts");
+
 		BuildOnline(canvas);
 		BuildStore(canvas);
+	}
+
+	/// <summary>A label made a button: a tap calls the method on the target.</summary>
+	static void Wire(Transform _label, MonoBehaviour _target, string _method, object _argument = null)
+	{
+		_label.gameObject.AddComponent<Button>().onClick.AddPersistentListener(_target, _method, _argument);
 	}
 
 	// The store and the game service, kept for the whole game, and the achievement and leaderboard buttons.
