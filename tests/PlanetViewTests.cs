@@ -55,7 +55,11 @@ public class PlanetViewTests : GameTest
 		Assert.True(File.Exists(DataFile("pelbebexbase1.save")));
 		Assert.False(File.Exists(DataFile("pelbebexbase0.save")));
 
-		OpenPlanetView();
+		// With a save, the menu's continue button shows and leads there
+		StartGame();
+		Run("frames 1");
+		Run("press continueButton");
+		Run("wait 6");
 		Assert.Equal(1234, Metal(1));
 		Assert.Equal(0, Metal(0));
 		Run("call PlanetViewController.EnterBase 0");
