@@ -31,56 +31,67 @@ public class SpecialistTests : BaseSceneTest
 		Assert.Equal(0, Manager.GetNumOpenSlots());
 		Assert.DoesNotContain("SpecialistNotification", Run("show"));
 
+		// Without an open slot the recruit button offers one for premium currency; without it the store opens
+		Run("press SpecialistButton");
+		Run("press RecruitButton");
+		Run("press BuySlotButton");
+		Assert.Equal(0, Manager.GetNumOpenSlots());
+		Assert.Contains("balanceLabel: 0", Run("show"));
+		Run("call PremiumCurrencyController.IncreaseAmount 50");
+		Run("press BuySlotButton");
+		Assert.Equal(1, Manager.GetNumOpenSlots());
+		Assert.Equal(0, PremiumCurrencyController.GetAmount());
+		Run("press CloseButton");
+
 		Run("call ResourceController.ModResource POPULATION 5 false");
 		Run("frames 2");
-		Assert.Contains("SpecialistNotification/displayObject/displayLabel: 1", Run("show"));
-
-		Run("call SpecialistViewController.ShowRecruits");
-		Run("call SpecialistRecruitController.Hide");
-		Run("call SpecialistRecruitController.AttemptBuySlot");
-		Assert.Equal(1, Manager.GetNumOpenSlots());
-
-		Run("call PremiumCurrencyController.IncreaseAmount 50");
-		Run("call SpecialistRecruitController.AttemptBuySlot");
-		Run("frames 2");
 		Assert.Equal(2, Manager.GetNumOpenSlots());
-		Assert.Equal(0, PremiumCurrencyController.GetAmount());
-		Assert.Contains("displayLabel: 2", Run("show"));
+		Assert.Contains("SpecialistNotification/displayObject/displayLabel: 2", Run("show"));
 	}
 
 	[Fact]
 	public void RecruitingHiresTheChosenRecruitAndRerollingBuysNewOnes()
 	{
 		EnterBase();
-		GrowAndRecruit();
-		SpecialistController hired = Assert.Single(Manager.GetSpecialists());
-		Assert.True(hired.enabled);
+		Run("call ResourceController.ModResource POPULATION 10 false");
+		Run("frames 2");
+		Run("press SpecialistButton");
+		for (int i = 0; i < 2; i++)
+		{
+			Run("press RecruitButton");
+			Run("frames 1");
+			Run("press Recruit0");
+			Run("press confirmButton");
+		}
+		Assert.Equal(2, Manager.GetSpecialists().Length);
+		Assert.All(Manager.GetSpecialists(), s => Assert.True(s.enabled));
 		Assert.Equal(0, Manager.GetNumOpenSlots());
-		Assert.DoesNotContain(hired, Manager.GetRecruits());
+		Assert.Empty(Manager.GetSpecialists().Intersect(Manager.GetRecruits()));
 		Assert.All(Manager.GetRecruits(), r => Assert.NotNull(r));
 
 		// The premium recruit costs currency: without it the store opens and nobody is hired
 		Run("call ResourceController.ModResource POPULATION 5 false");
 		Run("frames 2");
-		Run("call SpecialistViewController.ShowRecruits");
+		Run("press RecruitButton");
 		Run("frames 1");
-		SpecialistController premium = Manager.GetRecruits()[3];
-		Run("call SelectionList.SetActiveItem 3");
-		Run("call SpecialistRecruitController.RecruitSpecialist");
-		Assert.Single(Manager.GetSpecialists());
+		Run("press Recruit3");
+		Run("press premiumConfirmButton");
+		Assert.Equal(2, Manager.GetSpecialists().Length);
 		Assert.Contains("balanceLabel: 0", Run("show"));
 
-		Run("call PremiumCurrencyController.IncreaseAmount 110");
-		Run("call SpecialistRecruitController.RecruitSpecialist");
-		Assert.Contains(premium, Manager.GetSpecialists());
-		Assert.Equal(10, PremiumCurrencyController.GetAmount());
-
+		Run("call PremiumCurrencyController.IncreaseAmount 120");
 		SpecialistController[] before = (SpecialistController[])Manager.GetRecruits().Clone();
-		Run("call SpecialistRecruitController.Reroll");
-		Assert.Equal(0, PremiumCurrencyController.GetAmount());
+		Run("press rerollButton");
+		Assert.Equal(110, PremiumCurrencyController.GetAmount());
 		Assert.Empty(before.Intersect(Manager.GetRecruits()));
 		Run("frames 1");
 		Assert.All(before, r => Assert.True(r == null));
+
+		SpecialistController premium = Manager.GetRecruits()[3];
+		Run("press Recruit3");
+		Run("press premiumConfirmButton");
+		Assert.Contains(premium, Manager.GetSpecialists());
+		Assert.Equal(10, PremiumCurrencyController.GetAmount());
 	}
 
 	[Fact]
@@ -89,7 +100,8 @@ public class SpecialistTests : BaseSceneTest
 		EnterBase();
 		GrowAndRecruit();
 		GrowAndRecruit();
-		Run("call SpecialistViewController.ShowIdleSpecialists");
+		Run("press SpecialistButton");
+		Run("press idleTab");
 		Run("frames 2");
 		string shown = Run("show");
 		Assert.Contains("state: SpecialistView", shown);
@@ -106,10 +118,10 @@ public class SpecialistTests : BaseSceneTest
 		Assert.Equal("" + row.GetSpec().GetCurrentSkillLevel("Production"), row.productionLevelLabel.text);
 		Assert.Equal("Idle", row.assignmentLabel.text);
 
-		Run("call SpecialistViewController.ShowActiveSpecialists");
+		Run("press buildingTab");
 		Run("frames 2");
 		Assert.DoesNotContain("ActiveMenu/SpecialistListItem", Run("show"));
-		Run("call SpecialistViewController.Hide");
+		Run("press CloseButton");
 		Assert.Contains("state: DefaultView", Run("show"));
 	}
 
@@ -203,9 +215,12 @@ public class SpecialistTests : BaseSceneTest
 		Assert.Equal(1f + specialist.GetActiveSkill().data.bonuses[specialist.GetActiveSkill().curLevel], rover.GetCurrentSpecialistBonus(), 4);
 
 		Run("call BuildingInfoOverlayController.Hide");
-		Run("call SpecialistViewController.ShowRoverSpecialists");
+		Run("press CloseButton");
 		Run("frames 1");
-		Run("call SpecialistDisplayListItem.RecallSpecialist");
+		Run("press SpecialistButton");
+		Run("press roverTab");
+		Run("frames 1");
+		Run("press recallButton");
 		Assert.Null(rover.GetSpecialist(0));
 		Assert.Equal(1f, rover.GetCurrentSpecialistBonus());
 		Assert.Single(Manager.GetIdleSpecialists());

@@ -61,6 +61,12 @@ public static partial class BaseScene
 		{
 			part.transform.SetParent(view.display.transform, false);
 		}
+		SceneKit.Add<Button>("SpecialistButton", hud).onClick.AddPersistentListener(viewController, "ShowActiveSpecialists");
+		viewController.buildingTab.gameObject.AddComponent<Button>().onClick.AddPersistentListener(viewController, "ShowActiveSpecialists");
+		viewController.idleTab.gameObject.AddComponent<Button>().onClick.AddPersistentListener(viewController, "ShowIdleSpecialists");
+		viewController.roverTab.gameObject.AddComponent<Button>().onClick.AddPersistentListener(viewController, "ShowRoverSpecialists");
+		SceneKit.Add<Button>("RecruitButton", view.display.transform).onClick.AddPersistentListener(viewController, "ShowRecruits");
+		SceneKit.Add<Button>("CloseButton", view.display.transform).onClick.AddPersistentListener(viewController, "Hide");
 
 		// Recruits
 		UIState recruits = SceneKit.State("SpecialistRecruitOverlay", Canvas);
@@ -74,6 +80,11 @@ public static partial class BaseScene
 			part.transform.SetParent(recruitController.recruitDisplay.transform, false);
 		}
 		recruitController.premiumConfirmButtonLabel.transform.SetParent(recruitController.premiumConfirmButton.transform, false);
+		recruitController.confirmButton.onClick.AddPersistentListener(recruitController, "RecruitSpecialist");
+		recruitController.premiumConfirmButton.AddComponent<Button>().onClick.AddPersistentListener(recruitController, "RecruitSpecialist");
+		recruitController.rerollButton.AddComponent<Button>().onClick.AddPersistentListener(recruitController, "Reroll");
+		SceneKit.Add<Button>("BuySlotButton", recruitController.slotDisplay.transform).onClick.AddPersistentListener(recruitController, "AttemptBuySlot");
+		SceneKit.Add<Button>("CloseRecruitsButton", recruits.display.transform).onClick.AddPersistentListener(recruitController, "Hide");
 		recruitController.specialistList = SceneKit.Add<SelectionList>("RecruitList", recruitController.recruitDisplay.transform);
 		recruitController.specialists = new SpecialistDisplayListItem[4];
 		recruitController.specialistList.items = new GameObject[4];
@@ -87,6 +98,7 @@ public static partial class BaseScene
 			item.recruitController = recruitController;
 			recruitController.specialists[i] = item;
 			recruitController.specialistList.items[i] = item.gameObject;
+			item.gameObject.AddComponent<Button>().onClick.AddPersistentListener(item, "ToggleSelected");
 		}
 
 		// Crew overlays: a rover's, and the launch pad's
@@ -126,6 +138,7 @@ public static partial class BaseScene
 		item.productionLabel.text = "Production";
 		item.rerollDisplay.SetActive(false);
 		item.selectedDisplay.SetActive(false);
+		item.recallButton.AddComponent<Button>().onClick.AddPersistentListener(item, "RecallSpecialist");
 		return row;
 	}
 
