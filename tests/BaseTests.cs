@@ -113,7 +113,7 @@ public class BaseTests : GameTest
 		EnterBase();
 		SettingsController settings = Find<SettingsController>();
 		AudioManager audio = Find<AudioManager>();
-		Run("call SettingsController.ShowSettings");
+		Run("press SettingsButton");
 		Assert.Equal(1f, settings.musicSlider.value);
 
 		settings.musicSlider.value = 0.5f;
@@ -124,9 +124,12 @@ public class BaseTests : GameTest
 		Assert.Equal(0.25f, AudioManager.GetEffectsValue());
 		Assert.Equal(0.75f, PlayerController.GetMoveSensitivity());
 
-		Run("call SettingsController.ToFrench");
+		Run("press frenchButton");
 		Assert.True(Find<LanguageManager>().IsFrench());
 		Assert.Equal(settings.activeLanguageColour, settings.frenchButton.color);
+		Run("press CloseButton");
+		Run("frames 2");
+		Assert.False(settings.musicSlider.gameObject.activeInHierarchy);
 
 		EnterBase();
 		Run("call SettingsController.ShowSettings");

@@ -73,14 +73,14 @@ public class MapTests : BaseSceneTest
 	public void TheTopographicViewSwitchesOnAndOff()
 	{
 		EnterWithCommandCenter();
-		Run("call MapController.SetIconsActive true");
+		Run("press TopoViewButton");
 		Assert.True(map.IsInTopoView());
 		Assert.False(map.disableInTopoView[0].activeSelf);
 		Assert.True(map.enableInTopoView[0].activeSelf);
 		Assert.True(map.scanIconDisplay.activeSelf);
 		Assert.Same(map.topoTerrainMat, map.GetComponent<Renderer>().material);
 		Assert.True(Find<BuildingManager>().GetBuildingOfType("Buildings/CommandCenterPrefab").displayMeshesTop[0].activeSelf);
-		Run("call MapController.SetIconsActive false");
+		Run("press GroundViewButton");
 		Assert.False(map.IsInTopoView());
 		Assert.True(map.disableInTopoView[0].activeSelf);
 		Assert.Same(map.terrainMat, map.GetComponent<Renderer>().material);

@@ -127,6 +127,10 @@ public static partial class BaseScene
 		}
 		settingsController.activeLanguageColour = Color.white;
 		settingsController.idleLanguageColour = Color.grey;
+		settingsController.englishButton.gameObject.AddComponent<Button>().onClick.AddPersistentListener(settingsController, "ToEnglish");
+		settingsController.frenchButton.gameObject.AddComponent<Button>().onClick.AddPersistentListener(settingsController, "ToFrench");
+		SceneKit.Add<Button>("CloseButton", settings.display.transform).onClick.AddPersistentListener(settingsController, "HideSettings");
+		SceneKit.Add<Button>("SettingsButton", defaultView.display.transform).onClick.AddPersistentListener(settingsController, "ShowSettings");
 
 		// Music and effects
 		DisasterManager disasters = new GameObject("DisasterManager").AddComponent<DisasterManager>();

@@ -61,6 +61,15 @@ public static partial class BaseScene
 		map.enableInTopoView[0].SetActive(false);
 		map.scanIconDisplay.SetActive(false);
 
+		// The HUD's way into the topographic view and out of it, each shown in the view it leaves
+		Button topo = SceneKit.Add<Button>("TopoViewButton", defaultViewDisplay().transform);
+		topo.onClick.AddPersistentListener(map, "SetIconsActive", true);
+		Button ground = SceneKit.Add<Button>("GroundViewButton", defaultViewDisplay().transform);
+		ground.onClick.AddPersistentListener(map, "SetIconsActive", false);
+		ground.gameObject.SetActive(false);
+		map.disableInTopoView = new[] { map.disableInTopoView[0], map.disableInTopoView[1], topo.gameObject };
+		map.enableInTopoView = new[] { map.enableInTopoView[0], ground.gameObject };
+
 		map.debrisPrefabs = new[] { MapPOIPrefab("Debris0", POIType.DEBRIS), MapPOIPrefab("Debris1", POIType.DEBRIS) };
 		map.debrisPrefabs[0].GetComponent<POIController>().duration = 20f;
 		map.debrisPrefabs[1].GetComponent<POIController>().duration = 30f;
