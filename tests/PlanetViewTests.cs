@@ -71,15 +71,16 @@ public class PlanetViewTests : GameTest
 	public void AShipmentLeavesTheSenderAndArrivesAfterItsTime()
 	{
 		FoundBases(2);
-		Run("call ResourceShipmentOverlayController.ShowResourceTrading 0");
-		Run("call ResourceShipmentOverlayController.IncreaseMetal");
-		Run("call ResourceShipmentOverlayController.IncreaseMetal");
-		Run("call ResourceShipmentOverlayController.DecreaseMetal");
+		Run("press TradeButton");
+		Run("press IncreaseMetalButton");
+		Run("press IncreaseMetalButton");
+		Run("press DecreaseMetalButton");
 		Assert.Equal(500, Metal(0));
-		Run("call ResourceShipmentOverlayController.ShowRoutes");
+		Run("frames 1");
+		Run("press showRoutesButton");
 		Assert.Equal("00:10:30", Trade.safeRouteLabel.text);
 		Assert.Equal("00:02:12", Trade.dangerRouteLabel.text);
-		Run("call ResourceShipmentOverlayController.ChooseSafeRoute");
+		Run("press SafeRouteButton");
 
 		OpenPlanetView();
 		Assert.Equal(500, Metal(0));
@@ -167,14 +168,14 @@ public class PlanetViewTests : GameTest
 	public void PlanetSettingsPersistAndSwitchTheLanguage()
 	{
 		OpenPlanetView();
-		Run("call SettingsPlanetViewController.ShowSettings");
+		Run("press SettingsButton");
 		SettingsPlanetViewController settings = Find<SettingsPlanetViewController>();
 		settings.musicSlider.value = 0.25f;
 		Run("call SettingsPlanetViewController.OnEffectsValueChanged 0.5");
 		Run("call SettingsPlanetViewController.OnSensitivityValueChanged 0.75");
-		Run("call SettingsPlanetViewController.ToFrench");
+		Run("press frenchButton");
 		Assert.True(Find<LanguageManager>().IsFrench());
-		Run("call SettingsPlanetViewController.HideSettings");
+		Run("press CloseButton");
 
 		OpenPlanetView();
 		Run("call SettingsPlanetViewController.ShowSettings");
@@ -183,7 +184,7 @@ public class PlanetViewTests : GameTest
 		Assert.Equal(0.5f, settings.effectsSlider.value);
 		Assert.Equal(0.75f, settings.sensitivitySlider.value);
 		Assert.Equal(settings.activeLanguageColour, settings.frenchButton.color);
-		Run("call SettingsPlanetViewController.ToEnglish");
+		Run("press englishButton");
 		Assert.False(Find<LanguageManager>().IsFrench());
 	}
 }

@@ -43,7 +43,8 @@ public static class PlanetViewScene
 			SceneKit.Label("Label", enter.transform, "Base " + (i + 1));
 		}
 
-		BuildShipments(canvas);
+		ResourceShipmentOverlayController trade = BuildShipments(canvas);
+		SceneKit.Add<Button>("TradeButton", planet.display.transform).onClick.AddPersistentListener(trade, "ShowResourceTrading", 0);
 
 		UIState settings = SceneKit.State("Settings", canvas);
 		SettingsPlanetViewController settingsController = settings.gameObject.AddComponent<SettingsPlanetViewController>();
@@ -53,6 +54,10 @@ public static class PlanetViewScene
 		{
 			part.transform.SetParent(settings.display.transform, false);
 		}
+		settingsController.englishButton.gameObject.AddComponent<Button>().onClick.AddPersistentListener(settingsController, "ToEnglish");
+		settingsController.frenchButton.gameObject.AddComponent<Button>().onClick.AddPersistentListener(settingsController, "ToFrench");
+		SceneKit.Add<Button>("CloseButton", settings.display.transform).onClick.AddPersistentListener(settingsController, "HideSettings");
+		SceneKit.Add<Button>("SettingsButton", planet.display.transform).onClick.AddPersistentListener(settingsController, "ShowSettings");
 
 		// Store popups: the sale offer and the thanks for a purchase
 		SceneKit.State("SalePopup", canvas);
@@ -60,7 +65,7 @@ public static class PlanetViewScene
 	}
 
 	/// <summary>The "TradeResources" overlay: sender and receiver tabs, their stock, the amounts to send and the routes.</summary>
-	static void BuildShipments(Transform _canvas)
+	static ResourceShipmentOverlayController BuildShipments(Transform _canvas)
 	{
 		UIState trade = SceneKit.State("TradeResources", _canvas);
 		ResourceShipmentOverlayController overlay = trade.gameObject.AddComponent<ResourceShipmentOverlayController>();
@@ -87,6 +92,8 @@ public static class PlanetViewScene
 			overlay.receiveBars[i].type = RESOURCES[i];
 			overlay.receiveLabels[i] = SceneKit.Add<ResourceLabelDisplay>("Receive" + RESOURCE_NAMES[i], amounts);
 			overlay.receiveLabels[i].type = RESOURCES[i];
+			SceneKit.Add<Button>("Increase" + RESOURCE_NAMES[i] + "Button", amounts).onClick.AddPersistentListener(overlay, "Increase" + RESOURCE_NAMES[i]);
+			SceneKit.Add<Button>("Decrease" + RESOURCE_NAMES[i] + "Button", amounts).onClick.AddPersistentListener(overlay, "Decrease" + RESOURCE_NAMES[i]);
 		}
 
 		// The receiver's fill once the load arrives: silica, metal, deuterium, food
@@ -101,8 +108,15 @@ public static class PlanetViewScene
 			label.transform.SetParent(amounts, false);
 		}
 		overlay.showRoutesButton.transform.SetParent(amounts, false);
-		overlay.safeRouteLabel.transform.SetParent(overlay.routesDisplay.transform, false);
-		overlay.dangerRouteLabel.transform.SetParent(overlay.routesDisplay.transform, false);
+		overlay.showRoutesButton.onClick.AddPersistentListener(overlay, "ShowRoutes");
+		Button safe = SceneKit.Add<Button>("SafeRouteButton", overlay.routesDisplay.transform);
+		safe.onClick.AddPersistentListener(overlay, "ChooseSafeRoute");
+		overlay.safeRouteLabel.transform.SetParent(safe.transform, false);
+		Button danger = SceneKit.Add<Button>("DangerRouteButton", overlay.routesDisplay.transform);
+		danger.onClick.AddPersistentListener(overlay, "ChooseDangerRoute");
+		overlay.dangerRouteLabel.transform.SetParent(danger.transform, false);
+		SceneKit.Add<Button>("CloseButton", trade.display.transform).onClick.AddPersistentListener(overlay, "Hide");
+		return overlay;
 	}
 
 	/// <summary>One tab a base; tapping it picks that base.</summary>
