@@ -27,11 +27,11 @@ public class RoverTests : BaseSceneTest
 		Assert.Equal(0, resources.GetCurResourceCount(ResourceType.ROVERS));
 		Run("call RoverViewController.Show");
 		Run("frames 1");
-		Run("call RoverDisplayListItem.TriggerBuildOverlay");
+		Run("press BuildButton");
 		Assert.True(Showing("RoverBuildOverlay"));
-		Run("call RoverBuildOverlayController.PurchaseHeavyRover");
+		Run("press PurchaseHeavyRoverButton");
 		Assert.Equal(1000, resources.GetCurResourceCount(ResourceType.METAL));
-		Run("call RoverBuildOverlayController.PurchaseLightRover");
+		Run("press PurchaseLightRoverButton");
 		Assert.Equal(500, resources.GetCurResourceCount(ResourceType.METAL));
 		Assert.Equal(500, resources.GetCurResourceCount(ResourceType.SILICA));
 		Assert.Contains("roverConstructionOverlay/timeLabel", Run("show"));
@@ -40,6 +40,7 @@ public class RoverTests : BaseSceneTest
 		Run("wait 2");
 		Assert.Equal(1, resources.GetCurResourceCount(ResourceType.ROVERS));
 		Assert.Equal(100, Rovers.GetRovers()[0].GetCurrentHealth());
+		Assert.Equal("no active button BuildButton", Commands.Run("press BuildButton"));
 	}
 
 	[Fact]
@@ -107,6 +108,18 @@ public class RoverTests : BaseSceneTest
 	{
 		EnterWithCommandCenter();
 		RoverController rover = Bay();
+		Vector3 home = rover.transform.position;
+
+		// Recalled at once, while still in its bay's cell, it stays at its bay
+		Deploy(67, 60);
+		Run("call RoverViewController.Show");
+		Run("frames 1");
+		Run("press recallButton");
+		Run("wait 2");
+		Assert.True(rover.IsIdle());
+		Assert.True((rover.transform.position - home).magnitude < 1f);
+		Run("call RoverViewController.Hide");
+
 		Deploy(60, 66);
 		Run("wait 8");
 		Run("call RoverViewController.Show");
@@ -150,6 +163,7 @@ public class RoverTests : BaseSceneTest
 	{
 		EnterWithCommandCenter();
 		RoverController rover = Bay();
+		RoverController survivor = Bay(58, 58);
 		Run("call RoverViewController.Show");
 		Run("frames 1");
 		Run("call RoverDisplayListItem.ShowSpecialistSelection");
@@ -157,11 +171,21 @@ public class RoverTests : BaseSceneTest
 		Assert.Single(Find<SpecialistManager>().GetSpecialists());
 		rover.Crash();
 		Run("call RoverController.CustomUpdate 599");
-		Assert.Single(Rovers.GetRovers());
+		Assert.Equal(2, Rovers.GetRovers().Length);
 		Run("call RoverController.CustomUpdate 1");
 		Run("frames 1");
-		Assert.Empty(Rovers.GetRovers());
+		Assert.Equal(new[] { survivor }, Rovers.GetRovers());
 		Assert.Empty(Find<SpecialistManager>().GetSpecialists());
+
+		// The bay builds a new rover: it takes a number of its own, and the crewed survivor is the one sent
+		Run("call ResourceController.SetResource POWER 500");
+		Run("wait 31");
+		RoverController rebuilt = Rovers.GetRovers()[1];
+		Assert.Equal("Light Rover 3", rebuilt.name);
+		Run("call RoverViewController.Hide");
+		Deploy(60, 66);
+		Assert.False(survivor.IsIdle());
+		Assert.True(rebuilt.IsIdle());
 	}
 
 	[Fact]
