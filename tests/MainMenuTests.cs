@@ -17,8 +17,7 @@ public class MainMenuTests : GameTest
 		Assert.True(Menu.languageButtons.activeSelf);
 		Assert.False(Menu.defaultButtons.activeSelf);
 
-		Run("call LanguageChooser.SetToFrench");
-		Run("call MainMenuController.ShowDefaultButtons");
+		Run("press Francais");
 		Assert.True(Menu.defaultButtons.activeSelf);
 		Assert.True(Find<LanguageManager>().IsFrench());
 		Assert.Contains("Nouvelle partie", Commands.Show());
@@ -34,8 +33,7 @@ public class MainMenuTests : GameTest
 	public void NewGameWithoutASaveChecksForUpdatesThenOpensThePlanetView()
 	{
 		StartGame();
-		Run("call LanguageChooser.SetToEnglish");
-		Run("call MainMenuController.ShowDefaultButtons");
+		Run("press English");
 		Run("press NewGame");
 		Assert.False(Menu.confirmDeleteWindow.activeSelf);
 		Assert.True(Find<UpdateManager>().IsUpdating());
@@ -90,8 +88,7 @@ public class MainMenuTests : GameTest
 	public void CreditsShowInTheChosenLanguageAndScrollUp()
 	{
 		StartGame();
-		Run("call LanguageChooser.SetToEnglish");
-		Run("call MainMenuController.ShowDefaultButtons");
+		Run("press English");
 		Run("press Credits");
 		CreditsController credits = Find<CreditsController>();
 		Assert.True(credits.englishText.activeInHierarchy);

@@ -83,6 +83,12 @@ public static class MainMenuScene
 		rateApp.promptDisplay.SetActive(false);
 
 		// The labels the player taps
+		Button english = menu.languageButtons.transform.Find("English").gameObject.AddComponent<Button>();
+		english.onClick.AddPersistentListener(chooser, "SetToEnglish");
+		english.onClick.AddPersistentListener(menu, "ShowDefaultButtons");
+		Button french = menu.languageButtons.transform.Find("Francais").gameObject.AddComponent<Button>();
+		french.onClick.AddPersistentListener(chooser, "SetToFrench");
+		french.onClick.AddPersistentListener(menu, "ShowDefaultButtons");
 		Transform buttons = menu.defaultButtons.transform;
 		Wire(buttons.Find("NewGame"), menu, "StartNewGame", true);
 		Wire(buttons.Find("NewGameNoTutorial"), menu, "StartNewGame_NoTutorial", true);
@@ -101,6 +107,10 @@ public static class MainMenuScene
 		// The menu's labels in English and French
 		SceneKit.Translations(canvas,
 			"New Game", "Nouvelle partie",
+			"New Game without the tutorial", "Nouvelle partie sans tutoriel",
+			"Erase", "Effacer",
+			"Yes", "Oui",
+			"No", "Non",
 			"Continue", "Continuer",
 			"Credits", "Crédits",
 			"Restore Purchases", "Restaurer les achats",
