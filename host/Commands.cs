@@ -16,9 +16,10 @@ public static class Commands
 		"  call Type.Method args...  call that public method on the active object of that type\n" +
 		"  frames N                  run N frames\n" +
 		"  wait SECONDS              run frames for that long\n" +
-		"  press NAME                press the active button of that name\n" +
+		"  press NAME [N]            press the active button of that name (the N-th, from 1)\n" +
 		"  touch X Y                 tap the screen at a point\n" +
 		"  drag X1 Y1 X2 Y2          drag across the screen\n" +
+		"  pinch X Y D               two fingers around a point move D pixels apart (D < 0: together)\n" +
 		"  show                      print the UI states showing and every active text\n" +
 		"  focus off|on              the application loses or gains focus\n" +
 		"  quit                      leave";
@@ -69,6 +70,9 @@ public static class Commands
 				return "";
 			case "drag":
 				Drag(Number(_words[1]), Number(_words[2]), Number(_words[3]), Number(_words[4]));
+				return "";
+			case "pinch":
+				Pinch(Number(_words[1]), Number(_words[2]), Number(_words[3]));
 				return "";
 			case "show":
 				return Show();
@@ -198,6 +202,32 @@ public static class Commands
 		Input.SetTouches(new UnityEngine.Touch { position = last, phase = TouchPhase.Ended });
 		Scenes.RunFrames(1);
 		Input.SetTouches();
+	}
+
+	static void Pinch(float _x, float _y, float _d)
+	{
+		const int STEPS = 10;
+		float gap = 100f + Mathf.Max(0f, -_d);
+		Input.SetTouches(Fingers(_x, _y, gap, 0f, TouchPhase.Began));
+		Scenes.RunFrames(1);
+		for (int i = 1; i <= STEPS; i++)
+		{
+			Input.SetTouches(Fingers(_x, _y, gap + _d * i / STEPS, _d / STEPS, TouchPhase.Moved));
+			Scenes.RunFrames(1);
+		}
+		Input.SetTouches(Fingers(_x, _y, gap + _d, 0f, TouchPhase.Ended));
+		Scenes.RunFrames(1);
+		Input.SetTouches();
+	}
+
+	/// <summary>Two fingers on either side of a point, _gap apart, each moved half of _step outwards since the last frame.</summary>
+	static UnityEngine.Touch[] Fingers(float _x, float _y, float _gap, float _step, TouchPhase _phase)
+	{
+		return new[]
+		{
+			new UnityEngine.Touch { fingerId = 0, position = new Vector2(_x - _gap / 2f, _y), deltaPosition = new Vector2(-_step / 2f, 0f), phase = _phase },
+			new UnityEngine.Touch { fingerId = 1, position = new Vector2(_x + _gap / 2f, _y), deltaPosition = new Vector2(_step / 2f, 0f), phase = _phase }
+		};
 	}
 
 	// SHOW ====================================================================================================

@@ -52,6 +52,11 @@ public abstract class BaseSceneTest : GameTest
 		return Find<BuildingManager>().GetControllerInCell(_x, _z);
 	}
 
+	protected void Tap(int _x, int _z)
+	{
+		Run("touch " + At(_x, _z));
+	}
+
 	/// <summary>A finished rover bay at the cell, its first rover built at once.</summary>
 	protected RoverController Bay(int _x = 62, int _z = 58)
 	{
@@ -64,15 +69,13 @@ public abstract class BaseSceneTest : GameTest
 	/// <summary>Picks the rover in a tapped cell's popup; a rover without crew gets a new recruit dropped in its first seat.</summary>
 	protected void Deploy(int _x, int _z, int _rover = 0)
 	{
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		Run("pinch 960 540 -400");
 		Deploy(At(_x, _z), _rover);
 	}
 
 	protected void Deploy(string _screenPoint, int _rover)
 	{
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
 		Run("touch " + _screenPoint);
-		Run("call BuildingRaycaster.TestRay");
 		POIOverlayController popup = Find<POIOverlayController>();
 		popup.showRoverButton.Press();
 		Run("frames 1");
@@ -176,8 +179,7 @@ public class BuildingTests : BaseSceneTest
 		Assert.False(solar.IsDoneGenerating());
 		Run("wait 1");
 		Assert.True(solar.IsDoneGenerating());
-		Run("touch " + At(62, 62));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(62, 62);
 		Assert.Equal(power + 20, resources.GetCurResourceCount(ResourceType.POWER));
 		Assert.False(solar.IsDoneGenerating());
 		Assert.True(solar.GetGenerationSecondsRemaining() > 9f);
@@ -216,25 +218,24 @@ public class BuildingTests : BaseSceneTest
 		EnterWithCommandCenter();
 		Build("HabitatPrefab", 62, 62);
 		Run("wait 11");
-		Run("touch " + At(62, 62));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(62, 62);
 		Assert.True(Showing("BuildingView"));
 		Assert.Equal("Habitat", Find<BuildingViewController>().nameLabel.text);
-		Run("touch " + At(66, 58));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(66, 58);
 		Run("wait 2");
 		Assert.False(Showing("BuildingView"));
 
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		Run("pinch 960 540 -400");
+		Assert.True(Find<PlayerController>().IsInSkyView());
 		POIOverlayController popup = Find<POIOverlayController>();
-		Run("touch " + At(60, 66));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(60, 66);
 		Assert.True(Showing("POIOverlay"));
 		Assert.Equal("Metal deposit", popup.nameLabel.text);
 		Assert.Equal("800", popup.resourceAmount.text);
-		Run("touch " + At(80, 66));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(77, 66);
 		Assert.Equal("Unexplored land", popup.nameLabel.text);
+		Run("pinch 960 540 400");
+		Assert.False(Find<PlayerController>().IsInSkyView());
 	}
 
 	[Fact]

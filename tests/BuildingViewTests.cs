@@ -24,12 +24,6 @@ public class BuildingViewTests : BaseSceneTest
 		Run("drag " + At((int)start.x, (int)start.y) + " " + At(_x, _z));
 	}
 
-	void Tap(int _x, int _z)
-	{
-		Run("touch " + At(_x, _z));
-		Run("call BuildingRaycaster.TestRay");
-	}
-
 	[Fact]
 	public void ASoftUpgradeShowsItsBarsPaysAndRaisesTheLevelAfterItsTime()
 	{

@@ -30,12 +30,6 @@ public class DisasterTests : BaseSceneTest
 		return Spawn("HabitatPrefab", 62, 62);
 	}
 
-	void Tap(int _x, int _z)
-	{
-		Run("touch " + At(_x, _z));
-		Run("call BuildingRaycaster.TestRay");
-	}
-
 	[Fact]
 	public void AFireCountsDownAndMaintenanceFromABayInRangePutsItOutWithAReward()
 	{

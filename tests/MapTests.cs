@@ -92,16 +92,14 @@ public class MapTests : BaseSceneTest
 		EnterWithCommandCenter();
 		POIOverlayController popup = Find<POIOverlayController>();
 		Run("call MapController.SpawnPrefabAtCell 62 70 1 1 Debris0");
-		Run("touch " + At(62, 70));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(62, 70);
 		Assert.True(Showing("POIOverlay"));
 		Assert.Equal("Debris", popup.nameLabel.text);
 		Run("wait 2");
 
 		Run("call MapController.SpawnPrefabAtCell 66 70 1 1 DeuteriumWell");
 		Run("frames 1");
-		Run("touch " + At(66, 70));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(66, 70);
 		Run("frames 1");
 		Assert.Equal("Deuterium well", popup.nameLabel.text);
 		Assert.Equal("100", popup.resourceAmount.text);
@@ -111,9 +109,8 @@ public class MapTests : BaseSceneTest
 
 		Run("call ResourceController.SetResource METAL " + Find<ResourceController>().GetMaxResourceCount(ResourceType.METAL));
 		Run("wait 2");
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
-		Run("touch " + At(60, 66));
-		Run("call BuildingRaycaster.TestRay");
+		Run("pinch 960 540 -400");
+		Tap(60, 66);
 		Assert.Equal("Metal deposit", popup.nameLabel.text);
 		Assert.False(popup.showRoverButton.interactable);
 		Assert.True(popup.cantDeployLabel.activeSelf);

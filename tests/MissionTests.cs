@@ -92,8 +92,7 @@ public class MissionTests : BaseSceneTest
 		phase = Track(MissionPhaseType.UPGRADE_BUILDING);
 		Build("HabitatPrefab", 62, 62);
 		Run("wait 11");
-		Run("touch " + At(62, 62));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(62, 62);
 		Run("wait 2");
 		Run("call BuildingViewController.ShowUpgrade");
 		Run("call UpgradeOverlayController.SoftUpgrade");

@@ -96,6 +96,7 @@ public class RoverTests : BaseSceneTest
 		RoverController rover = Bay();
 		Assert.Equal(MapCellVisibilityState.NOT_EXPLORED, map.GetVisibilityStateAtCell(62, 80));
 		Run("call MapController.SetHasDebrisAtCell 62 80 false");
+		Run("drag 960 700 960 380");
 		Deploy(62, 80);
 		Run("wait 45");
 		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(62, 80));
@@ -227,9 +228,8 @@ public class RoverTests : BaseSceneTest
 	{
 		EnterWithCommandCenter();
 		RoverController rover = Bay();
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
-		Run("touch " + At(60, 66));
-		Run("call BuildingRaycaster.TestRay");
+		Run("pinch 960 540 -400");
+		Tap(60, 66);
 		POIOverlayController popup = Find<POIOverlayController>();
 		popup.showRoverButton.Press();
 		Run("frames 1");

@@ -164,8 +164,7 @@ public class SpecialistTests : BaseSceneTest
 			GrowAndRecruit();
 		}
 		Run("call UnlockDisplayController.Hide");
-		Run("touch " + At(62, 62));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(62, 62);
 		Run("call BuildingViewController.ShowInfo");
 		Run("frames 1");
 		return Find<TrainingBuildingInfoView>();

@@ -160,7 +160,7 @@ public class TutorialTests : BaseSceneTest
 		Run("call ResourceController.SetResource POPULATION " + (BaseScene.STORY1_POPULATION - 1));
 		Run("frames 2");
 		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
-		Find<PlayerController>().transform.position = new Vector3(0f, 50f, 0f);
+		Run("pinch 960 540 -400");
 		Run("call ResourceController.SetResource POPULATION " + BaseScene.STORY1_POPULATION);
 		Run("frames 2");
 		Assert.Equal("= False", Run("call StoryEvent1.IsReady"));
@@ -225,7 +225,6 @@ public class TutorialTests : BaseSceneTest
 	void TapBuilding(string _prefab)
 	{
 		Run("touch " + At(Building(_prefab).transform.position));
-		Run("call BuildingRaycaster.TestRay");
 		Run("frames 2");
 	}
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's EventSystem with its standalone input module and graphic raycaster:
 // it finds the UI graphics under a screen point (a screen-space canvas, world position in
-// pixels) and sends pointer down and up to the object pressed.
+// pixels), sends pointer down and up to the object pressed, and a click when it is released
+// over that object.
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -16,6 +17,11 @@ namespace UnityEngine.EventSystems
     public interface IPointerUpHandler : IEventSystemHandler
     {
         void OnPointerUp(PointerEventData _eventData);
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData _eventData);
     }
 
     public class BaseEventData
@@ -110,17 +116,26 @@ namespace UnityEngine.EventSystems
                     {
                         handler.OnPointerUp(pointer);
                     }
+                    List<RaycastResult> results = new List<RaycastResult>();
+                    RaycastAll(pointer, results);
+                    if (results.Count > 0 && PressTarget(results[0].gameObject.transform) == pointer.pointerPress)
+                    {
+                        foreach (IPointerClickHandler handler in pointer.pointerPress.GetComponents<IPointerClickHandler>())
+                        {
+                            handler.OnPointerClick(pointer);
+                        }
+                    }
                 }
                 pointer = null;
             }
         }
 
-        /// <summary>The object that takes the press: the nearest, from the hit upwards, that handles pointer down or up.</summary>
+        /// <summary>The object that takes the press: the nearest, from the hit upwards, that handles pointer down, up or click.</summary>
         static GameObject PressTarget(Transform _hit)
         {
             for (Transform t = _hit; t != null; t = t.parent)
             {
-                if (t.GetComponent<IPointerDownHandler>() != null || t.GetComponent<IPointerUpHandler>() != null)
+                if (t.GetComponent<IPointerDownHandler>() != null || t.GetComponent<IPointerUpHandler>() != null || t.GetComponent<IPointerClickHandler>() != null)
                 {
                     return t.gameObject;
                 }

@@ -3,6 +3,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -83,7 +84,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -97,6 +98,11 @@ namespace UnityEngine.UI
             {
                 onClick.Invoke();
             }
+        }
+
+        public void OnPointerClick(PointerEventData _eventData)
+        {
+            Press();
         }
     }
 

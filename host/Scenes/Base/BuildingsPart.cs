@@ -29,6 +29,7 @@ public static partial class BaseScene
 			}
 		}
 		notifications[2].AddComponent<DisasterNotificationController>();
+		LetTapsThrough(notifications[2]);
 		GameObject feedback = SceneKit.Obj("FeedbackCollection", mapAndBuildingPrefabs);
 		feedback.AddComponent<ResourceCollectionFeedbackManager>().iconSprites = Sprites("ICON_CollectFood", "ICON_CollectPower", "ICON_CollectMetal", "ICON_CollectSilica", "ICON_CollectDueterium", "ICON_CollectPeople", "ICON_CollectMaintenance");
 		GameObject card = BuildingCardPrefab();
@@ -59,8 +60,13 @@ public static partial class BaseScene
 		AddHandler(managerObject, ORDER_BUILDINGS);
 		AddPersistentSystem(managerObject);
 
-		// Taps on the map: buildings, points of interest and open ground
+		// Taps on the map: buildings, points of interest and open ground, on a full-screen touch target behind the HUD
 		BuildingRaycaster raycaster = SceneKit.Add<BuildingRaycaster>("TouchArea", Canvas);
+		raycaster.transform.SetAsFirstSibling();
+		raycaster.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+		((RectTransform)raycaster.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+		raycaster.gameObject.AddComponent<UITouchableArea>();
+		raycaster.gameObject.AddComponent<Button>().onClick.AddPersistentListener(raycaster, "TestRay");
 		raycaster.metalPOI = tapPOIs[0];
 		raycaster.silicaPOI = tapPOIs[1];
 		raycaster.explorePOI = tapPOIs[2];
@@ -114,6 +120,15 @@ public static partial class BaseScene
 			new Achievement { name = "On Duty", name_FR = "En service", description = "Complete 5 missions", description_FR = "Accomplissez 5 missions", type = AchievementType.COMPLETE_MISSION, target = 5 },
 			new Achievement { name = "Chronicler", name_FR = "Chroniqueur", description = "Complete a story event", description_FR = "Terminez un événement de l'histoire", type = AchievementType.COMPLETE_STORY, target = 1 }
 		};
+	}
+
+	/// <summary>An icon drawn over what it marks on the map, which a tap goes through to the touch area.</summary>
+	static void LetTapsThrough(GameObject _icon)
+	{
+		foreach (Graphic graphic in _icon.GetComponentsInChildren<Graphic>(true))
+		{
+			graphic.raycastTarget = false;
+		}
 	}
 
 	static Sprite[] Sprites(params string[] _names)

@@ -100,6 +100,7 @@ public static partial class BaseScene
 		RoverStatusIcon icon = go.AddComponent<RoverStatusIcon>();
 		icon.statusIconList.AddRange(Sprites("RoverMineIcon", "RoverFlippedIcon", "RoverHomeIcon", "RoverstuckIcon"));
 		icon.offSet = new Vector3(0f, 1f, 0f);
+		LetTapsThrough(go);
 		return go;
 	}
 

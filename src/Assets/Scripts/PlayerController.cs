@@ -2,13 +2,16 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// The camera rig over the base: dragging pans it, and above mapIconHeight the map shows as icons (the sky view).
+/// The camera rig over the base: dragging pans it, a two-finger pinch zooms its height between groundHeight and
+/// skyHeight, and above mapIconHeight the map shows as icons (the sky view).
 /// </summary>
 public class PlayerController : MonoBehaviour
 {
 	public float mapIconHeight = 40f;
 	public float groundHeight = 20f;
+	public float skyHeight = 60f;
 	public float moveSpeed = 0.05f;
+	public float zoomSpeed = 0.1f;
 	public float focusSpeed = 5f;
 
 	// MISC DATA ===============================================================================================
@@ -54,6 +57,21 @@ public class PlayerController : MonoBehaviour
 				hasMoved = true;
 				isFocusing = false;
 				transform.position -= new Vector3(delta.x, 0f, delta.y) * moveSpeed * moveSensitivity;
+			}
+		}
+
+		if (Input.touchCount == 2 && canMove)
+		{
+			Touch first = Input.GetTouch(0);
+			Touch second = Input.GetTouch(1);
+			float spread = (first.position - second.position).magnitude;
+			float lastSpread = ((first.position - first.deltaPosition) - (second.position - second.deltaPosition)).magnitude;
+
+			if (spread != lastSpread)
+			{
+				isFocusing = false;
+				float height = Mathf.Clamp(transform.position.y - (spread - lastSpread) * zoomSpeed, groundHeight, skyHeight);
+				transform.position = new Vector3(transform.position.x, height, transform.position.z);
 			}
 		}
 
