@@ -64,7 +64,7 @@ public static class Commands
 				Scenes.RunFrames(Mathf.CeilToInt(float.Parse(_words[1], CultureInfo.InvariantCulture) / Scenes.FRAME_STEP));
 				return "";
 			case "press":
-				return Press(_words[1]);
+				return Press(_words[1], _words.Length > 2 ? int.Parse(_words[2], CultureInfo.InvariantCulture) : 1);
 			case "touch":
 				Touch(Number(_words[1]), Number(_words[2]));
 				return "";
@@ -158,9 +158,9 @@ public static class Commands
 		return System.Convert.ChangeType(_word, _type, CultureInfo.InvariantCulture);
 	}
 
-	static string Press(string _name)
+	static string Press(string _name, int _n)
 	{
-		Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == _name);
+		Button button = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == _name).ElementAtOrDefault(_n - 1);
 		if (button == null)
 		{
 			return "no active button " + _name;

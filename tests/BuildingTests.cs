@@ -41,6 +41,11 @@ public abstract class BaseSceneTest : GameTest
 		Run("frames 1");
 		Find<HorizontalScrollMenu>().GetButtonByPrefab("Buildings/" + _prefab).GetComponent<UnityEngine.UI.Button>().Press();
 		Run("frames 1");
+		DragPreview(_x, _z);
+	}
+
+	protected void DragPreview(int _x, int _z)
+	{
 		Vector2 start = map.GetCellFromWorldPos(Preview().transform.position);
 		Run("drag " + At((int)start.x, (int)start.y) + " " + At(_x, _z));
 	}
@@ -171,7 +176,14 @@ public class BuildingTests : BaseSceneTest
 	public void AFinishedSolarPanelFillsAndATapHarvestsItsPower()
 	{
 		EnterWithCommandCenter();
-		BuildingController solar = Build("SolarPrefab", 62, 62);
+		Run("press BuildButton");
+		Run("frames 1");
+		Run("press BuildingCard 3");
+		Run("frames 1");
+		DragPreview(62, 62);
+		Run("press ConfirmButton");
+		BuildingController solar = Find<BuildingManager>().GetControllerInCell(62, 62);
+		Assert.Equal("Solar Panel", solar.GetName());
 		Run("wait 10.2");
 		Assert.False(solar.IsConstructing());
 		int power = resources.GetCurResourceCount(ResourceType.POWER);

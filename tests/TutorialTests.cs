@@ -24,6 +24,27 @@ public class TutorialTests : BaseSceneTest
 		Assert.Null(Find<TutorialArrow>());
 		Assert.False(Find<DialogueController>().IsConversationRunning());
 
+		// The Command Center comes from the build menu, and sets the area the habitats go in
+		map = Find<MapController>();
+		BuildingManager manager = Find<BuildingManager>();
+		Assert.Null(manager.GetBuildingOfType("Buildings/CommandCenterPrefab"));
+		Run("press BuildButton");
+		Run("frames 1");
+		Run("press BuildingCard 1");
+		Run("frames 1");
+		Run("press ConfirmButton");
+		Run("wait 2");
+		BuildingController commandCenter = manager.GetBuildingOfType("Buildings/CommandCenterPrefab");
+		Assert.False(commandCenter.IsConstructing());
+		int x = commandCenter.cellXCoord;
+		int z = commandCenter.cellZCoord;
+		Assert.True(Build("HabitatPrefab", x - 2, z).IsConstructing());
+		Assert.True(Build("HabitatPrefab", x + 2, z + 3).IsConstructing());
+		Place("HabitatPrefab", x + 8, z + 3);
+		Assert.False(Preview().CanBeBuilt());
+		Run("call NewBuildingViewController.ConfirmPurchase");
+		Assert.Equal(3, manager.GetNumBuildings());
+
 		Run("call DataManager.Save");
 		EnterBase();
 		Assert.False(Find<TutorialController>().IsRunning());
@@ -85,6 +106,7 @@ public class TutorialTests : BaseSceneTest
 		Assert.True(Building("HabitatPrefab").IsConstructing());
 		Assert.False(Find<TutorialController>().notNeededButtons[0].interactable);
 		Assert.False(Find<BuildingManager>().IsBuildingUnlocked("Buildings/SolarPrefab"));
+		Assert.False(Find<BuildingManager>().IsBuildingUnlocked("Buildings/CommandCenterPrefab"));
 	}
 
 	[Fact]

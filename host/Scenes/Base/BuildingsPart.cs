@@ -192,6 +192,7 @@ public static partial class BaseScene
 
 		SnapToMapGrid snapper = go.AddComponent<SnapToMapGrid>();
 		snapper.myCollider = collider.transform;
+		snapper.useCC = !_data.prefabName.Contains("CommandCenter");
 		snapper.canBuildColour = new Color(0.5f, 1f, 0.5f, 0.75f);
 		snapper.cantBuildColour = new Color(1f, 0.5f, 0.5f, 0.75f);
 		snapper.buildingModeGridDisplay.SetActive(false);
