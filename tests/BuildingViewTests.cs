@@ -40,7 +40,7 @@ public class BuildingViewTests : BaseSceneTest
 		Assert.Equal("+10", upgrade.upgradeBars[2].statNumImprove.text);
 		Assert.Equal("Specialists", upgrade.upgradeBars[3].statName.text);
 
-		Run("call UpgradeOverlayController.SoftUpgrade");
+		Run("press SoftUpgradeButton");
 		Assert.Equal(metal - 60, resources.GetCurResourceCount(ResourceType.METAL));
 		Assert.Equal(silica - 40, resources.GetCurResourceCount(ResourceType.SILICA));
 		Assert.True(habitat.IsUpgrading());
@@ -68,10 +68,11 @@ public class BuildingViewTests : BaseSceneTest
 		Assert.Equal(2, PremiumCurrencyController.GetAmount());
 
 		Run("call ResourceController.SetResource METAL 10");
-		Run("call BuildingViewController.ShowUpgrade");
+		Run("press upgradeButton");
 		Run("frames 1");
 		Assert.False(Find<UpgradeOverlayController>().upgradeButton.interactable);
-		Run("call UpgradeOverlayController.SoftUpgrade");
+		Assert.Contains("UpgradeOverlay/display/lowResourcesText: Not enough resources", Run("show"));
+		Run("press SoftUpgradeButton");
 		Assert.False(habitat.IsUpgrading());
 		Assert.Equal(10, resources.GetCurResourceCount(ResourceType.METAL));
 	}

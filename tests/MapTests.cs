@@ -17,14 +17,14 @@ public class MapTests : BaseSceneTest
 		EnterWithCommandCenter();
 		ScanController scan = Find<ScanController>();
 		Assert.Equal(1f, Fog(78, 64).a);
-		Run("call ScanController.StartScan");
+		Run("press ScanButton");
 		Assert.True(scan.IsInScanMode());
-		Run("call ScanController.AttemptScan");
+		Run("press ConfirmScanButton");
 		Assert.Equal("2", scan.chargeLabel.text);
 
-		Run("call ScanAreaController.SetCanMove true");
-		Run("touch " + At(79, 64));
-		Run("call ScanController.AttemptScan");
+		Vector2 area = Find<ScanAreaController>().GetCurrentCell();
+		Run("drag " + At((int)area.x + 1, (int)area.y + 1) + " " + At(79, 64));
+		Run("press ConfirmScanButton");
 		Assert.Equal("1", scan.chargeLabel.text);
 		Assert.False(scan.IsInScanMode());
 		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(78, 64));

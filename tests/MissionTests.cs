@@ -83,10 +83,9 @@ public class MissionTests : BaseSceneTest
 	public void AScanBuildingAndRoverUpgradesAndAMetalHarvestAdvanceTheirTrackedMissions()
 	{
 		MissionPhase phase = Track(MissionPhaseType.SCAN);
-		Run("call ScanController.StartScan");
-		Run("call ScanAreaController.SetCanMove true");
+		Run("press ScanButton");
 		Run("touch " + At(79, 64));
-		Run("call ScanController.AttemptScan");
+		Run("press ConfirmScanButton");
 		Assert.Equal(1, phase.curNum);
 
 		phase = Track(MissionPhaseType.UPGRADE_BUILDING);

@@ -64,7 +64,10 @@ public static partial class BaseScene
 			bar.gameObject.SetActive(false);
 			upgrade.upgradeBars[i] = bar;
 		}
+		upgrade.upgradeButton.name = "SoftUpgradeButton";
 		upgrade.upgradeButton.transform.SetParent(upgrade.softBuyButton.transform, false);
+		TranslatedLabel(upgrade.lowResourcesText, "Not enough resources", "Pas assez de ressources");
+		TranslatedLabel(upgrade.noPowerText, "No power", "Pas d'énergie");
 		upgrade.upgradeButton.onClick.AddPersistentListener(upgrade, "SoftUpgrade");
 		ViewButton("PremiumButton", upgrade, "PremiumUpgrade");
 		ViewButton("CloseButton", upgrade, "Hide");
@@ -110,6 +113,15 @@ public static partial class BaseScene
 			statsNumber = SceneKit.Label("StatNumber", bar, ""),
 			statsBar = SceneKit.Add<Image>("StatFill", bar)
 		};
+	}
+
+	/// <summary>A label showing its English or French text as the language is.</summary>
+	static void TranslatedLabel(GameObject _label, string _english, string _french)
+	{
+		_label.AddComponent<Text>().text = _english;
+		TranslationController translation = _label.AddComponent<TranslationController>();
+		translation.englishText = _english;
+		translation.frenchText = _french;
 	}
 
 	/// <summary>A button in a state panel's display calling _method on the panel.</summary>

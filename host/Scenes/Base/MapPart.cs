@@ -170,6 +170,7 @@ public static partial class BaseScene
 		scan.confirmDisplay.SetActive(false);
 		Button start = SceneKit.Add<Button>("ScanButton", scan.transform);
 		start.onClick.AddPersistentListener(scan, "StartScan");
+		start.onClick.AddPersistentListener(indicator, "SetCanMove", true);
 		Button confirm = SceneKit.Add<Button>("ConfirmScanButton", scan.confirmDisplay.transform);
 		confirm.onClick.AddPersistentListener(scan, "AttemptScan");
 		Button cancel = SceneKit.Add<Button>("CancelScanButton", scan.confirmDisplay.transform);
