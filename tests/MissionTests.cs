@@ -83,17 +83,15 @@ public class MissionTests : BaseSceneTest
 	public void AScanBuildingAndRoverUpgradesAndAMetalHarvestAdvanceTheirTrackedMissions()
 	{
 		MissionPhase phase = Track(MissionPhaseType.SCAN);
-		Run("call ScanController.StartScan");
-		Run("call ScanAreaController.SetCanMove true");
+		Run("press ScanButton");
 		Run("touch " + At(79, 64));
-		Run("call ScanController.AttemptScan");
+		Run("press ConfirmScanButton");
 		Assert.Equal(1, phase.curNum);
 
 		phase = Track(MissionPhaseType.UPGRADE_BUILDING);
 		Build("HabitatPrefab", 62, 62);
 		Run("wait 11");
-		Run("touch " + At(62, 62));
-		Run("call BuildingRaycaster.TestRay");
+		Tap(62, 62);
 		Run("wait 2");
 		Run("call BuildingViewController.ShowUpgrade");
 		Run("call UpgradeOverlayController.SoftUpgrade");

@@ -3,6 +3,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -54,7 +55,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -68,6 +69,11 @@ namespace UnityEngine.UI
             {
                 onClick.Invoke();
             }
+        }
+
+        public void OnPointerClick(PointerEventData _eventData)
+        {
+            Press();
         }
     }
 
