@@ -53,6 +53,15 @@ namespace UnityEngine
             return children[_index];
         }
 
+        public void SetAsFirstSibling()
+        {
+            if (parentTransform != null)
+            {
+                parentTransform.children.Remove(this);
+                parentTransform.children.Insert(0, this);
+            }
+        }
+
         public void SetParent(Transform _parent)
         {
             SetParent(_parent, true);
