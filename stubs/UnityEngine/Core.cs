@@ -53,11 +53,6 @@ namespace UnityEngine
             Console.Error.WriteLine("Warning: " + _message);
         }
 
-        public static void LogError(object _message)
-        {
-            Console.Error.WriteLine("Error: " + _message);
-        }
-
         public static void LogException(Exception _exception)
         {
             Engine.Exceptions.Add(_exception);
@@ -67,8 +62,6 @@ namespace UnityEngine
         public static void DrawLine(Vector3 _start, Vector3 _end) { }
         public static void DrawLine(Vector3 _start, Vector3 _end, Color _color) { }
         public static void DrawLine(Vector3 _start, Vector3 _end, Color _color, float _duration) { }
-        public static void DrawRay(Vector3 _start, Vector3 _dir) { }
-        public static void DrawRay(Vector3 _start, Vector3 _dir, Color _color) { }
     }
 
     public enum RuntimePlatform
@@ -108,8 +101,6 @@ namespace UnityEngine
             Debug.Log("OpenURL " + _url);
             OpenedURLs.Add(_url);
         }
-
-        public static void Quit() { }
     }
 
     public static class Screen

@@ -60,16 +60,6 @@ namespace UnityEngine.Events
             (listeners ??= new List<UnityAction>()).Add(_call);
         }
 
-        public void RemoveListener(UnityAction _call)
-        {
-            listeners?.Remove(_call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
-        }
-
         public void Invoke()
         {
             InvokePersistent(new object[0]);
@@ -92,16 +82,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> _call)
         {
             (listeners ??= new List<UnityAction<T0>>()).Add(_call);
-        }
-
-        public void RemoveListener(UnityAction<T0> _call)
-        {
-            listeners?.Remove(_call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
         }
 
         public void Invoke(T0 _arg0)

@@ -68,11 +68,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string _tag)
-        {
-            return tag == _tag;
-        }
-
         public void SetActive(bool _value)
         {
             if (activeSelfFlag == _value)
@@ -293,11 +288,6 @@ namespace UnityEngine
         {
             get { return owner.tag; }
             set { owner.tag = value; }
-        }
-
-        public bool CompareTag(string _tag)
-        {
-            return owner.tag == _tag;
         }
 
         public T GetComponent<T>()

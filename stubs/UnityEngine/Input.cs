@@ -7,9 +7,7 @@ namespace UnityEngine
     {
         Began,
         Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 
     public struct Touch
@@ -28,7 +26,6 @@ namespace UnityEngine
         static readonly bool[] buttonsDown = new bool[3];
         static readonly bool[] buttonsUp = new bool[3];
         static readonly List<Touch> touches = new List<Touch>();
-        public static bool multiTouchEnabled = true;
 
         public static int touchCount
         {

@@ -19,7 +19,6 @@ namespace UnityEngine
         public static Vector2 zero { get { return new Vector2(0, 0); } }
         public static Vector2 one { get { return new Vector2(1, 1); } }
         public static Vector2 up { get { return new Vector2(0, 1); } }
-        public static Vector2 down { get { return new Vector2(0, -1); } }
         public static Vector2 left { get { return new Vector2(-1, 0); } }
         public static Vector2 right { get { return new Vector2(1, 0); } }
 
@@ -48,7 +47,6 @@ namespace UnityEngine
         }
 
         public static float Distance(Vector2 _a, Vector2 _b) { return (_a - _b).magnitude; }
-        public static float Dot(Vector2 _a, Vector2 _b) { return _a.x * _b.x + _a.y * _b.y; }
         public static Vector2 Scale(Vector2 _a, Vector2 _b) { return new Vector2(_a.x * _b.x, _a.y * _b.y); }
         public static Vector2 Lerp(Vector2 _a, Vector2 _b, float _t) { _t = Mathf.Clamp01(_t); return _a + (_b - _a) * _t; }
         public static Vector2 MoveTowards(Vector2 _cur, Vector2 _target, float _maxDelta)
@@ -92,7 +90,6 @@ namespace UnityEngine
         public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
         public static Vector3 one { get { return new Vector3(1, 1, 1); } }
         public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 down { get { return new Vector3(0, -1, 0); } }
         public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
         public static Vector3 right { get { return new Vector3(1, 0, 0); } }
         public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
@@ -368,13 +365,10 @@ namespace UnityEngine
         public static float Cos(float _f) { return (float)Math.Cos(_f); }
         public static float Tan(float _f) { return (float)Math.Tan(_f); }
         public static float Asin(float _f) { return (float)Math.Asin(_f); }
-        public static float Atan(float _f) { return (float)Math.Atan(_f); }
         public static float Atan2(float _y, float _x) { return (float)Math.Atan2(_y, _x); }
         public static float Pow(float _f, float _p) { return (float)Math.Pow(_f, _p); }
-        public static float Exp(float _f) { return (float)Math.Exp(_f); }
         public static float Log(float _f) { return (float)Math.Log(_f); }
         public static float Log(float _f, float _b) { return (float)Math.Log(_f, _b); }
-        public static float Log10(float _f) { return (float)Math.Log10(_f); }
         public static float Sign(float _f) { return _f >= 0f ? 1f : -1f; }
         public static float Floor(float _f) { return (float)Math.Floor(_f); }
         public static float Round(float _f) { return (float)Math.Round(_f, MidpointRounding.ToEven); }

@@ -81,11 +81,6 @@ namespace UnityEngine
         public float length;
     }
 
-    public class AudioClip : Object
-    {
-        public float length;
-    }
-
     public class AudioSource : Behaviour
     {
         public float volume = 1f;
@@ -94,16 +89,6 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
 
         public void Play()
-        {
-            isPlaying = true;
-        }
-
-        public void PlayOneShot(AudioClip _clip)
-        {
-            isPlaying = true;
-        }
-
-        public void PlayOneShot(AudioClip _clip, float _volume)
         {
             isPlaying = true;
         }

@@ -90,16 +90,6 @@ namespace UnityEngine
         {
             Engine.invokes.RemoveAll(i => i.owner == this && i.method == _methodName);
         }
-
-        public bool IsInvoking()
-        {
-            return Engine.invokes.Exists(i => i.owner == this);
-        }
-
-        public bool IsInvoking(string _methodName)
-        {
-            return Engine.invokes.Exists(i => i.owner == this && i.method == _methodName);
-        }
     }
 
     public class YieldInstruction { }

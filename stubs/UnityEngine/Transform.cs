@@ -184,21 +184,6 @@ namespace UnityEngine
             return new Vector3(scale.x == 0 ? 0 : local.x / scale.x, scale.y == 0 ? 0 : local.y / scale.y, scale.z == 0 ? 0 : local.z / scale.z);
         }
 
-        public void Translate(Vector3 _translation)
-        {
-            position += rotation * _translation;
-        }
-
-        public void Translate(Vector3 _translation, Space _space)
-        {
-            position += _space == Space.World ? _translation : rotation * _translation;
-        }
-
-        public void Translate(float _x, float _y, float _z)
-        {
-            Translate(new Vector3(_x, _y, _z));
-        }
-
         public void Rotate(Vector3 _euler)
         {
             localRotation = localRotation * Quaternion.Euler(_euler);
@@ -227,11 +212,6 @@ namespace UnityEngine
         {
             LookAt(_target.position);
         }
-    }
-
-    public enum Space
-    {
-        World
     }
 
     public class RectTransform : Transform
