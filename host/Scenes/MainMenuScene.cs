@@ -164,9 +164,7 @@ public static class MainMenuScene
 		signIn.onClick.AddPersistentListener(users, "Show");
 		users.signInButtonLabel.transform.SetParent(signIn.transform, false);
 		users.signInButtonLabel.text = "SIGN IN";
-		TranslationController signInTranslation = users.signInButtonLabel.gameObject.AddComponent<TranslationController>();
-		signInTranslation.englishText = "SIGN IN";
-		signInTranslation.frenchText = "CONNEXION";
+		SceneKit.Translate(users.signInButtonLabel.gameObject, "SIGN IN", "CONNEXION");
 		users.signInDescript.AddComponent<Text>().text = "Sign in to back up your colonies.";
 		SceneKit.Texts(users.gameObject,
 			"backing_up", "Backing up...", "Sauvegarde...",

@@ -76,11 +76,17 @@ public static class SceneKit
 			int i = Array.IndexOf(_englishFrench, label.text);
 			if (i >= 0)
 			{
-				TranslationController translation = label.gameObject.AddComponent<TranslationController>();
-				translation.englishText = _englishFrench[i];
-				translation.frenchText = _englishFrench[i + 1];
+				Translate(label.gameObject, _englishFrench[i], _englishFrench[i + 1]);
 			}
 		}
+	}
+
+	/// <summary>Keeps a label in the active language.</summary>
+	public static void Translate(GameObject _label, string _english, string _french)
+	{
+		TranslationController translation = _label.AddComponent<TranslationController>();
+		translation.englishText = _english;
+		translation.frenchText = _french;
 	}
 
 	/// <summary>The Sprout client: its transport with one server profile pointing at this machine, and SproutManager.</summary>

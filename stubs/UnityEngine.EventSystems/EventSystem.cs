@@ -93,12 +93,7 @@ namespace UnityEngine.EventSystems
             if (Input.GetMouseButtonDown(0))
             {
                 pointer = new PointerEventData(this) { position = Input.mousePosition, pressPosition = Input.mousePosition };
-                List<RaycastResult> results = new List<RaycastResult>();
-                RaycastAll(pointer, results);
-                if (results.Count > 0)
-                {
-                    pointer.pointerPress = PressTarget(results[0].gameObject.transform);
-                }
+                pointer.pointerPress = PressTargetUnder(pointer);
                 if (pointer.pointerPress != null)
                 {
                     foreach (IPointerDownHandler handler in pointer.pointerPress.GetComponents<IPointerDownHandler>())
@@ -116,9 +111,7 @@ namespace UnityEngine.EventSystems
                     {
                         handler.OnPointerUp(pointer);
                     }
-                    List<RaycastResult> results = new List<RaycastResult>();
-                    RaycastAll(pointer, results);
-                    if (results.Count > 0 && PressTarget(results[0].gameObject.transform) == pointer.pointerPress)
+                    if (PressTargetUnder(pointer) == pointer.pointerPress)
                     {
                         foreach (IPointerClickHandler handler in pointer.pointerPress.GetComponents<IPointerClickHandler>())
                         {
@@ -128,6 +121,13 @@ namespace UnityEngine.EventSystems
                 }
                 pointer = null;
             }
+        }
+
+        GameObject PressTargetUnder(PointerEventData _pointer)
+        {
+            List<RaycastResult> results = new List<RaycastResult>();
+            RaycastAll(_pointer, results);
+            return results.Count > 0 ? PressTarget(results[0].gameObject.transform) : null;
         }
 
         /// <summary>The object that takes the press: the nearest, from the hit upwards, that handles pointer down, up or click.</summary>

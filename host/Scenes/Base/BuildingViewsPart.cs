@@ -112,9 +112,7 @@ public static partial class BaseScene
 	static void TranslatedLabel(GameObject _label, string _english, string _french)
 	{
 		_label.AddComponent<Text>().text = _english;
-		TranslationController translation = _label.AddComponent<TranslationController>();
-		translation.englishText = _english;
-		translation.frenchText = _french;
+		SceneKit.Translate(_label, _english, _french);
 	}
 
 	/// <summary>A button in a state panel's display calling _method on the panel.</summary>
