@@ -203,9 +203,12 @@ public class BuildingViewTests : BaseSceneTest
 		Assert.Equal("(Social)", training.skillLabel.text);
 		Assert.Equal("HabitatSprite", training.buildingImage.sprite.name);
 		Assert.Equal(1f / 1.5f, training.displayBar.statsBar.fillAmount, 3);
-		Run("call TrainingBuildingInfoView.Hide");
+		Run("press CloseButton");
 		Run("frames 2");
 		Assert.False(Showing("TrainingBuildingInfoOverlay"));
+		Tap(66, 60);
+		Run("pinch 960 540 -400");
+		Assert.True(Find<PlayerController>().IsInSkyView());
 
 		Tap(64, 64);
 		Run("call BuildingViewController.ShowInfo");

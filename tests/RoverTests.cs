@@ -258,11 +258,14 @@ public class RoverTests : BaseSceneTest
 		popup.showRoverButton.Press();
 		Run("frames 1");
 		popup.roverMenu.GetComponentInChildren<RoverDisplayListItem>().selectButton.GetComponent<Button>().Press();
-		Run("call BuildingInfoOverlayController.Hide");
+		Run("press CloseButton 2");
 		Run("frames 1");
+		Assert.False(Showing("SpecialistSelectionOverlay"));
 		Assert.False(popup.deployButton.interactable);
 		popup.deployButton.Press();
 		Assert.True(rover.IsIdle());
+		Run("pinch 960 540 400");
+		Assert.False(Find<PlayerController>().IsInSkyView());
 
 		Run("call ResourceController.SetResource METAL 100");
 		Assert.False(rover.AttemptUpgrade(false));

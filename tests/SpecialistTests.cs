@@ -212,7 +212,8 @@ public class SpecialistTests : BaseSceneTest
 		Assert.Equal(specialist, rover.GetSpecialist(0));
 		Assert.Equal(1f + specialist.GetActiveSkill().data.bonuses[specialist.GetActiveSkill().curLevel], rover.GetCurrentSpecialistBonus(), 4);
 
-		Run("call BuildingInfoOverlayController.Hide");
+		Run("press CloseButton 2");
+		Run("frames 1");
 		Run("press CloseButton");
 		Run("frames 1");
 		Run("press SpecialistButton");

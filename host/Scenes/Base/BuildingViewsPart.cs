@@ -22,6 +22,7 @@ public static partial class BaseScene
 		ViewButton("InfoToggle", simple, "ToggleInfoWindow");
 
 		TrainingBuildingInfoView training = StatePanel<TrainingBuildingInfoView>("TrainingBuildingInfoOverlay");
+		training.GetComponent<UIState>().disableMovement = true;
 		SceneKit.Texts(training.gameObject, "building_locked_prefix", "Level ", "Niveau ", "locked_suffix", " required", " requis");
 		training.displayBar = StatBar(training.transform, "Training speed");
 		training.specialistAssignmentScrollMenu = CrewMenu("IdleSpecialists", training.GetComponent<UIState>().display.transform, SpecialistRow(mapAndBuildingPrefabs));

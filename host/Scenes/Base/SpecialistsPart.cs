@@ -105,9 +105,11 @@ public static partial class BaseScene
 		// The rover's sits on its state object, found by the rover lists while hidden
 		BuildingInfoOverlayController roverCrew = StatePanel<BuildingInfoOverlayController>("SpecialistSelectionOverlay");
 		Transform selection = roverCrew.GetComponent<UIState>().display.transform;
+		roverCrew.GetComponent<UIState>().disableMovement = true;
 		SceneKit.Texts(roverCrew.gameObject, "building_locked_prefix", "Level ", "Niveau ", "locked_suffix", " required", " requis");
 		roverCrew.specialistAssignmentScrollMenu = CrewMenu("IdleSpecialists", selection, row);
 		roverCrew.specialistSlotControllers = CrewSlots(selection);
+		ViewButton("CloseButton", roverCrew, "Hide");
 
 		UIState launchPad = SceneKit.State("LaunchPadOverlay", Canvas);
 		LaunchPadOverlayController padCrew = SceneKit.Add<LaunchPadOverlayController>("LaunchPadCrew", launchPad.display.transform);
