@@ -132,6 +132,22 @@ public class MapTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void AnUpgradeFindsRoomToTheLeftAndBelowAndIsRefusedWhereThereIsNone()
+	{
+		EnterWithCommandCenter();
+		Run("call MapController.SpawnPrefabAtCell 1 1 1 1 Debris0");
+		Assert.False(map.CanUpgradeAtCell(0, 0, 2, 2));
+		Assert.Equal(new Vector2(-1, -1), map.GetUpgradeCell(0, 0, 2, 2));
+		Assert.True(map.CanUpgradeAtCell(3, 3, 2, 2));
+		Assert.Equal(new Vector2(3, 3), map.GetUpgradeCell(3, 3, 2, 2));
+		Run("call MapController.SpawnPrefabAtCell 4 4 1 1 Debris0");
+		Assert.Equal(new Vector2(3, 2), map.GetUpgradeCell(3, 3, 2, 2));
+		Run("call MapController.SpawnPrefabAtCell 3 2 1 1 Debris0");
+		Run("call MapController.SpawnPrefabAtCell 2 4 1 1 Debris0");
+		Assert.False(map.CanUpgradeAtCell(3, 3, 2, 2));
+	}
+
+	[Fact]
 	public void TheTerrainToolCopiesTheDepositsAndBandsTheSplatMap()
 	{
 		StartGame();

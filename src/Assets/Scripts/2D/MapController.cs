@@ -1343,9 +1343,9 @@ public class MapController : MonoBehaviour, IDataHandler
 
         bool canBuild = false;
 
-        for (int i = _cellX; i >= _cellX - halfTileWidth; i--)
+        for (int i = _cellX; i >= Mathf.Max(_cellX - halfTileWidth, 0); i--)
         {
-            for (int j = _cellZ; j >= _cellZ - halfTileLength; j--)
+            for (int j = _cellZ; j >= Mathf.Max(_cellZ - halfTileLength, 0); j--)
             {
                 if (i < 0)
                 {
@@ -1393,7 +1393,7 @@ public class MapController : MonoBehaviour, IDataHandler
             }
         }
 
-        return true;
+        return canBuild;
     }
 
     public Vector2 GetUpgradeCell(int _cellX, int _cellZ, int _tileWidth, int _tileLength)
@@ -1405,9 +1405,9 @@ public class MapController : MonoBehaviour, IDataHandler
 
         bool canBuild = false;
 
-        for (int i = _cellX; i >= _cellX - halfTileWidth; i--)
+        for (int i = _cellX; i >= Mathf.Max(_cellX - halfTileWidth, 0); i--)
         {
-            for (int j = _cellZ; j >= _cellZ - halfTileLength; j--)
+            for (int j = _cellZ; j >= Mathf.Max(_cellZ - halfTileLength, 0); j--)
             {
                 if (i < 0)
                 {
