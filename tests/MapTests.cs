@@ -49,6 +49,28 @@ public class MapTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void AScanAreaPastTheMapsRightOrLeftEdgeScansTheCellsOnTheMapAndThenHasNothingLeftThere()
+	{
+		EnterWithCommandCenter();
+		ScanController scan = Find<ScanController>();
+		Run("drag 1540 540 300 540");
+		Run("press ScanButton");
+		Run("press ConfirmScanButton");
+		Assert.Equal("1", scan.chargeLabel.text);
+		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(127, 62));
+		Run("press ScanButton");
+		Assert.False(scan.areaIndicator.CanScan());
+		Run("call ScanController.CancelScan");
+
+		Run("drag 300 540 1540 540");
+		Run("drag 300 540 1540 540");
+		Run("press ScanButton");
+		Run("press ConfirmScanButton");
+		Assert.Equal("0", scan.chargeLabel.text);
+		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(0, 62));
+	}
+
+	[Fact]
 	public void ChargesComeBackOneAPeriodOfflineTooAndSurviveALoad()
 	{
 		EnterWithCommandCenter();

@@ -197,9 +197,9 @@ public class MapController : MonoBehaviour, IDataHandler
             fogMapPixels = fogMap.GetPixels();
         }
 
-        for (int i = _startX; i < _startX + _width; i++)
+        for (int i = Mathf.Max(_startX, 0); i < Mathf.Min(_startX + _width, widthInCells); i++)
         {
-            for (int j = _startZ; j < _startZ + _length; j++)
+            for (int j = Mathf.Max(_startZ, 0); j < Mathf.Min(_startZ + _length, lengthInCells); j++)
             {
                 if (cellStates[i, j].visibilityState == MapCellVisibilityState.DEEP_EXPLORED)
                 {
@@ -1088,9 +1088,9 @@ public class MapController : MonoBehaviour, IDataHandler
             startZ = 0;
         }
 
-        for (int i = startX; i < startX + _width; i++)
+        for (int i = startX; i < Mathf.Min(startX + _width, widthInCells); i++)
         {
-            for (int j = startZ; j < startZ + _length; j++)
+            for (int j = startZ; j < Mathf.Min(startZ + _length, lengthInCells); j++)
             {
                 //Works from the bottom left to top right.
                 int x = i - startX;
