@@ -154,6 +154,17 @@ public class MapTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void ACommandCenterBesideTheMapsEdgeShowsTheGroundInItsAreaOnTheMap()
+	{
+		EnterWithCommandCenter();
+		Run("call MapController.SpawnBuilding 2 30 Buildings/CommandCenterPrefab true 0 false 2 2");
+		Run("frames 2");
+		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(0, 24));
+		Assert.Equal(MapCellVisibilityState.DEEP_EXPLORED, map.GetVisibilityStateAtCell(8, 36));
+		Assert.Equal(MapCellVisibilityState.NOT_EXPLORED, map.GetVisibilityStateAtCell(9, 30));
+	}
+
+	[Fact]
 	public void AnUpgradeFindsRoomToTheLeftAndBelowAndIsRefusedWhereThereIsNone()
 	{
 		EnterWithCommandCenter();

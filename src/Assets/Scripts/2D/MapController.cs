@@ -823,9 +823,9 @@ public class MapController : MonoBehaviour, IDataHandler
             int prevSpawnerX = (int)cell.x;
             int prevSpawnerY = (int)cell.y;
 
-            for (int i = prevSpawnerX - _radius; i <= prevSpawnerX + _radius; i++)
+            for (int i = Mathf.Max(prevSpawnerX - _radius, 0); i <= Mathf.Min(prevSpawnerX + _radius, widthInCells - 1); i++)
             {
-                for (int j = prevSpawnerY - _radius; j <= prevSpawnerY + _radius; j++)
+                for (int j = Mathf.Max(prevSpawnerY - _radius, 0); j <= Mathf.Min(prevSpawnerY + _radius, lengthInCells - 1); j++)
                 {
                     if (cellStates[i, j].visibilityState == MapCellVisibilityState.NOT_EXPLORED)
                     {
