@@ -178,6 +178,8 @@ public class MapTests : BaseSceneTest
 		Run("call MapController.SpawnPrefabAtCell 3 2 1 1 Debris0");
 		Run("call MapController.SpawnPrefabAtCell 2 4 1 1 Debris0");
 		Assert.False(map.CanUpgradeAtCell(3, 3, 2, 2));
+		Assert.True(map.CanUpgradeAtCell(127, 127, 2, 2));
+		Assert.Equal(new Vector2(126, 126), map.GetUpgradeCell(127, 127, 2, 2));
 	}
 
 	[Fact]

@@ -1366,7 +1366,7 @@ public class MapController : MonoBehaviour, IDataHandler
                         //This is the original cell, don't overwrite it since we need its data in tacit.
                         if (k != _cellX || l != _cellZ)
                         {
-                            if (cellStates[k, l].pathState == MapCellPathState.IMPASSABLE ||
+                            if (k >= widthInCells || l >= lengthInCells || cellStates[k, l].pathState == MapCellPathState.IMPASSABLE ||
                                 (GetPrefabAtCell(k, l) != null && GetPrefabAtCell(k, l).Length > 0))
                             {
                                 canBuild = false;
@@ -1425,7 +1425,7 @@ public class MapController : MonoBehaviour, IDataHandler
                 {
                     for (int l = j; l < j + _tileLength; l++)
                     {
-                        if (cellStates[k, l].pathState == MapCellPathState.IMPASSABLE ||
+                        if (k >= widthInCells || l >= lengthInCells || cellStates[k, l].pathState == MapCellPathState.IMPASSABLE ||
                             (GetPrefabAtCell(k, l) != null && GetPrefabAtCell(k, l).Length > 0))
                         {
                             canBuild = false;
