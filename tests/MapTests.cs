@@ -183,6 +183,18 @@ public class MapTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void AMiningSelectionShownAtASizeIsAtTheCellInTheScreensMiddle()
+	{
+		EnterWithCommandCenter();
+		MiningSelectionIndicator selection = new GameObject("MiningSelection").AddComponent<MiningSelectionIndicator>();
+		selection.DisplayAsSize(3, 3);
+		Run("frames 2");
+		Vector2 middle = map.GetCellFromScreenPos(new Vector2(Screen.width / 2f, Screen.height / 2f));
+		Assert.Equal(middle, selection.GetCurCell());
+		Assert.Equal(map.GetWorldPosFromCell((int)middle.x, (int)middle.y, 3, 3), selection.transform.position);
+	}
+
+	[Fact]
 	public void TheTerrainToolCopiesTheDepositsAndBandsTheSplatMap()
 	{
 		StartGame();

@@ -77,6 +77,7 @@ public class MiningSelectionIndicator : MonoBehaviour {
 
 		Vector2 centerCell = mapController.GetCellFromScreenPos(new Vector2(Screen.width / 2.0f, Screen.height / 2.0f));
 		transform.position = mapController.GetWorldPosFromCell((int)centerCell.x, (int)centerCell.y, _width, _length);
+		prevCell = centerCell;
 	}
 
 	/// <summary>
