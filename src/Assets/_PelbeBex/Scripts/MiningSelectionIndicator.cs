@@ -7,6 +7,8 @@ public class MiningSelectionIndicator : MonoBehaviour {
 	private bool shouldMove = false;
 	private Vector2 prevCell;
 	private Vector3 startScale;
+	private int width = 2;
+	private int length = 2;
 	private bool isInitialized = false;
 	#endregion
 
@@ -59,7 +61,7 @@ public class MiningSelectionIndicator : MonoBehaviour {
 		Vector2 cellPos = shouldMove ? mapController.GetCellFromScreenPos(queryPos) : prevCell;
 		if (cellPos != prevCell) {
 			prevCell = cellPos;
-			transform.position = mapController.GetWorldPosFromCell((int)cellPos.x, (int)cellPos.y, 2, 2);
+			transform.position = mapController.GetWorldPosFromCell((int)cellPos.x, (int)cellPos.y, width, length);
 		}
 	}
 
@@ -71,6 +73,8 @@ public class MiningSelectionIndicator : MonoBehaviour {
 	public void DisplayAsSize(int _width, int _length) {
 		Initialize();
 
+		width = _width;
+		length = _length;
 		startScale.x = _width * mapController.GetCellSize();
 		startScale.z = _length * mapController.GetCellSize();
 		transform.localScale = startScale;
