@@ -295,7 +295,7 @@ public class MapController : MonoBehaviour, IDataHandler
                             {
                                 //Non-ratio
                                 float dns = bothPx.g / bothPx.b;
-                                float deut = 1 / (1 / dns);
+                                float deut = 1 / (1 + 1 / dns);
                                 float silica = deut / dns;
 
                                 bothPx = deuteriumColour * deut + silicaColour * silica;
