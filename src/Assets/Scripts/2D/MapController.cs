@@ -397,7 +397,8 @@ public class MapController : MonoBehaviour, IDataHandler
         //due to the expense of calling it over and over.
         if (cellStates[_x, _z].hasDebris)
         {
-            OnObjectSpawned(_x, _z, 1, 1, SpawnPrefabAtCell(_x, _z, 1, 1, debrisPrefabs[Random.Range(0, debrisPrefabs.Length)].name), MapCellPathState.IMPASSABLE);
+            cellStates[_x, _z].debrisPrefabIndex = Random.Range(0, debrisPrefabs.Length);
+            OnObjectSpawned(_x, _z, 1, 1, SpawnPrefabAtCell(_x, _z, 1, 1, debrisPrefabs[cellStates[_x, _z].debrisPrefabIndex].name), MapCellPathState.IMPASSABLE);
         }
         else if (cellStates[_x, _z].hasDeuteriumWell)
         {
