@@ -34,6 +34,7 @@ public class ScanAreaController : MonoBehaviour
 		curLevel = _level;
 
 		Vector2 setPos = mapController.GetCellFromScreenPos(new Vector2(Screen.width/2f, Screen.height/2f));
+		setPos -= new Vector2(widths[curLevel]/2, lengths[curLevel]/2);
 		transform.position = mapController.GetWorldPosFromCell((int)setPos.x, (int)setPos.y, widths[curLevel], lengths[curLevel]);
 		if (curLevel == 0)
 		{
