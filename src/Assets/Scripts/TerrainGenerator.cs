@@ -213,7 +213,7 @@ public class TerrainGenerator : MonoBehaviour
                     c.b = 1 - lerp;
                     c.a = lerp;
                 }
-                else if (textureIndex == 3)
+                else if (textureIndex >= 3)
                 {
                     c.a = 1;
                 }
