@@ -81,6 +81,9 @@ public class NoiseTest : MonoBehaviour
         newTexture.Apply();
 
 
+        if (texture != null)
+            Destroy(texture);
+        texture = newTexture;
         cubeRenderer.material.mainTexture = newTexture;
 
         byte[] textureData = newTexture.EncodeToPNG();
