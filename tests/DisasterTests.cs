@@ -57,6 +57,16 @@ public class DisasterTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void AMaintenanceBayLooksAfterTheBuildingsInItsAreaButNotItself()
+	{
+		BuildingController habitat = EnterWithHabitat(0f, 0f);
+		BuildingController bay = Spawn("MaintenancePrefab", 63, 62);
+		MaintenanceController maintenance = bay.GetComponent<MaintenanceController>();
+		Assert.Contains(maintenance, habitat.maintenanceInfluences);
+		Assert.DoesNotContain(maintenance, bay.maintenanceInfluences);
+	}
+
+	[Fact]
 	public void AnUnfixedDecompressionBreaksTheBuildingAndFixRebuildsIt()
 	{
 		BuildingController habitat = EnterWithHabitat(0f, 2f);

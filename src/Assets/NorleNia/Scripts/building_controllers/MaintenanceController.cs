@@ -104,7 +104,7 @@ public class MaintenanceController : MonoBehaviour {
 			BuildingController bc;
 			for(int i = -r; i <= r; i++) {
 				for(int j = -r; j <= r; j++) {
-					if(i != x || j != z) {
+					if(i != 0 || j != 0) {
 						obj = mapController.GetObjectAtCell(x + i, z + j);
 						if(obj != null) {
 							bc = obj.GetComponent<BuildingController>();
