@@ -201,4 +201,17 @@ public class DisasterTests : BaseSceneTest
 		Find<DisasterManager>().OnDisasterEnded();
 		Assert.Equal(0, Find<DisasterManager>().GetActiveDisasterCount());
 	}
+
+	[Fact]
+	public void PassedTimeDoesNotBreakASolarPanelInAStorm()
+	{
+		EnterWithHabitat(0f, 0f);
+		BuildingController solar = Spawn("SolarPrefab", 61, 62);
+		Run("call SandstormDisaster.StartStorm 20");
+		Run("frames 2");
+		Assert.Equal(BuildingController.BuildingDisasterType.STORM, solar.GetDisasterType());
+		Run("call BuildingManager.ResolvePassedTime 5");
+		Assert.False(solar.IsBroken());
+		Assert.Equal(BuildingController.BuildingDisasterType.STORM, solar.GetDisasterType());
+	}
 }

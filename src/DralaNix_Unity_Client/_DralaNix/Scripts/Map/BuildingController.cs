@@ -278,7 +278,7 @@ public class BuildingController : MonoBehaviour, IComparable
 
         if (IsInDisasterMode())
         {
-            if (curDisasterDuration >= 0f)
+            if (curDisasterDuration >= 0f && disasterType != BuildingDisasterType.STORM)
             {
                 //Resolve active fire time.
                 float amountLeft = curDisasterDuration - elapsedDisasterTime;
