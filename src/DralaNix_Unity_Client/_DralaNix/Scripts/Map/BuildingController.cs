@@ -725,6 +725,8 @@ public class BuildingController : MonoBehaviour, IComparable
                 {
                     maintenanceInfluences[i].DeactivateInfluence();
                 }
+
+                CalculateLightColour();
             }
 
             else
