@@ -964,7 +964,7 @@ public class BuildingController : MonoBehaviour, IComparable
 
     public int GetCurrentResourceAmount()
     {
-        return Mathf.FloorToInt(curResources * resourceController.GetHappinessBonus());
+        return curResources;
     }
 
     public int GetResourceGenAmount()
