@@ -984,12 +984,12 @@ public class BuildingController : MonoBehaviour, IComparable
 
     public void UpdateDisasterTimeLabel(Text _timeLabel)
     {
-        _timeLabel.text = Utility.SecondsToTimeString(gameParams.decompression_warningDuration - elapsedDisasterTime, false);
+        _timeLabel.text = Utility.SecondsToTimeString(curDisasterDuration - elapsedDisasterTime, false);
     }
 
     public float GetDisasterPreventionProgress()
     {
-        return (float)collectedDisasterMaintenance / (float)gameParams.decompression_maintenanceToFix;
+        return (float)collectedDisasterMaintenance / (float)(disasterType == BuildingDisasterType.FIRE ? gameParams.fire_maintenanceToFix : disasterType == BuildingDisasterType.CUSTOM ? maintenanceToFix : gameParams.decompression_maintenanceToFix);
     }
 
     private void CalculateSpecialistBonus()
