@@ -2267,7 +2267,7 @@ public class BuildingController : MonoBehaviour, IComparable
             SpriteToSet = displayMeshesTop[i].GetComponent<SpriteRenderer>();
             Color tempColorBuddy = SpriteToSet.color;
             tempColorBuddy.a = ColorToSet.a;
-            SpriteToSet.color = ColorToSet;
+            SpriteToSet.color = tempColorBuddy;
         }
     }
 
