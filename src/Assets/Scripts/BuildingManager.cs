@@ -110,7 +110,7 @@ public class BuildingManager : ManagerBase {
         for (int i = 0; i < buildingControllers.Count; i++) {
             if (tutorialController.IsRunning()) {
                 buildingControllers[i].SetHasPower(true);
-                return;
+                continue;
             }
             powerAccumulator += _deltaTime * buildingControllers[i].GetPowerCost();
             int powerCost = buildingControllers[i].GetIdealPowerCost();
