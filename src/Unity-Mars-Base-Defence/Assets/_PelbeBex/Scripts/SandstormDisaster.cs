@@ -109,6 +109,7 @@ public class SandstormDisaster : MonoBehaviour, IDisaster
         if (isHappening)
         {
             displayParticles.Play();
+            stormSource.Play();
         }
     }
 
