@@ -67,6 +67,21 @@ public class DisasterTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void ADemolishedMaintenanceBaySparesNoBuildingFromFires()
+	{
+		BuildingController habitat = EnterWithHabitat(1.5f, 0f);
+		p.fire_minMaintenanceChanceReduction = p.fire_maxMaintenanceChanceReduction = 2f;
+		Spawn("MaintenancePrefab", 63, 62);
+		Tap(63, 62);
+		Run("call BuildingViewController.Demolish");
+		Run("frames 1");
+		Assert.Null(Find<BuildingManager>().GetControllerInCell(63, 62));
+		Run("call BuildingManager.SetDisastersActive true");
+		Run("wait 5.1");
+		Assert.Equal(BuildingController.BuildingDisasterType.FIRE, habitat.GetDisasterType());
+	}
+
+	[Fact]
 	public void AnUnfixedDecompressionBreaksTheBuildingAndFixRebuildsIt()
 	{
 		BuildingController habitat = EnterWithHabitat(0f, 2f);

@@ -302,6 +302,9 @@ public class BuildingManager : ManagerBase {
             controller.HideNoPowerIcon();
             controller.HideBrokenIcon();
             controller.HideUpgradePrompt();
+            for (int i = 0; i < buildingControllers.Count; i++) {
+                buildingControllers[i].maintenanceInfluences.Remove(controller.GetComponent<MaintenanceController>());
+            }
             SpecialistController[] specialists = controller.GetSpecialists();
             for (int i = 0; i < specialists.Length; i++) {
                 if (specialists[i] != null) {
