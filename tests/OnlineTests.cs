@@ -165,6 +165,19 @@ public class OnlineTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void WhenTheServersGoDownAfterTheStartLoginFails()
+	{
+		StartGame();
+		server.Stop();
+		Run("call UserManager.ShowLoginPanel");
+		Run("call UserManager.SetUsername zoe");
+		Run("call UserManager.SetPassword secret1");
+		Run("call UserManager.Login");
+		RunUntil(() => Users.loginMessageDisplay.activeSelf);
+		Assert.True(Users.loginButton.interactable);
+	}
+
+	[Fact]
 	public void CloudBackupThenRestoreOverALocalSave()
 	{
 		byte[] colony = { 1, 2, 3, 250 };

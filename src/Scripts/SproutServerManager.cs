@@ -233,8 +233,20 @@ public class SproutServerManager : MonoBehaviour
 		}
 		else
 		{
-			request.responseStream = (request.webResponse = (HttpWebResponse) request.webRequest.EndGetResponse(_ar)).GetResponseStream();
-			request.responseStream.BeginRead(request.readBuffer,0,1024, new System.AsyncCallback(ReadAsyncResponse), request);
+			try
+			{
+				request.responseStream = (request.webResponse = (HttpWebResponse) request.webRequest.EndGetResponse(_ar)).GetResponseStream();
+				request.responseStream.BeginRead(request.readBuffer,0,1024, new System.AsyncCallback(ReadAsyncResponse), request);
+			}
+			catch(System.Exception error)
+			{
+				request.status = SproutServerRequestStatus.FAILED;
+				request.textResponse = error.Message;
+				if(request.responseHandler != null)
+				{
+					request.responseHandler.OnRequestFinished(request);
+				}
+			}
 		}
 	}
 
@@ -242,7 +254,22 @@ public class SproutServerManager : MonoBehaviour
 	public static void ReadAsyncResponse(System.IAsyncResult _ar)
 	{
 		SproutServerRequest request = (SproutServerRequest) _ar.AsyncState;
-		int read = request.responseStream.EndRead(_ar);
+		int read;
+		try
+		{
+			read = request.responseStream.EndRead(_ar);
+		}
+		catch(System.Exception error)
+		{
+			request.status = SproutServerRequestStatus.FAILED;
+			request.textResponse = error.Message;
+			request.webResponse.Close();
+			if(request.responseHandler != null)
+			{
+				request.responseHandler.OnRequestFinished(request);
+			}
+			return;
+		}
 		// If we've got more data to read, we read it into a buffer
 		if(read > 0)
 		{
