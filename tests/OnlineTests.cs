@@ -324,6 +324,38 @@ public class OnlineTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void AnOpenThreadStaysOpenWhenTheThreadsComeBackInAnotherOrderOrNone()
+	{
+		EnterBaseOnline();
+		FeedbackController feedback = Find<FeedbackController>();
+		Run("call FeedbackController.Show");
+		Thread.Sleep(300);
+		Run("frames 2");
+		foreach (string subject in new[] { "First", "Second" })
+		{
+			RunUntil(() => OnServer(() => server.Sprout.Threads.Count == UnityEngine.Object.FindObjectsOfType<SproutThreadDisplayListItem>().Length));
+			feedback.subjectInput.EndEdit(subject);
+			feedback.bodyInput.EndEdit("Hello");
+			Run("call FeedbackController.SendSproutMessage");
+			RunUntil(() => feedback.sendingLabel.text == "Message sent!");
+			Run("call FeedbackController.HideSendingPanel");
+		}
+		RunUntil(() => UnityEngine.Object.FindObjectsOfType<SproutThreadDisplayListItem>().Length == 2);
+		Run("call FeedbackController.DisplayThread 2");
+		Assert.Equal("INBOX > Second", feedback.subjectLabel.text);
+
+		Assert.True(OnServer(() => { server.Sprout.Threads.Reverse(); return server.Sprout.AddAdminReply(2, "Ana", "Hi") == "success"; }));
+		Run("call FeedbackController.HideSendingPanel");
+		RunUntil(() => feedback.messageParent.childCount == 2);
+		Assert.Equal("INBOX > Second", feedback.subjectLabel.text);
+
+		Assert.True(OnServer(() => { server.Sprout.Threads.Clear(); return true; }));
+		Run("call FeedbackController.HideSendingPanel");
+		RunUntil(() => feedback.inboxDisplay.activeSelf);
+		Assert.False(feedback.threadDisplay.activeSelf);
+	}
+
+	[Fact]
 	public void ACorruptBaseSaveIsReportedRetriedThenShownBrokenInTheMenu()
 	{
 		File.WriteAllBytes(DataFile("pelbebexbase0.save"), new byte[] { 1, 2, 3 });

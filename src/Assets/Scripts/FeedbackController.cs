@@ -90,6 +90,7 @@ public class FeedbackController : MonoBehaviour
 			{
 				if (activeRequest.status == SproutServerRequestStatus.FINISHED)
 				{
+					int viewedThreadID = activeThreadID == -1 ? -1 : threads[activeThreadID].threadID;
 					threads = ProcessThreadResponse(activeRequest.textResponse);
 
 					if (activeThreadID == -1)
@@ -98,7 +99,7 @@ public class FeedbackController : MonoBehaviour
 					}
 					else
 					{
-						DisplayThread(threads[activeThreadID].threadID);
+						DisplayThread(viewedThreadID);
 					}
 
 					activeRequest = null;
@@ -246,7 +247,7 @@ public class FeedbackController : MonoBehaviour
 	{
 		activeThreadID = -1;
 
-		for (int i = 0; i < threads.Length; i++)
+		for (int i = 0; threads != null && i < threads.Length; i++)
 		{
 			if (threads[i].threadID == _threadID)
 			{
