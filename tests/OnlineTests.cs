@@ -238,7 +238,7 @@ public class OnlineTests : GameTest, IDisposable
 
 		tester.nameField.EndEdit("tess");
 		Run("call TesterSaveUploader.UploadSaveData");
-		Assert.Equal("Upload Successful!", tester.waitingLabel.text);
+		RunUntil(() => tester.waitingLabel.text == "Upload Successful!");
 		Assert.True(OnServer(() => server.TesterSaves.Saves[0].name == "tess"));
 
 		File.Delete(DataFile("pelbebexbase2.save"));
@@ -246,6 +246,30 @@ public class OnlineTests : GameTest, IDisposable
 		Run("call TesterSaveUploader.DownloadSaveData");
 		Assert.Equal(colony, File.ReadAllBytes(DataFile("pelbebexbase2.save")));
 		Assert.False(File.Exists(DataFile("pelbebexbase0.save")));
+	}
+
+	[Fact]
+	public void ATesterUploadShowsItsWaitWhileTheServerIsSlowAndAFailureWhenItFails()
+	{
+		StartGame();
+		TesterSaveUploader tester = Find<TesterSaveUploader>();
+		tester.Show();
+		ManualResetEvent held = new ManualResetEvent(false);
+		new Thread(() => { lock (server.Gate) { held.Set(); Thread.Sleep(1000); } }).Start();
+		held.WaitOne();
+		Run("call TesterSaveUploader.UploadSaveData");
+		Assert.Equal("Uploading...", tester.waitingLabel.text);
+		Assert.False(tester.hidePanel.interactable);
+		RunUntil(() => tester.waitingLabel.text == "Upload Successful!");
+
+		tester.URL = Environment.GetEnvironmentVariable("MARS_COLONY_SERVER") + "/sprout/admin/jobs/missing.php";
+		Run("call TesterSaveUploader.UploadSaveData");
+		RunUntil(() => tester.waitingLabel.text == "Upload Failed!");
+		server.Stop();
+		Run("call TesterSaveUploader.UploadSaveData");
+		RunUntil(() => tester.waitingLabel.text == "Upload Failed!");
+		Assert.True(tester.waitingOkButton.activeSelf);
+		Assert.True(tester.hidePanel.interactable);
 	}
 
 	[Fact]

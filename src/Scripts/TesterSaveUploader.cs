@@ -4,6 +4,7 @@ using System.Net;
 using System;
 using System.Text;
 using System.IO;
+using System.Threading.Tasks;
 
 public class TesterSaveUploader : MonoBehaviour 
 {
@@ -19,6 +20,7 @@ public class TesterSaveUploader : MonoBehaviour
 	private string name;
 	private int saveID;
 	private int count;
+	private Task<string> upload;
 	public string URL = "http://localhost/sprout/admin/jobs/upload_tester_save.php";
 	// Use this for initialization
 	void Start () 
@@ -34,7 +36,15 @@ public class TesterSaveUploader : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-	
+		if(upload != null && upload.IsCompleted)
+		{
+			Debug.Log(upload.IsFaulted ? upload.Exception.GetBaseException().Message : upload.Result);
+
+			waitingLabel.text = (upload.IsFaulted || upload.Result.StartsWith("error") ? "Upload Failed!" : "Upload Successful!");
+			waitingOkButton.SetActive(true);
+			hidePanel.interactable = true;
+			upload = null;
+		}
 	}
 
 	public void UpdateName(string _newName)
@@ -126,13 +136,7 @@ public class TesterSaveUploader : MonoBehaviour
 
 		waitingDisplay.SetActive(true);
 
-		Debug.Log(SendRequest(form));
-
-		
-
-		waitingLabel.text = "Upload Successful!";
-		waitingOkButton.SetActive(true);
-		hidePanel.interactable = true;
+		upload = Task.Run(() => SendRequest(form));
 	}
 
 	public void DownloadSaveData()
