@@ -242,9 +242,11 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.True(OnServer(() => server.TesterSaves.Saves[0].name == "tess"));
 
 		File.Delete(DataFile("pelbebexbase2.save"));
+		File.WriteAllBytes(DataFile("globalEvents.save"), new byte[] { 3, 2, 1 });
 		tester.idField.EndEdit("1");
 		Run("call TesterSaveUploader.DownloadSaveData");
 		Assert.Equal(colony, File.ReadAllBytes(DataFile("pelbebexbase2.save")));
+		Assert.Equal(new byte[] { 3, 2, 1 }, File.ReadAllBytes(DataFile("globalEvents.save")));
 		Assert.False(File.Exists(DataFile("pelbebexbase0.save")));
 	}
 

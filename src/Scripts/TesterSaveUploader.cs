@@ -149,7 +149,10 @@ public class TesterSaveUploader : MonoBehaviour
 
 		string response = SendRequest(form);
 
-		File.WriteAllBytes(Application.persistentDataPath + "/globalEvents.save", System.Convert.FromBase64String(response));
+		if(response.Length > 4)
+		{
+			File.WriteAllBytes(Application.persistentDataPath + "/globalEvents.save", System.Convert.FromBase64String(response));
+		}
 
 		for(int i = 0; i < 4; i++)
 		{
