@@ -182,20 +182,16 @@ public class TesterSaveUploader : MonoBehaviour
 		request.ContentType = "application/x-www-form-urlencoded";
 		request.ContentLength = _form.data.Length;
 		
-		Stream requestStream = request.GetRequestStream();
-		requestStream.Write(_form.data, 0, _form.data.Length);
-		requestStream.Close();
+		using(Stream requestStream = request.GetRequestStream())
+		{
+			requestStream.Write(_form.data, 0, _form.data.Length);
+		}
 		
-		HttpWebResponse response = (HttpWebResponse) request.GetResponse();
-		requestStream = response.GetResponseStream();
-		StreamReader responseReader = new StreamReader(requestStream);
-		string textResponse = responseReader.ReadToEnd();
-
-		responseReader.Close();
-		requestStream.Close();
-		response.Close();
-		
-		return textResponse;
+		using(HttpWebResponse response = (HttpWebResponse) request.GetResponse())
+		using(StreamReader responseReader = new StreamReader(response.GetResponseStream()))
+		{
+			return responseReader.ReadToEnd();
+		}
 	}
 
 	private static string ToBase64(string _input)
