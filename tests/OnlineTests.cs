@@ -178,6 +178,27 @@ public class OnlineTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void WithoutTheKeyExchangeAnAnswerIsReadAsPlainText()
+	{
+		StartGame();
+		string address = Environment.GetEnvironmentVariable("MARS_COLONY_SERVER");
+		SproutServerManager manager = new GameObject("Sprout").AddComponent<SproutServerManager>();
+		manager.connectionTestTimeoutMS = 3000;
+		manager.serverProfiles = new[] { new ServerProfile { appName = "mars_colony", messageServerAddress = address + "/sprout/message", statsServerAddress = address + "/sprout/stats", userServerAddress = "http://127.0.0.1:1/sprout/user" } };
+		Run("frames 1");
+		Assert.True(manager.IsServerOnline(SproutServerType.MESSAGE_SERVER));
+
+		WWWForm form = null;
+		manager.InitializeForm(ref form);
+		manager.AddCommand(ref form, "get_threads");
+		SproutServerRequest request = SproutServerManager.CreateServerRequest(form.data, SproutServerType.MESSAGE_SERVER);
+		manager.SendAsyncRequest(request);
+		RunUntil(() => request.status != SproutServerRequestStatus.SENT);
+		Assert.Equal(SproutServerRequestStatus.FINISHED, request.status);
+		Assert.Equal("0", request.textResponse);
+	}
+
+	[Fact]
 	public void CloudBackupThenRestoreOverALocalSave()
 	{
 		byte[] colony = { 1, 2, 3, 250 };

@@ -19,7 +19,7 @@ public class SproutServerManager : MonoBehaviour
 
 	private PHP_Encryption.RSAtoPHPCryptography rsa;
 	private static PHP_Encryption.AEStoPHPCryptography aes;
-	private bool encryptionEnabled;
+	private static bool encryptionEnabled;
 
 	private List<SproutServerStatusListener> statusListeners;
 
@@ -284,8 +284,8 @@ public class SproutServerManager : MonoBehaviour
 		// Otherwise, we let the system know that we've read the last set of data, so we cleanup and reinitialize.
 		else
 		{
-			// If encryption is available, we decrypt the response
-			if(aes != null && request.textResponse != null && request.textResponse.Length > 0)
+			// If encryption is enabled, we decrypt the response
+			if(encryptionEnabled && request.textResponse != null && request.textResponse.Length > 0)
 			{
 				request.textResponse = aes.Decrypt(request.textResponse);
 			}
@@ -339,8 +339,9 @@ public class SproutServerManager : MonoBehaviour
 	// is used to encrypt all data sent, requiring that the server decrypt.
 	private void EstablishSecureConnection()
 	{
-		// We create the RSA key encryption service
+		// We create the RSA key encryption service, encrypting nothing until the server confirms the keys
 		rsa = new PHP_Encryption.RSAtoPHPCryptography();
+		encryptionEnabled = false;
 		// We then create the AES encryption service if it doesn't exist yet
 		if(aes == null)
 		{
