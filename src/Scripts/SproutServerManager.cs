@@ -164,6 +164,17 @@ public class SproutServerManager : MonoBehaviour
 			{
 				_request.status = SproutServerRequestStatus.FAILED;
 				_request.textResponse = error.Message;
+				if(error is WebException && ((WebException) error).Response != null)
+				{
+					((WebException) error).Response.Close();
+				}
+			}
+			finally
+			{
+				if(_request.webResponse != null)
+				{
+					_request.webResponse.Close();
+				}
 			}
 		}
 	}
