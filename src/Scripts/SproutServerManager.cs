@@ -140,11 +140,11 @@ public class SproutServerManager : MonoBehaviour
 				requestStream.Close();
 				_request.webResponse.Close();
 
-				_request.status = SproutServerRequestStatus.FINISHED;
 				if(encryptionEnabled && _request.textResponse != null && _request.textResponse.Length > 0)
 				{
 					_request.textResponse = aes.Decrypt(_request.textResponse);
 				}
+				_request.status = SproutServerRequestStatus.FINISHED;
 				if(_request.responseHandler != null)
 				{
 					_request.responseHandler.OnRequestFinished(_request);
@@ -162,6 +162,11 @@ public class SproutServerManager : MonoBehaviour
 			}
 			catch(System.Exception error)
 			{
+				// What a finished request's handler throws is the handler's own, and the request stays finished
+				if(_request.status == SproutServerRequestStatus.FINISHED)
+				{
+					throw;
+				}
 				_request.status = SproutServerRequestStatus.FAILED;
 				_request.textResponse = error.Message;
 				if(error is WebException && ((WebException) error).Response != null)
