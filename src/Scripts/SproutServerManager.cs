@@ -389,8 +389,11 @@ public class SproutServerManager : MonoBehaviour
 			form.AddField("iv", iv);
 			request = SproutServerManager.CreateServerRequest(form.data, SproutServerType.USER_SERVER);
 			SendSynchronousRequest(request);
-			// We then decrypt the response
-			request.textResponse = aes.Decrypt(request.textResponse);
+			// We then decrypt the response, if there is one
+			if(request.status == SproutServerRequestStatus.FINISHED)
+			{
+				request.textResponse = aes.Decrypt(request.textResponse);
+			}
 
 			// Finally, if the server confirmed the keys, we start encrypting
 			if(request.status == SproutServerRequestStatus.FINISHED && request.textResponse == "AES OK")
