@@ -199,6 +199,14 @@ public class OnlineTests : GameTest, IDisposable
 	}
 
 	[Fact]
+	public void SigningInLoadsTheAchievementsAndTheirDescriptions()
+	{
+		StartGame();
+		Assert.NotNull(Find<SocialManager>().GetAchievements());
+		Assert.NotNull(Find<SocialManager>().GetAchievementDescriptions());
+	}
+
+	[Fact]
 	public void CloudBackupThenRestoreOverALocalSave()
 	{
 		byte[] colony = { 1, 2, 3, 250 };

@@ -68,6 +68,7 @@ public class SocialManager : MonoBehaviour
         {
             //Initialize achievement data if not already done.
             Social.LoadAchievements(OnAchievementsLoaded);
+            Social.LoadAchievementDescriptions(OnAchievementDescriptionsLoaded);
 
             //Done here to make sure PlayGames is initialized
             //before making calls to it.

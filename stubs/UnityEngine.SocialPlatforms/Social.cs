@@ -16,6 +16,7 @@ namespace UnityEngine
         public static ILocalUser localUser { get { return Active.localUser; } }
 
         public static void LoadAchievements(Action<IAchievement[]> _callback) { Active.LoadAchievements(_callback); }
+        public static void LoadAchievementDescriptions(Action<IAchievementDescription[]> _callback) { Active.LoadAchievementDescriptions(_callback); }
         public static void ReportProgress(string _id, double _progress, Action<bool> _callback) { Active.ReportProgress(_id, _progress, _callback); }
         public static void ReportScore(long _score, string _board, Action<bool> _callback) { Active.ReportScore(_score, _board, _callback); }
         public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
@@ -52,6 +53,7 @@ namespace UnityEngine.SocialPlatforms
     {
         ILocalUser localUser { get; }
         void LoadAchievements(Action<IAchievement[]> _callback);
+        void LoadAchievementDescriptions(Action<IAchievementDescription[]> _callback);
         void ReportProgress(string _id, double _progress, Action<bool> _callback);
         void ReportScore(long _score, string _board, Action<bool> _callback);
         void ShowAchievementsUI();
@@ -87,6 +89,11 @@ namespace UnityEngine.SocialPlatforms
             _callback(progress.Select(p => (IAchievement)new Achievement(p.Key, p.Value)).ToArray());
         }
 
+        public void LoadAchievementDescriptions(Action<IAchievementDescription[]> _callback)
+        {
+            _callback(progress.Select(p => (IAchievementDescription)new Achievement(p.Key, p.Value)).ToArray());
+        }
+
         public void ReportProgress(string _id, double _progress, Action<bool> _callback)
         {
             Debug.Log(GetType().Name + ": ReportProgress " + _id + " " + _progress);
@@ -119,7 +126,7 @@ namespace UnityEngine.SocialPlatforms
             screensShown.Add("leaderboard");
         }
 
-        class Achievement : IAchievement
+        class Achievement : IAchievement, IAchievementDescription
         {
             public string id { get; private set; }
             public double percentCompleted { get; private set; }
