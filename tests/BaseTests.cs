@@ -69,6 +69,25 @@ public class BaseTests : GameTest
 	}
 
 	[Fact]
+	public void FocusLossDuringAnAutosaveStopsItAndSavesInstead()
+	{
+		EnterBase();
+		DataManager dataManager = Find<DataManager>();
+		Run("call ResourceController.SetResource SILICA 432");
+		for (int i = 0; i < 30 * 62 && !dataManager.autoSaveIcon.activeSelf; i++)
+		{
+			Run("frames 1");
+		}
+		Run("focus off");
+		Run("frames 30");
+		Assert.False(dataManager.autoSaveIcon.activeSelf);
+		Assert.False(File.Exists(DataFile("autosave0.save")));
+
+		EnterBase();
+		Assert.Equal(432, Resources.GetCurResourceCount(ResourceType.SILICA));
+	}
+
+	[Fact]
 	public void TimeAwayIsResolvedInChunksUnderTheLoadingOverlay()
 	{
 		EnterBase();

@@ -31,6 +31,7 @@ public class DataManager : MonoBehaviour
     private int loadAttempts = 0;
     private bool isAutoSaving = false;
     private BinaryWriter autoSaveWriter;
+    private Coroutine autoSaveRoutine;
 
 	// Use this for initialization
     void Start()
@@ -97,9 +98,9 @@ public class DataManager : MonoBehaviour
         {
             timeSinceLastSave += Time.deltaTime;
 
-            if (Mathf.FloorToInt(timeSinceLastSave) >= secondsBetweenAutoSaves)
+            if (!isAutoSaving && Mathf.FloorToInt(timeSinceLastSave) >= secondsBetweenAutoSaves)
             {
-                StartCoroutine(SaveAsync());
+                autoSaveRoutine = StartCoroutine(SaveAsync());
                 timeSinceLastSave = 0;
             }
         }
@@ -255,10 +256,11 @@ public class DataManager : MonoBehaviour
         {
             if (isAutoSaving)
             {
-                StopCoroutine(SaveAsync());
+                StopCoroutine(autoSaveRoutine);
                 autoSaveWriter.Close();
                 File.Delete(AUTO_FILE_PATH);
                 isAutoSaving = false;
+                autoSaveIcon.SetActive(false);
             }
 
             string path = usingPrimarySave ? FILE_PATH : BACKUP_PATH;
