@@ -139,20 +139,18 @@ public class DataManager : MonoBehaviour
         request.Method = "POST";
         request.ContentType = "application/x-www-form-urlencoded";
         request.ContentLength = _form.data.Length;
-        Stream stream = request.GetRequestStream();
-        stream.Write(_form.data, 0, _form.data.Length);
-        stream.Close();
+        using (Stream stream = request.GetRequestStream())
+        {
+            stream.Write(_form.data, 0, _form.data.Length);
+        }
 
-        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-        stream = response.GetResponseStream();
-        StreamReader reader = new StreamReader(stream);
-        String responseStr = reader.ReadToEnd();
+        using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+        {
+            String responseStr = reader.ReadToEnd();
 
-        reader.Close();
-        stream.Close();
-        response.Close();
-
-        return responseStr;
+            return responseStr;
+        }
     }
 
     void OnApplicationFocus(bool _hasFocus)
