@@ -330,6 +330,19 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.False(File.Exists(DataFile("data.save")));
 	}
 
+	[Fact]
+	public void AFailedUpdateDownloadEndsTheCheckAndLeavesTheRevisionToFetchAgain()
+	{
+		server.Updates.Revision = 2;
+		StartGame();
+		UpdateManager updates = Find<UpdateManager>();
+		updates.updateServerPaths[0] = "http://127.0.0.1:1/update/data.save";
+		Run("call UpdateManager.CheckForUpdate");
+		RunUntil(() => !updates.IsUpdating());
+		Assert.False(File.Exists(DataFile("data.save")));
+		Assert.Equal(0, SecurePlayerPrefs.GetInt("update_revision_number"));
+	}
+
 	/// <summary>Continues to the planet view once the content update has answered, then enters base 0.</summary>
 	void EnterBaseOnline()
 	{

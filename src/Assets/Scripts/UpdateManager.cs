@@ -54,6 +54,7 @@ public class UpdateManager : MonoBehaviour
             CancelDownload();
             CancelUpdateCheck();
             isFinished = false;
+            isUpdating = false;
         }
 
         if (isUpdating)
@@ -80,9 +81,6 @@ public class UpdateManager : MonoBehaviour
                 StartDownload(updateServerPaths[0]);
                 isFinished = false;
                 updateRequest = null;
-
-                SecurePlayerPrefs.SetInt("update_revision_number", updateRevisionNumber);
-                SecurePlayerPrefs.Save();
             }
             else
             {
@@ -193,6 +191,11 @@ public class UpdateManager : MonoBehaviour
 
     void OnDownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
     {
+        if (e.Cancelled || e.Error != null)
+        {
+            isFinished = true;
+            return;
+        }
         File.WriteAllBytes(localFilePaths[curUpdate], Utility.FromUrlSafeBase64(e.Result));
         downloader = null;
         curUpdate++;
@@ -200,6 +203,8 @@ public class UpdateManager : MonoBehaviour
             StartDownload(updateServerPaths[curUpdate]);
         else
         {
+            SecurePlayerPrefs.SetInt("update_revision_number", updateRevisionNumber);
+            SecurePlayerPrefs.Save();
             isFinished = true;
             Debug.Log("Updated successfully!");
         }
