@@ -149,7 +149,16 @@ public class UpdateManager : MonoBehaviour
     public static void UpdateResponseReadHandler(IAsyncResult _result)
     {
         UpdateRequest requestState = (UpdateRequest)_result.AsyncState;
-        int read = requestState.responseStream.EndRead(_result);
+        int read;
+        try
+        {
+            read = requestState.responseStream.EndRead(_result);
+        }
+        catch (Exception)
+        {
+            requestState.responseStream.Close();
+            return;
+        }
         if (read > 0)
         {
             char[] charBuffer = new char[2048];
