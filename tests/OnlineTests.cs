@@ -248,6 +248,10 @@ public class OnlineTests : GameTest, IDisposable
 		Run("frames 2");
 		Assert.Equal("Backing up...", Users.waitingLabel.text);
 		Assert.Equal("--", Users.syncDateLabel.text);
+
+		Run("call UserManager.RestoreSave false");
+		RunUntil(() => Users.waitingLabel.text == "Restored!");
+		Assert.Equal("--", Users.syncDateLabel.text);
 	}
 
 	[Fact]

@@ -293,6 +293,7 @@ public class UserManager : MonoBehaviour, ISproutLoginHandler, SproutServerRespo
             okButton.SetActive(false);
             waitingLabel.text = translator.GetText("restoring");
             waitingDisplay.SetActive(true);
+            isSaving = false;
             saveIndex = 0;
             IterateRestore();
         }
