@@ -104,6 +104,14 @@ public class OnlineTests : GameTest, IDisposable
 		Run("call UserManager.Logout");
 		Assert.Equal("SIGN IN", Users.signInButtonLabel.text);
 		Assert.False(SecurePlayerPrefs.HasKey("username"));
+
+		Run("call UserManager.ShowLoginPanel");
+		Users.rememberMe.isOn = true;
+		Run("call UserManager.SetUsername zoe");
+		Run("call UserManager.SetPassword secret1");
+		Run("call UserManager.Login");
+		RunUntil(() => Users.userPanel.activeSelf);
+		Assert.Equal("zoe", SecurePlayerPrefs.GetString("username"));
 	}
 
 	[Fact]

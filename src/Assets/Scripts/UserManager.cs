@@ -153,6 +153,7 @@ public class UserManager : MonoBehaviour, ISproutLoginHandler, SproutServerRespo
     {
         loginMessageDisplay.SetActive(false);
         loginButton.interactable = false;
+        autoSignIn = false;
         sproutManager.Login(username, password);
     }
 
