@@ -157,6 +157,11 @@ public class OnlineTests : GameTest, IDisposable
 		RunUntil(() => Users.registerMessageDisplay.gameObject.activeSelf);
 		Assert.Equal("That username is already taken.", Users.registerMessageDisplay.text);
 		Assert.True(Users.registerButton.interactable);
+
+		Run("call UserManager.SetUsername kim2");
+		Run("call UserManager.Register");
+		RunUntil(() => Users.userPanel.activeSelf);
+		Assert.True(OnServer(() => server.Sprout.Users["kim2"].email == "other@example.com"));
 	}
 
 	[Fact]

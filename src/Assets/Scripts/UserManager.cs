@@ -161,8 +161,6 @@ public class UserManager : MonoBehaviour, ISproutLoginHandler, SproutServerRespo
     {
         registerButton.interactable = false;
         sproutManager.Register(username, password, email);
-        password = String.Empty;
-        email = String.Empty;
     }
 
     public void OnLoginSuccess()
@@ -199,6 +197,8 @@ public class UserManager : MonoBehaviour, ISproutLoginHandler, SproutServerRespo
 
     public void OnRegisterSuccess()
     {
+        password = String.Empty;
+        email = String.Empty;
         ShowUserPanel();
     }
 
