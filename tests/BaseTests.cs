@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -109,6 +110,28 @@ public class BaseTests : GameTest
 		Run("frames 12");
 		Assert.Equal(1f, Time.timeScale);
 		Assert.InRange(clock.loadingBar.fillAmount, 0.85f, 1f);
+	}
+
+	[Fact]
+	public void ASaveLoadsAfterTheDevicesRegionalFormatChanges()
+	{
+		CultureInfo region = CultureInfo.CurrentCulture;
+		try
+		{
+			EnterBase();
+			Run("call ResourceController.SetResource METAL 750");
+			CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+			Run("focus off");
+			CultureInfo.CurrentCulture = new CultureInfo("en-US");
+			EnterBase();
+			Run("frames 30");
+			Assert.Equal(Scenes.BASE, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+			Assert.Equal(750, Resources.GetCurResourceCount(ResourceType.METAL));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = region;
+		}
 	}
 
 	[Fact]

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using System.IO;
+using System.Globalization;
 
 public class TimeManager : MonoBehaviour, IDataHandler
 {
@@ -123,14 +124,15 @@ public class TimeManager : MonoBehaviour, IDataHandler
 
     public void Save(BinaryWriter _writer)
     {
-        _writer.Write(DateTime.Now.ToString());
+        _writer.Write(DateTime.Now.ToString(CultureInfo.InvariantCulture));
         hasProcessedTime = false;
     }
 
     public void Load(BinaryReader _reader)
     {
         string date = _reader.ReadString();
-        ProcessTime(DateTime.Parse(date));
+        DateTime time;
+        ProcessTime(DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out time) ? time : DateTime.Parse(date));
         hasProcessedTime = true;
     }
 
