@@ -288,4 +288,14 @@ public class BuildingTests : BaseSceneTest
 		Run("frames 2");
 		Assert.False(Showing("UnlockScreen"));
 	}
+
+	[Fact]
+	public void BuildingDataSavesToBytesThatLoadBack()
+	{
+		BuildingXMLLoader buildings = BuildingXMLLoader.Load(System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "Buildings.xml")));
+		buildings.AddBuilding();
+		BuildingXMLLoader loaded = BuildingXMLLoader.Load(buildings.Save());
+		Assert.Equal(buildings.data.Length, loaded.data.Length);
+		Assert.Equal(buildings.data[0].name, loaded.data[0].name);
+	}
 }

@@ -259,4 +259,14 @@ public class MissionTests : BaseSceneTest
 	{
 		return UnityEngine.Object.FindObjectsOfType<T>();
 	}
+
+	[Fact]
+	public void JournalDataSavesToBytesThatLoadBack()
+	{
+		JournalXMLLoader journals = JournalXMLLoader.Load(System.IO.File.ReadAllBytes(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Journals.xml")));
+		journals.AddEntry(0);
+		JournalXMLLoader loaded = JournalXMLLoader.Load(journals.Save());
+		Assert.Equal(journals.data.Length, loaded.data.Length);
+		Assert.Equal(journals.data[1].title, loaded.data[1].title);
+	}
 }

@@ -315,4 +315,14 @@ public class SpecialistTests : BaseSceneTest
 		Assert.Single(Manager.GetIdleSpecialists());
 		Assert.Equal("Idle", Find<SpecialistDisplayListItem>().assignmentLabel.text);
 	}
+
+	[Fact]
+	public void SkillDataSavesToBytesThatLoadBack()
+	{
+		SpecialistSkillXMLLoader skills = SpecialistSkillXMLLoader.Load(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Data", "Skills.xml")));
+		skills.AddEmptySkill();
+		SpecialistSkillXMLLoader loaded = SpecialistSkillXMLLoader.Load(skills.Save());
+		Assert.Equal(skills.skills.Length, loaded.skills.Length);
+		Assert.Equal(skills.skills[0].name, loaded.skills[0].name);
+	}
 }

@@ -26,10 +26,11 @@ public class BuildingXMLLoader {
 		return settings;
 	}
 
-	public void Save(byte[] _path) {
+	public byte[] Save() {
 		XmlSerializer serializer = new XmlSerializer(typeof(BuildingXMLLoader));
-		using(MemoryStream stream = new MemoryStream(_path)) {
+		using(MemoryStream stream = new MemoryStream()) {
 			serializer.Serialize(stream, this);
+			return stream.ToArray();
 		}
 	}
 

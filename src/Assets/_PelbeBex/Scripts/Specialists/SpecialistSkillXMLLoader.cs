@@ -30,14 +30,15 @@ public class SpecialistSkillXMLLoader {
 	public static string SKILL_DATA_PATH = "Assets/_PelbeBex/Data/Skills.xml";
 
 	/// <summary>
-	/// Save the data as an XML to the byte array
+	/// Save the data as an XML to a byte array
 	/// </summary>
-	/// <param name="_fileBytes"></param>
-	public void Save(byte[] _fileBytes){
+	/// <returns>The XML bytes.</returns>
+	public byte[] Save(){
 		XmlSerializer serializer = new XmlSerializer(typeof(SpecialistSkillXMLLoader));
-		using(MemoryStream stream = new MemoryStream(_fileBytes))
+		using(MemoryStream stream = new MemoryStream())
 		{
 			serializer.Serialize(stream, this);
+			return stream.ToArray();
 		}
 	}
 

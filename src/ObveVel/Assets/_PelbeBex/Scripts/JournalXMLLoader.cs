@@ -30,12 +30,13 @@ public class JournalXMLLoader
 
     public static string JOURNAL_DATA_PATH = "Assets/_PelbeBex/Data/Journals.xml";
 
-    public void Save(byte[] _path)
+    public byte[] Save()
     {
         XmlSerializer serializer = new XmlSerializer(typeof(JournalXMLLoader));
-        using (MemoryStream stream = new MemoryStream(_path))
+        using (MemoryStream stream = new MemoryStream())
         {
             serializer.Serialize(stream, this);
+            return stream.ToArray();
         }
     }
 
