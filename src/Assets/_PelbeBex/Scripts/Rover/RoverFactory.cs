@@ -55,12 +55,13 @@ public class RoverXMLLoader
 
 	public static string ROVER_DATA_PATH = "Assets/_PelbeBex/Data/Rovers.xml";
 
-	public void Save(byte[] _path)
+	public byte[] Save()
 	{
 		XmlSerializer serializer = new XmlSerializer(typeof(RoverXMLLoader));
-		using (MemoryStream stream = new MemoryStream(_path))
+		using (MemoryStream stream = new MemoryStream())
 		{
 			serializer.Serialize(stream, this);
+			return stream.ToArray();
 		}
 	}
 
