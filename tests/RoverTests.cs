@@ -300,4 +300,26 @@ public class RoverTests : BaseSceneTest
 		Assert.True(rover == null);
 		Assert.Equal("You recovered the stranded Specialists!", Find<RewardsScreenController>().descriptionLabel.text);
 	}
+
+	[Fact]
+	public void ACrashedRoverIsStillOnItsBackAndRescuedAfterALoad()
+	{
+		EnterWithCommandCenter();
+		RoverController crashed = Bay(58, 58);
+		Bay();
+		Deploy(60, 66);
+		crashed.Crash();
+		Run("frames 1");
+		Run("focus off");
+
+		EnterBase(1);
+		crashed = Rovers.GetRovers()[0];
+		Assert.True(crashed.crashDisplay.activeSelf);
+		Assert.Equal("RoverFlippedIcon", Find<RoverStatusIcon>().displayIcon.sprite.name);
+		Vector3 point = Camera.main.WorldToScreenPoint(crashed.transform.position);
+		Deploy(point.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + point.y.ToString(System.Globalization.CultureInfo.InvariantCulture), 1);
+		Run("wait 35");
+		Assert.Null(Rovers.GetRoverByName(crashed.name));
+		Assert.True(Showing("RewardsScreen"));
+	}
 }

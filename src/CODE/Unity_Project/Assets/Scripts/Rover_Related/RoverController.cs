@@ -615,13 +615,21 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
 
         currentPOI = (POIType)_reader.ReadInt32();
 
-        if (currentPOI == POIType.MINING_BOTH || currentPOI == POIType.MINING_METALS || currentPOI == POIType.MINING_SILICAS || currentPOI == POIType.DEBRIS || currentPOI == POIType.EXPLORE)
+        if (currentPOI == POIType.MINING_BOTH || currentPOI == POIType.MINING_METALS || currentPOI == POIType.MINING_SILICAS || currentPOI == POIType.DEBRIS || currentPOI == POIType.EXPLORE || currentPOI == POIType.CRASH_RECOVERY)
         {
             setPooledIcon("Mine");
         }
 
-        if (currentPOI == POIType.CRASH_RECOVERY)
+        if (isCrashed)
         {
+            crashDisplay.SetActive(true);
+
+            POIController crashSite = gameObject.AddComponent<POIController>();
+            crashSite.type = POIType.CRASH_RECOVERY;
+            crashSite.hasResources = false;
+            crashSite.resourceAmount = index;
+            crashSite.duration = gameParams.crash_rescueDuration;
+
             setPooledIcon("Flipped");
         }
 
