@@ -91,7 +91,7 @@ public class POIOverlayController : MonoBehaviour
             else if(activePOI.type == POIType.MINING_DEUTERIUM && activePOI.enabled && !deployButton.interactable)
             {
                 resourceAmount.text = "" + activeWell.GetDeuteriumCount();
-                deployButton.interactable = true;
+                deployButton.interactable = activeRover != null && activeRover.GetNumAssignedSpecialists() > 0 && !activeRover.IsUpgrading();
             }
         }
 
