@@ -302,6 +302,33 @@ public class RoverTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void ADeuteriumWellTakesOnlyACrewedRoverAndADryOneSendsItHomeOffline()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Vector3 home = rover.transform.position;
+		Run("call MapController.SpawnPrefabAtCell 66 70 1 1 DeuteriumWell");
+		Run("pinch 960 540 -400");
+		Tap(66, 70);
+		POIOverlayController popup = Find<POIOverlayController>();
+		popup.showRoverButton.Press();
+		Run("frames 1");
+		Assert.False(popup.deployButton.interactable);
+		popup.roverMenu.GetComponentInChildren<RoverDisplayListItem>().selectButton.GetComponent<Button>().Press();
+		Run("press CloseButton 2");
+		Run("frames 1");
+		popup.deployButton.Press();
+		Assert.True(rover.IsIdle());
+
+		// The well runs dry before the rover gets there: the passed time brings it home
+		Deploy(66, 70);
+		Run("call DeuteriumWellController.TakeDeuterium 100");
+		Run("call RoverManager.ResolvePassedTime 120");
+		Assert.True(rover.IsIdle());
+		Assert.True((rover.transform.position - home).magnitude < 1f);
+	}
+
+	[Fact]
 	public void ACrashedRoverIsStillOnItsBackAndRescuedAfterALoad()
 	{
 		EnterWithCommandCenter();

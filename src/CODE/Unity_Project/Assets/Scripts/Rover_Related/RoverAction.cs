@@ -43,11 +43,12 @@ public abstract class RoverAction
         while (_deltaTime > 0.001f)
         {
             float before = _deltaTime;
+            int stageBefore = stage;
             if (Step(ref _deltaTime, true))
             {
                 return true;
             }
-            if (_deltaTime >= before)
+            if (_deltaTime >= before && stage == stageBefore)
             {
                 break;
             }
