@@ -302,6 +302,20 @@ public class RoverTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void PassedTimeInShortStepsBringsARoverOntoItsCell()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Run("call MapController.SpawnPrefabAtCell 63 63 1 1 Debris0");
+		Deploy(63, 63);
+		for (int i = 0; i < 12; i++)
+		{
+			Run("call RoverManager.ResolvePassedTime 0.25");
+		}
+		Assert.True((rover.transform.position - map.GetCenterOfCell(63, 63)).magnitude < 0.01f);
+	}
+
+	[Fact]
 	public void ADeuteriumWellTakesOnlyACrewedRoverAndADryOneSendsItHomeOffline()
 	{
 		EnterWithCommandCenter();

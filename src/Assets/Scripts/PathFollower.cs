@@ -459,7 +459,7 @@ public class PathFollower : MonoBehaviour
 				
 				newPos = Vector3.Lerp(newPos, curTarget, moveTime / nodeTime);
 				
-				moveTime = 0;
+				break;
 			}
 			else
 			{
