@@ -316,6 +316,30 @@ public class RoverTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void ATrappedRoverRecalledInItsOwnCellStaysHomeWhenTheMapChanges()
+	{
+		EnterWithCommandCenter();
+		RoverController rover = Bay();
+		Vector3 home = rover.transform.position;
+		foreach (string cell in new[] { "62 61", "64 61", "63 62", "63 60" })
+		{
+			Run("call MapController.SetHasDebrisAtCell " + cell + " true");
+		}
+		Deploy(60, 66);
+		Run("frames 2");
+		Assert.True(rover.IsStuck());
+		Run("call RoverController.Recall");
+		Run("frames 2");
+		Assert.True(rover.IsIdle());
+		Assert.False(rover.GetComponent<PathFollower>().IsTrapped());
+
+		Run("call MapController.SetHasDebrisAtCell 63 62 false");
+		Run("call MapController.SpawnPrefabAtCell 70 70 1 1 Debris0");
+		Run("wait 3");
+		Assert.True((rover.transform.position - home).magnitude < 1f);
+	}
+
+	[Fact]
 	public void ADeuteriumWellTakesOnlyACrewedRoverAndADryOneSendsItHomeOffline()
 	{
 		EnterWithCommandCenter();

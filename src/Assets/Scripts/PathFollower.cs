@@ -165,6 +165,7 @@ public class PathFollower : MonoBehaviour
 			if( myRover == null )
 				myRover = GetComponent<RoverController>();
 			myRover.MarkAsUnstuck();
+			isTrapped = false;
 		}
 
 		if( mapController == null )
