@@ -167,7 +167,7 @@ public class PathfindingGraph
 					closest = lastDir;
 				}
 			}
-			else
+			if( closest == -1 )
 			{
 				for( int i = 0; i < currentNode.neighbours.Length; i++ )
 				{
