@@ -218,6 +218,8 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
                     GoogleAnalyticsV4.instance.LogEvent(new EventHitBuilder().SetEventCategory("Disaster").SetEventAction("Failed").SetEventLabel("Rover Flip").SetEventValue(specCt));
                 } 
 
+                dialogueController.ShowConversation(crashFailedConvoName, null);
+
                 GameObject.FindObjectOfType<RoverManager>().RemoveRover(this);
             }
         }
