@@ -47,4 +47,39 @@ public class WidgetTests : BaseSceneTest
 		// The splat map is laid out: the bar shows its share of the work
 		Assert.Equal(0.6f, terrain.fillBar.fill.fillAmount);
 	}
+
+	[Fact]
+	public void ScreensHiddenAllAtOnceFreeTheCameraAndShowAgain()
+	{
+		EnterBase();
+		// A screen without an animation player hides without one
+		new GameObject("PlainScreen").AddComponent<UIState>();
+		Run("frames 2");
+
+		Run("call CommunicationsViewController.ShowCommunications");
+		Run("frames 1");
+		Run("call UIController.ForceHideUI");
+		Run("pinch 960 540 -400");
+		Assert.True(Find<PlayerController>().IsInSkyView());
+		Run("pinch 960 540 400");
+
+		Run("call UIController.HideAllUI");
+		Run("frames 2");
+		Run("call UIController.ShowState DefaultView");
+		Run("frames 1");
+		Assert.True(Showing("DefaultView"));
+	}
+
+	[Fact]
+	public void ASelectionListBuiltAgainSkipsTheItemsItDroppedBefore()
+	{
+		EnterBase();
+		Run("press SpecialistButton");
+		Run("press RecruitButton");
+		SelectionList list = Find<SpecialistRecruitController>().specialistList;
+		list.items[0] = new GameObject("NotAnItem");
+		list.Construct();
+		list.Construct();
+		Assert.Equal(0, list.GetActiveItem());
+	}
 }

@@ -20,7 +20,7 @@ public class SelectionList : MonoBehaviour {
 		activeItem = -1;
 		int numSelectable = 0;
 		for (int i = 0; i < items.Length; i++) {
-			if(items[i].GetComponent<ISelectionListItem>() == null){
+			if(items[i] == null || items[i].GetComponent<ISelectionListItem>() == null){
 				items[i] = null;
 			} else {
 				numSelectable++;

@@ -24,7 +24,7 @@ public class UIState : MonoBehaviour {
 
 	void Update () {
 
-		if (!isDisplaying && !dontPlayAnimation) {
+		if (!isDisplaying && !dontPlayAnimation && animator != null) {
 			if(animator.GetCurrentAnimatorStateInfo(0).IsName("OnStateHidden")
 			   || animator.GetCurrentAnimatorStateInfo (0).IsName ("OnStateHiddenPremium")
 			   || animator.GetCurrentAnimatorStateInfo (0).IsName ("OnStateHiddenSoft")
@@ -64,6 +64,9 @@ public class UIState : MonoBehaviour {
 	public void ForceHide(){
 		if (animator == null) {
 			animator = GetComponent<Animator> ();
+		}
+		if (isDisplaying) {
+			Hide ();
 		}
 		isDisplaying = false;
 		display.SetActive (false);

@@ -76,6 +76,7 @@ public class UIController : MonoBehaviour {
 		foreach (KeyValuePair<string, UIState> pair in stateObjects){
 			pair.Value.Hide ();
 		}
+		activeState = null;
 	}
 
 	public void HideAllUI(){
