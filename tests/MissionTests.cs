@@ -134,6 +134,35 @@ public class MissionTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void AMissionAcceptedWithEveryTrackedSlotTakenStaysInTheInbox()
+	{
+		EnterBaseWithoutTutorial();
+		foreach (Mission mission in Missions.GetInboxMissions())
+		{
+			Missions.AcceptMission(mission);
+		}
+		Run("call MissionManager.ResolvePassedTime " + BaseScene.MISSION_RESPAWN_SECONDS);
+		Mission late = Missions.GetInboxMissions()[0];
+		AcceptFirstMission();
+		Assert.Same(late, Missions.GetInboxMissions()[0]);
+	}
+
+	[Fact]
+	public void AResetGameHandsOutItsMissionsWithoutTheirOldProgress()
+	{
+		EnterBaseWithoutTutorial();
+		Perform(AcceptFirstMission().GetActivePhase(), 1);
+		Run("call DataManager.Reset");
+		foreach (Mission mission in Missions.GetInboxMissions())
+		{
+			Missions.AcceptMission(mission);
+		}
+		Run("call MissionManager.ResolvePassedTime " + BaseScene.MISSION_RESPAWN_SECONDS);
+		Assert.All(Missions.GetTrackedMissions(), m => Assert.Equal(0, m.GetActivePhase().curNum));
+		Assert.Equal(0, Missions.GetInboxMissions()[0].GetActivePhase().curNum);
+	}
+
+	[Fact]
 	public void OnlyTheAskedEventAdvancesAMissionAndAnUnclaimedRewardSurvivesAReload()
 	{
 		EnterBaseWithoutTutorial();

@@ -259,6 +259,12 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 				}
 				else if (trackedMissions[index].activeState == MissionState.FINISHED)
 				{
+					// The finished mission can come back to the inbox
+					int poolIndex = missionPool.FindIndex(m => m.phases[0].description == trackedMissions[index].phases[0].description);
+					if (poolIndex >= 0)
+					{
+						validMissionIndices.Add(poolIndex);
+					}
 					trackedMissions[index] = null;
 				}
 			}
@@ -363,6 +369,11 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 
 	public void AcceptMission(Mission _mission)
 	{
+		// Keep the mission in the inbox while every tracked slot is taken
+		if (System.Array.IndexOf(trackedMissions, null) < 0)
+		{
+			return;
+		}
 		// Remove the mission from the inbox
 		for (int mission = 0; mission < inboxMissions.Length; ++mission)
 		{
@@ -410,6 +421,12 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 							.SetEventAction("Declined")
 							.SetEventLabel(inboxMissions[mission].GetActivePhase().title));
 					}
+				}
+				// The declined mission can come back to the inbox
+				int poolIndex = missionPool.FindIndex(m => m.phases[0].description == _mission.phases[0].description);
+				if (poolIndex >= 0)
+				{
+					validMissionIndices.Add(poolIndex);
 				}
 				inboxMissions[mission] = null;
 				missionTimers[mission] = 0;
@@ -590,6 +607,10 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 			validMissionIndices.Remove(randomMissionIndex);
 
 			chosenMission.activeState = MissionState.NEW;
+			for (int phase = 0; phase < chosenMission.phases.Count; ++phase)
+			{
+				chosenMission.phases[phase].curNum = 0;
+			}
 			inboxMissions[_index] = chosenMission;
 			missionTimers[_index] = -1;
 		}
