@@ -181,6 +181,23 @@ public class TutorialTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void StoryEventOneSavedInItsIntroReplaysItWithoutGrantingAgain()
+	{
+		EnterBase(0, true);
+		PlayStageZero();
+		PlayStageOne();
+		Run("call ResourceController.SetResource POPULATION " + BaseScene.STORY1_POPULATION);
+		Run("frames 2");
+		int metal = Find<ResourceController>().GetCurResourceCount(ResourceType.METAL);
+		Run("call DataManager.Save");
+		EnterBase(0, true);
+		Assert.Equal(metal, Find<ResourceController>().GetCurResourceCount(ResourceType.METAL));
+		Assert.True(Find<DialogueController>().IsConversationRunning());
+		PlayStoryEventOne();
+		Assert.True(Find<StoryEvent1>().IsFinished());
+	}
+
+	[Fact]
 	public void StoryEventWaitsForItsPopulationOutsideSkyViewAndAGreenhouse()
 	{
 		SecurePlayerPrefs.SetInt("tutorial_finished", 1);

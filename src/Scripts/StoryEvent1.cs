@@ -286,8 +286,12 @@ public class StoryEvent1 : StoryEventController
 		{
             tutorialController.LockAllNotNeededButtons(true);
             tutorialController.LockAllBuildings(true);
-			state = Story1State.INTRO;
-			ActivateState();
+			//A save made in the intro has its resources and damaged greenhouse already
+			if (state != Story1State.INTRO)
+			{
+				state = Story1State.INTRO;
+				ActivateState();
+			}
 		}
 
         base.OnStart(_startStory);
@@ -379,7 +383,10 @@ public class StoryEvent1 : StoryEventController
                 tutorialController.LockAllNotNeededButtons(false);
             }
 			
-			ActivateState();
+			if (state != Story1State.INTRO)
+			{
+				ActivateState();
+			}
 		}
 	}
 	
