@@ -49,6 +49,20 @@ public class SpecialistTests : BaseSceneTest
 	}
 
 	[Fact]
+	public void AResetGameForgetsTheBoughtSlots()
+	{
+		EnterBase();
+		Run("press SpecialistButton");
+		Run("press RecruitButton");
+		Run("call PremiumCurrencyController.IncreaseAmount 50");
+		Run("press BuySlotButton");
+		Run("call DataManager.Reset");
+		Run("frames 2");
+		Assert.Equal(0, Manager.GetNumOpenSlots());
+		Assert.Equal(Manager.populationPerSpecialist, Manager.GetNextSpecialistPopulation());
+	}
+
+	[Fact]
 	public void RecruitingHiresTheChosenRecruitAndRerollingBuysNewOnes()
 	{
 		EnterBase();

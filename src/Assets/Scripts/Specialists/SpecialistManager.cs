@@ -471,7 +471,19 @@ public class SpecialistManager : ManagerBase
 
 	public override void Reset()
 	{
+		for(int i=0;i<specialists.Count;++i)
+		{
+			Destroy(specialists[i].gameObject);
+		}
+		for(int i=0;i<recruitPool.Length;++i)
+		{
+			if(recruitPool[i] != null)
+			{
+				Destroy(recruitPool[i].gameObject);
+			}
+		}
 		openSlots = 0;
+		slotsToIgnore = 0;
 		specialistIDIncrement = 0;
 		specialists = new List<SpecialistController>();
 		recruitPool = new SpecialistController[MAX_RECRUITS];
