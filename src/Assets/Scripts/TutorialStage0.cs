@@ -241,7 +241,12 @@ public class TutorialStage0 : TutorialStageBase
 		}
 		if (state > Tutorial0State.NONE)
 		{
-			OnStart(state == Tutorial0State.INTRO);
+			if (state == Tutorial0State.INTRO)
+			{
+				//OnStart advances into the intro again and plays its conversation
+				state = Tutorial0State.NONE;
+			}
+			OnStart(state == Tutorial0State.NONE);
 			if (state == Tutorial0State.SELECT_COMMAND_CENTER || state == Tutorial0State.CONFIRM_COMMAND_CENTER)
 			{
 				state = Tutorial0State.OPEN_BUILD_MENU;
@@ -250,7 +255,10 @@ public class TutorialStage0 : TutorialStageBase
 			{
 				state = Tutorial0State.CONFIRM_BUILDING_TO_FAST_BUILD;
 			}
-			ActivateState();
+			if (state != Tutorial0State.INTRO)
+			{
+				ActivateState();
+			}
 		}
 	}
 }
