@@ -40,6 +40,10 @@ public class CreditsController : MonoBehaviour
 		if (isShowing)
 		{
 			creditsScroll.anchoredPosition += new Vector2(0, scrollSpeed * Time.deltaTime);
+			if (creditsScroll.anchoredPosition.y >= hideCheckpoint)
+			{
+				Hide();
+			}
 		}
 	}
 
