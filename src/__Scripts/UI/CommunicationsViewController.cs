@@ -183,10 +183,9 @@ public class CommunicationsViewController : MonoBehaviour
 					items[msn].GetComponent<TrackedMissionListItem>().ShowMission(missions[msn]);
 				}
 
-				missionManager.MarkMissionsAsRead();
-
 				if (_tab == 0)
 				{
+					missionManager.MarkMissionsAsRead();
 					inboxTabAnimator.Play("OnShown");
 					if (GoogleAnalyticsV4.instance != null)
 					{
