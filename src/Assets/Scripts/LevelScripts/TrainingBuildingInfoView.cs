@@ -48,7 +48,7 @@ public class TrainingBuildingInfoView : MonoBehaviour
 
         if (activeBuilding != null)
         {
-            displayBar.statsNumber.text = ((activeBuilding.GetTrainingSpeed() - 1f) * 100f).ToString("#") + "%";
+            displayBar.statsNumber.text = ((activeBuilding.GetTrainingSpeed() - 1f) * 100f).ToString("0") + "%";
             displayBar.statsBar.fillAmount = (float)activeBuilding.GetTrainingSpeed() / (float)activeBuilding.GetMaxTrainingSpeed();
         }
     }
