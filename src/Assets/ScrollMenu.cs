@@ -38,7 +38,7 @@ public class ScrollMenu : MonoBehaviour {
 			uiObjectPool = FindObjectOfType<ObjectPool>();
 		}
 
-		myRect.sizeDelta = new Vector2(myRect.sizeDelta.x, Mathf.Max((verticalMargin + (buttonHeight + verticalMargin) * _numButtons) + vertDeadSpace, transform.parent.GetComponent<RectTransform>().rect.height));	
+		myRect.sizeDelta = new Vector2(myRect.sizeDelta.x, Mathf.Max((verticalMargin + (buttonHeight + verticalMargin) * Mathf.CeilToInt((float)_numButtons / numberColumns)) + vertDeadSpace, transform.parent.GetComponent<RectTransform>().rect.height));	
 
 		GameObject[] oldButtons = buttons;
 		buttons = new GameObject[_numButtons];
