@@ -34,7 +34,7 @@ public class ResourceStoreController : MonoBehaviour {
         int maxSil = resourceController.GetMaxResourceCount(ResourceType.SILICA);
         int curSil = resourceController.GetCurResourceCount(ResourceType.SILICA);
 
-        fixedPriceLabel.text = "" + (200.0f / gameParams.premium_perMetal);
+        fixedPriceLabel.text = "" + Mathf.CeilToInt(200.0f / gameParams.premium_perMetal);
         purchaseButtons[0].interactable = !(curMetal == maxMetal && curSil == maxSil);
 
         int metalToAdd = Mathf.FloorToInt((maxMetal - curMetal) * 0.25f);
@@ -130,7 +130,7 @@ public class ResourceStoreController : MonoBehaviour {
                 .SetEventCategory("Synthium")
                 .SetEventAction("Spent")
                 .SetEventLabel("Fill Resources")
-                .SetEventValue((long)(_percent)));
+                .SetEventValue((long)(_percent * 100)));
             }
         }
         else
