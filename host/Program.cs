@@ -18,7 +18,7 @@ public static class Program
 			string output = Commands.Run(line);
 			if (output == null)
 			{
-				break;
+				return 0;
 			}
 			if (output.Length > 0)
 			{
