@@ -259,12 +259,6 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 				}
 				else if (trackedMissions[index].activeState == MissionState.FINISHED)
 				{
-					// The finished mission can come back to the inbox
-					int poolIndex = missionPool.FindIndex(m => m.phases[0].description == trackedMissions[index].phases[0].description);
-					if (poolIndex >= 0)
-					{
-						validMissionIndices.Add(poolIndex);
-					}
 					trackedMissions[index] = null;
 				}
 			}
@@ -421,12 +415,6 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 							.SetEventAction("Declined")
 							.SetEventLabel(inboxMissions[mission].GetActivePhase().title));
 					}
-				}
-				// The declined mission can come back to the inbox
-				int poolIndex = missionPool.FindIndex(m => m.phases[0].description == _mission.phases[0].description);
-				if (poolIndex >= 0)
-				{
-					validMissionIndices.Add(poolIndex);
 				}
 				inboxMissions[mission] = null;
 				missionTimers[mission] = 0;
