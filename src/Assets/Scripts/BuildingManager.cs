@@ -538,18 +538,18 @@ public class BuildingManager : ManagerBase {
             PlayerPrefs.DeleteKey("try_half_count");
         }
         queuedDisasters = new Queue<float>();
-        int conta = 0;
-        bool auxx = false;
+        int badDelayCount = 0;
+        bool foundBadDelay = false;
         for (int i = 0; i < numTypes; i++) {
             int delay = _reader.ReadInt32();
-            if (delay < 60||auxx || delay >= 20000) {
-                conta++;
-                auxx = true;
+            if (delay < 60||foundBadDelay || delay >= 20000) {
+                badDelayCount++;
+                foundBadDelay = true;
             }
             Debug.Log(delay);
             queuedDisasters.Enqueue(delay);
         }
-        PlayerPrefs.SetInt("try_half_count", conta);
+        PlayerPrefs.SetInt("try_half_count", badDelayCount);
     }
     public override void Reset() {
         buildings.Clear();
