@@ -435,20 +435,20 @@ public class MapController : MonoBehaviour, IDataHandler
         for (int i = 0; i < widthInCells; i++)
         {
             int startX = (int)_startCell.x - i;
-            int startY = (int)_startCell.x + i;
+            int endX = (int)_startCell.x + i;
 
-            int endX = (int)_startCell.y - i;
+            int startY = (int)_startCell.y - i;
             int endY = (int)_startCell.y + i;
 
-            for (int j = startX; j <= startY; j++)
+            for (int j = startX; j <= endX; j++)
             {
-                for (int k = endX; k <= endY; k++)
+                for (int k = startY; k <= endY; k++)
                 {
                     //Generate a ring to check out of range bugs.
                     if (j >= 0 && j < widthInCells && k >= 0 && k < lengthInCells)
                     {
                         //Only these cells can serve to grab values from.
-                        if ((j == startX || j == startY || k == endX || k == endY) &&
+                        if ((j == startX || j == endX || k == startY || k == endY) &&
                             (cellStates[j, k].metalCount > 0 || cellStates[j, k].silicaCount > 0))
                         {
                             if (cellStates[j, k].pathState != MapCellPathState.IMPASSABLE &&
