@@ -760,11 +760,11 @@ public class MapController : MonoBehaviour, IDataHandler
                 int appliedLength = j - startZ;
 
                 //Choose only one side for associative values.
-                int min = appliedWidth >= halfWidth ? startSize - 1 - appliedWidth : appliedWidth;
-                int max = appliedLength >= halfWidth ? startSize - 1 - appliedLength : appliedLength;
+                int applWidth = appliedWidth >= halfWidth ? startSize - 1 - appliedWidth : appliedWidth;
+                int applLength = appliedLength >= halfWidth ? startSize - 1 - appliedLength : appliedLength;
 
                 //Check if the current cell is sufficiently covered.
-                data.visibilityState = ((min + max) >= mustBehind) ? MapCellVisibilityState.DEEP_EXPLORED : MapCellVisibilityState.NOT_EXPLORED;
+                data.visibilityState = ((applWidth + applLength) >= mustBehind) ? MapCellVisibilityState.DEEP_EXPLORED : MapCellVisibilityState.NOT_EXPLORED;
 
                 if (data.visibilityState == MapCellVisibilityState.DEEP_EXPLORED)
                 {
