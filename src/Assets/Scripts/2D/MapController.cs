@@ -821,12 +821,12 @@ public class MapController : MonoBehaviour, IDataHandler
         {
             Vector2 cell = GetCellFromWorldPos(_newOrigin + new Vector3(offset.x, 0, offset.y));
 
-            int prevSpawnerX = (int)cell.x;
-            int prevSpawnerY = (int)cell.y;
+            int originX = (int)cell.x;
+            int originY = (int)cell.y;
 
-            for (int i = Mathf.Max(prevSpawnerX - _radius, 0); i <= Mathf.Min(prevSpawnerX + _radius, widthInCells - 1); i++)
+            for (int i = Mathf.Max(originX - _radius, 0); i <= Mathf.Min(originX + _radius, widthInCells - 1); i++)
             {
-                for (int j = Mathf.Max(prevSpawnerY - _radius, 0); j <= Mathf.Min(prevSpawnerY + _radius, lengthInCells - 1); j++)
+                for (int j = Mathf.Max(originY - _radius, 0); j <= Mathf.Min(originY + _radius, lengthInCells - 1); j++)
                 {
                     if (cellStates[i, j].visibilityState == MapCellVisibilityState.NOT_EXPLORED)
                     {
@@ -1282,7 +1282,7 @@ public class MapController : MonoBehaviour, IDataHandler
         float distance = -1;
         bool isCC = false;
 
-        Vector3 creaturePos = GetWorldPosFromCell(_cellX, _cellZ, 1, 1);
+        Vector3 cellPos = GetWorldPosFromCell(_cellX, _cellZ, 1, 1);
 
         bool canBuild = true;
 
@@ -1290,7 +1290,7 @@ public class MapController : MonoBehaviour, IDataHandler
         {
             for (int i = 0; i < _commandCenters.Length; i++)
             {
-                float cDist = (_commandCenters[i].transform.position - creaturePos).magnitude;
+                float cDist = (_commandCenters[i].transform.position - cellPos).magnitude;
                 if (distance < 0 || cDist < distance)
                 {
                     Center = GetCellFromWorldPos(_commandCenters[i].transform.position);
