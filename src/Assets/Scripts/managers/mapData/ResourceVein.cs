@@ -310,8 +310,8 @@ public class ResourceVein
         // Read out x/y values for each vein cell
 		for (int i = 0; i < count; i++)
 		{
-            read.x = (float)_reader.ReadInt32();
-            read.y = (float)_reader.ReadInt32();
+            read.x = _reader.ReadInt32();
+            read.y = _reader.ReadInt32();
 			cells.Add(read);
 		}
     }
