@@ -49,7 +49,7 @@ public class TrainingBuildingInfoView : MonoBehaviour
         if (activeBuilding != null)
         {
             displayBar.statsNumber.text = ((activeBuilding.GetTrainingSpeed() - 1f) * 100f).ToString("0") + "%";
-            displayBar.statsBar.fillAmount = (float)activeBuilding.GetTrainingSpeed() / (float)activeBuilding.GetMaxTrainingSpeed();
+            displayBar.statsBar.fillAmount = activeBuilding.GetTrainingSpeed() / activeBuilding.GetMaxTrainingSpeed();
         }
     }
 
