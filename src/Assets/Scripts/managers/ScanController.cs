@@ -58,8 +58,8 @@ public class ScanController : MonoBehaviour, IDataHandler, IPersistentSystem
     public void AttemptScan()
     {
         Vector2 cell = areaIndicator.GetCurrentCell();
-        int resourcesFound = mapController.AttemptScan(cell, areaIndicator.widths[areaIndicator.curLevel], areaIndicator.lengths[areaIndicator.curLevel]);
-        if (resourcesFound > 0)
+        int cellsExplored = mapController.AttemptScan(cell, areaIndicator.widths[areaIndicator.curLevel], areaIndicator.lengths[areaIndicator.curLevel]);
+        if (cellsExplored > 0)
         {
             UseCharge();
             areaIndicator.SetCanMove(false);
