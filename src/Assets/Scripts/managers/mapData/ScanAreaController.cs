@@ -83,11 +83,11 @@ public class ScanAreaController : MonoBehaviour
 
         Vector2 setPos = mapController.GetCellFromScreenPos(new Vector2(Screen.width / 2f, Screen.height / 2f));
 		transform.position = mapController.GetWorldPosFromCell((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2), widths[curLevel], lengths[curLevel]);
-        bool canBuild = canScan = mapController.CanScanAtCell((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2), widths[curLevel], lengths[curLevel]);
+        canScan = mapController.CanScanAtCell((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2), widths[curLevel], lengths[curLevel]);
         prevCell = new Vector2((int)setPos.x - (widths[curLevel]/2), (int)setPos.y - (lengths[curLevel]/2));
         for (int i = 0; i < myMaterials.Length; i++)
         {
-            myMaterials[i].color = canBuild ? canBuildColour : cantBuildColour;
+            myMaterials[i].color = canScan ? canBuildColour : cantBuildColour;
         }
         gameObject.SetActive(true);
     }
