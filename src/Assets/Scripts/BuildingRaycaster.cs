@@ -98,8 +98,8 @@ public class BuildingRaycaster : MonoBehaviour {
                             if (mapController.GetVisibilityStateAtCell((int)cellPos.x, (int)cellPos.y) != MapCellVisibilityState.NOT_EXPLORED) {
                                 int metalAmt = 0;
                                 int silicaAmt = 0;
-                                int organicAmt = 0;
-                                mapController.GetVeinResourceCounts((int)cellPos.x, (int)cellPos.y, out metalAmt, out silicaAmt, out organicAmt);
+                                int deuteriumAmt = 0;
+                                mapController.GetVeinResourceCounts((int)cellPos.x, (int)cellPos.y, out metalAmt, out silicaAmt, out deuteriumAmt);
                                 int metal = mapController.GetMetalAtCell((int)cellPos.x, (int)cellPos.y);
                                 int silica = mapController.GetSilicaAtCell((int)cellPos.x, (int)cellPos.y);
                                 if (metal >= silica && metal > 0) {
