@@ -27,13 +27,13 @@ public class MaintenanceController : MonoBehaviour {
 	}
 
 	public GameObject[] GetBuildings() {
-		List<GameObject> l = new List<GameObject>();
+		List<GameObject> disasterBuildings = new List<GameObject>();
 		for(int i = 0; i < buildings.Count; i++) {
 			if(buildings[i].IsInDisasterMode()) {
-				l.Add(buildings[i].gameObject);
+				disasterBuildings.Add(buildings[i].gameObject);
 			}
 		}
-		return l.ToArray();
+		return disasterBuildings.ToArray();
 	}
 
 	public void DisplayMaintenanceArea() {
@@ -75,10 +75,10 @@ public class MaintenanceController : MonoBehaviour {
 			}
 		}
 		if(disasterCount > 0) {
-			int a = Mathf.FloorToInt(_amount / disasterCount);
+			int amountEach = Mathf.FloorToInt(_amount / disasterCount);
 			for(int i = 0; i < buildings.Count; i++) {
 				if(buildings[i].IsInDisasterMode()) {
-					buildings[i].AssignMaintenance(a);
+					buildings[i].AssignMaintenance(amountEach);
 				}
 			}
 		}
