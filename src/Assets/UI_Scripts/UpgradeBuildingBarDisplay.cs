@@ -93,8 +93,8 @@ public class UpgradeBuildingBarDisplay : MonoBehaviour
             {
                 statNumImprove.text = "+" + (ImprovedValue - CurrentValue).ToString();
             }
-            currentLengthGoal = CurrentValue * 1.0f / (TotalValue * 1.0f);
-            newLengthGoal = ImprovedValue * 1.0f / (TotalValue * 1.0f);
+            currentLengthGoal = CurrentValue / TotalValue;
+            newLengthGoal = ImprovedValue / TotalValue;
         }
         else
         {
