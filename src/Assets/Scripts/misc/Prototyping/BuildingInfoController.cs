@@ -33,12 +33,12 @@ public class BuildingInfoController : MonoBehaviour {
 			buildingManager = FindObjectOfType<BuildingManager>();
 			newBuildingController = FindObjectOfType<NewBuildingViewController>();
 		}
-		LanguageManager l = FindObjectOfType<LanguageManager>();
-		nameLabel.text = l.IsFrench() ? _data.name_FR : _data.name;
+		LanguageManager languageManager = FindObjectOfType<LanguageManager>();
+		nameLabel.text = languageManager.IsFrench() ? _data.name_FR : _data.name;
 		if(_data.oneLiner != null) {
-			oneLinerLabel.text = l.IsFrench() ? _data.oneLiner_FR : _data.oneLiner.ToUpper();
+			oneLinerLabel.text = languageManager.IsFrench() ? _data.oneLiner_FR : _data.oneLiner.ToUpper();
 		}
-		descriptionLabel.text = l.IsFrench() ? _data.description_FR : _data.description;
+		descriptionLabel.text = languageManager.IsFrench() ? _data.description_FR : _data.description;
 		silicaCostLabel.text = "" + _data.silicaCost;
 		metalCostLabel.text = "" + _data.metalCost;
 		for(int i = 0; i < newBuildingController.buildingSprites.Length; i++) {
@@ -54,9 +54,9 @@ public class BuildingInfoController : MonoBehaviour {
 		else {
 			skillLabel.text = "(" + newBuildingController.translator.GetText("no_specialists").ToUpper() + ")";
 		}
-		bool l2 = !buildingManager.IsBuildingUnlocked(_data.prefabName);
-		lockedDisplay.SetActive(l2);
-		if(l2) {
+		bool isLocked = !buildingManager.IsBuildingUnlocked(_data.prefabName);
+		lockedDisplay.SetActive(isLocked);
+		if(isLocked) {
 			lockedDisplayLabel.text = newBuildingController.translator.GetText("generic_locked");
 		}
 	}
