@@ -34,9 +34,9 @@ public class BuildingXMLLoader {
 		}
 	}
 
-	public static BuildingXMLLoader Load(byte[] _path) {
+	public static BuildingXMLLoader Load(byte[] _bytes) {
 		XmlSerializer serializer = new XmlSerializer(typeof(BuildingXMLLoader));
-		using(MemoryStream stream = new MemoryStream(_path))
+		using(MemoryStream stream = new MemoryStream(_bytes))
 		using(XmlReader reader = XmlReader.Create(stream, CreateReaderSettings())) {
 			return serializer.Deserialize(reader) as BuildingXMLLoader;
 		}
