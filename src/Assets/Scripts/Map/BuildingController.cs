@@ -1875,8 +1875,7 @@ public class BuildingController : MonoBehaviour, IComparable
             ActivateMaintenance();
         }
 
-        int tempSize = _reader.ReadInt32();
-        activeSpecialists = new SpecialistController[tempSize];
+        activeSpecialists = new SpecialistController[_reader.ReadInt32()];
         for (int i = 0; i < activeSpecialists.Length; i++)
         {
             int _specId = _reader.ReadInt32();
