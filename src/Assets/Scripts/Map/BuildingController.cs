@@ -1561,8 +1561,8 @@ public class BuildingController : MonoBehaviour, IComparable
         {
             return 3;
         }
-        int i = Mathf.FloorToInt((float)(curLevel + 1) / (float)levelMod);
-        return (levelMod <= 1 ? curLevel : i) + 1;
+        int extraSlots = Mathf.FloorToInt((float)(curLevel + 1) / (float)levelMod);
+        return (levelMod <= 1 ? curLevel : extraSlots) + 1;
     }
 
     public int GetNumAssignedSpecialists()
