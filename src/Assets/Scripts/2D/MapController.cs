@@ -220,14 +220,14 @@ public class MapController : MonoBehaviour, IDataHandler
 
                             Color bothPx = resourceMapPixels[index];
 
-                            int px = Mathf.FloorToInt(bothPx.r * maxMetal);
-                            int bx = Mathf.FloorToInt(bothPx.b * maxSilica);
+                            int metalInPx = Mathf.FloorToInt(bothPx.r * maxMetal);
+                            int silicaInPx = Mathf.FloorToInt(bothPx.b * maxSilica);
 
                             //Metal
                             if (totalMetalInCell >= cellStates[i, j].metalCount)
                                 bothPx.r = 0;
                             //Too much
-                            else if (totalMetalInCell + px >= cellStates[i, j].metalCount)
+                            else if (totalMetalInCell + metalInPx >= cellStates[i, j].metalCount)
                             {
                                 bothPx.r = (cellStates[i, j].metalCount - totalMetalInCell) / (float)maxMetal;
                                 totalMetalInCell = cellStates[i, j].metalCount;
@@ -235,15 +235,15 @@ public class MapController : MonoBehaviour, IDataHandler
                             //Add amount
                             else
                             {
-                                bothPx.r = px / (float)maxMetal;
-                                totalMetalInCell += px;
+                                bothPx.r = metalInPx / (float)maxMetal;
+                                totalMetalInCell += metalInPx;
                             }
 
                             //Silica
                             if (totalSilicaInCell >= cellStates[i, j].silicaCount)
                                 bothPx.b = 0;
                             //Too much
-                            else if (totalSilicaInCell + bx >= cellStates[i, j].silicaCount)
+                            else if (totalSilicaInCell + silicaInPx >= cellStates[i, j].silicaCount)
                             {
                                 bothPx.b = (cellStates[i, j].silicaCount - totalSilicaInCell) / (float)maxSilica;
                                 totalSilicaInCell = cellStates[i, j].silicaCount;
@@ -251,8 +251,8 @@ public class MapController : MonoBehaviour, IDataHandler
                             //Add amount
                             else
                             {
-                                bothPx.b = bx / (float)maxSilica;
-                                totalSilicaInCell += bx;
+                                bothPx.b = silicaInPx / (float)maxSilica;
+                                totalSilicaInCell += silicaInPx;
                             }
 
                             //Set the a value equal to the amount of
