@@ -35,7 +35,7 @@ public class FeedbackController : MonoBehaviour
     private string body;
 	private FeedbackState state;
 	private SproutThread[] threads;
-	private int activeThreadID = -1;
+	private int activeThreadIndex = -1;
 
 	// SCRIPT REFERENCES =======================================================================================		
 	private SproutManager sprout;
@@ -90,10 +90,10 @@ public class FeedbackController : MonoBehaviour
 			{
 				if (activeRequest.status == SproutServerRequestStatus.FINISHED)
 				{
-					int viewedThreadID = activeThreadID == -1 ? -1 : threads[activeThreadID].threadID;
+					int viewedThreadID = activeThreadIndex == -1 ? -1 : threads[activeThreadIndex].threadID;
 					threads = ProcessThreadResponse(activeRequest.textResponse);
 
-					if (activeThreadID == -1)
+					if (activeThreadIndex == -1)
 					{
 						DisplayThreads();
 					}
@@ -151,13 +151,13 @@ public class FeedbackController : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(body) || !string.IsNullOrEmpty(subject))
 			{
-				if (activeThreadID == -1)
+				if (activeThreadIndex == -1)
 				{
 					activeRequest = sprout.SendMessageToAdmins(body, subject, null);
 				}
 				else
 				{
-					activeRequest = sprout.SendReplyToAdmins(body, threads[activeThreadID].threadID);
+					activeRequest = sprout.SendReplyToAdmins(body, threads[activeThreadIndex].threadID);
 				}
 
                 sendingLabel.text = translator.GetText("sending");
@@ -245,23 +245,23 @@ public class FeedbackController : MonoBehaviour
 
 	public void DisplayThread(int _threadID)
 	{
-		activeThreadID = -1;
+		activeThreadIndex = -1;
 
 		for (int i = 0; threads != null && i < threads.Length; i++)
 		{
 			if (threads[i].threadID == _threadID)
 			{
-				activeThreadID = i;
+				activeThreadIndex = i;
 				break;
 			}
 		}
 
-		if (activeThreadID != -1)
+		if (activeThreadIndex != -1)
 		{
 			messageTitleLabel.text = translator.GetText("reply");
 			subjectDisplay.SetActive(false);
 			inboxButton.SetActive(true);
-			subjectLabel.text = translator.GetText("inbox").ToUpper() + " > " + threads[activeThreadID].subject;
+			subjectLabel.text = translator.GetText("inbox").ToUpper() + " > " + threads[activeThreadIndex].subject;
 
 			if (messageDisplays != null)
 			{
@@ -271,7 +271,7 @@ public class FeedbackController : MonoBehaviour
 				}
 			}
 
-			messageDisplays = new GameObject[threads[activeThreadID].messages.Length];
+			messageDisplays = new GameObject[threads[activeThreadIndex].messages.Length];
 			int previousHeight = 0;
 			int pastHeights = 20;
 
@@ -282,9 +282,9 @@ public class FeedbackController : MonoBehaviour
 				RectTransform rect = messageDisplays[i].GetComponent<RectTransform>();
 				rect.anchoredPosition = new Vector2(20, pastHeights + previousHeight);
 				SproutMessageListItem messageScript = messageDisplays[i].GetComponent<SproutMessageListItem>();
-				messageScript.authorLabel.text = threads[activeThreadID].messages[i].author;
-				messageScript.dateLabel.text = threads[activeThreadID].messages[i].date;
-				messageScript.messageLabel.text = threads[activeThreadID].messages[i].message;
+				messageScript.authorLabel.text = threads[activeThreadIndex].messages[i].author;
+				messageScript.dateLabel.text = threads[activeThreadIndex].messages[i].date;
+				messageScript.messageLabel.text = threads[activeThreadIndex].messages[i].message;
 				previousHeight += 20 + (int)(rect.sizeDelta.y);
 			}
 
@@ -300,7 +300,7 @@ public class FeedbackController : MonoBehaviour
 
 	public void HideThreadDisplay()
 	{
-		activeThreadID = -1;
+		activeThreadIndex = -1;
 		Show();
 	}
 
