@@ -67,8 +67,7 @@ public class TimeManager : MonoBehaviour, IDataHandler
                 for (int i = 0; i < persistentSystemObjects.Length; ++i)
                     persistentSystems[i] = persistentSystemObjects[i].GetComponent<IPersistentSystem>();
             }
-            DateTime timeSinceLastSave = DateTime.Now;
-            passedTime = startTime = Mathf.Min((float)(timeSinceLastSave - _timeOfLastSave).TotalSeconds, maxTimeToResolve);
+            passedTime = startTime = Mathf.Min((float)(DateTime.Now - _timeOfLastSave).TotalSeconds, maxTimeToResolve);
             fixedDeltaTime = passedTime / 10;
             isProcessingTime = true;
             hasProcessedTime = true;
