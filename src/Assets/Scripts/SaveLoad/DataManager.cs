@@ -147,9 +147,7 @@ public class DataManager : MonoBehaviour
         using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
         using (StreamReader reader = new StreamReader(response.GetResponseStream()))
         {
-            String responseStr = reader.ReadToEnd();
-
-            return responseStr;
+            return reader.ReadToEnd();
         }
     }
 
