@@ -36,12 +36,12 @@ public class SproutServerManager : MonoBehaviour
 		{
 			statusListeners = new List<SproutServerStatusListener>();
 		}
-		string[] shortenedVersionNumer = CurrentBundleVersion.version.Split('.');
-		for(int i = 0; i < shortenedVersionNumer.Length; i++)
+		string[] shortenedVersionNumber = CurrentBundleVersion.version.Split('.');
+		for(int i = 0; i < shortenedVersionNumber.Length; i++)
 		{
 			int subVersion = 0;
-			int multiplier = (i == shortenedVersionNumer.Length - 1 ? 1 : (int) Mathf.Pow(10f, (float) (2 + shortenedVersionNumer.Length - i - 1)));
-			if(int.TryParse(shortenedVersionNumer[i], out subVersion))
+			int multiplier = (i == shortenedVersionNumber.Length - 1 ? 1 : (int) Mathf.Pow(10f, (float) (2 + shortenedVersionNumber.Length - i - 1)));
+			if(int.TryParse(shortenedVersionNumber[i], out subVersion))
 			{
 				appVersionCode += (subVersion) * multiplier;
 			}
