@@ -129,10 +129,10 @@ public class SocialManager : MonoBehaviour
     /// <summary>
     /// Callback to save achievement descriptions.
     /// </summary>
-    /// <param name="_descipts">Achievement descriptions.</param>
-    void OnAchievementDescriptionsLoaded(IAchievementDescription[] _descipts)
+    /// <param name="_descriptions">Achievement descriptions.</param>
+    void OnAchievementDescriptionsLoaded(IAchievementDescription[] _descriptions)
     {
-        achievementDescripts = _descipts;
+        achievementDescripts = _descriptions;
     }
 
     /// <summary>
