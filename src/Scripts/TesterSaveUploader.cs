@@ -17,7 +17,7 @@ public class TesterSaveUploader : MonoBehaviour
 	public Button hidePanel;
 	public GameObject brokenDisplay;
 	public GameObject adminDisplay;
-	private string name;
+	private string testerName;
 	private int saveID;
 	private int count;
 	private Task<string> upload;
@@ -49,7 +49,7 @@ public class TesterSaveUploader : MonoBehaviour
 
 	public void UpdateName(string _newName)
 	{
-		name = _newName;
+		testerName = _newName;
 	}
 
 	public void UpdateID(string _newID)
@@ -128,7 +128,7 @@ public class TesterSaveUploader : MonoBehaviour
 		form.AddField("save_002", saveDataC);
 		form.AddField("save_003", saveDataD);
 		form.AddField("save_004", saveDataE);
-		form.AddField("name", ToBase64(name == null ? string.Empty : name));
+		form.AddField("name", ToBase64(testerName == null ? string.Empty : testerName));
 
 		waitingLabel.text = "Uploading...";
 		waitingOkButton.SetActive(false);
