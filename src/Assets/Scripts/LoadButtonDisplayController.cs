@@ -34,10 +34,10 @@ public class LoadButtonDisplayController : MonoBehaviour
 			if (parameters[i].baseAvailableIn == currentBase)
 			{
 				button = Instantiate(buttonPrefab).GetComponent<Button>();
-				int realI = i;
+				int parameterIndex = i;
 				button.onClick.AddListener(() => 
 				{
-					LoadParams(realI);
+					LoadParams(parameterIndex);
 				});
 				button.transform.SetParent(buttonParent.transform, false);
 				button.GetComponentInChildren<Text>().text = parameters[i].name;
