@@ -266,9 +266,9 @@ public class ResourceShipmentOverlayController : MonoBehaviour
             }
 
             //Swap tabs
-            int tmp = activeSendTab;
+            int oldSendTab = activeSendTab;
             activeSendTab = _index;
-            SetActiveReceiveTab(tmp);
+            SetActiveReceiveTab(oldSendTab);
 
             sendBaseTabs[activeSendTab].color = tabSelectedColour;
             receiveBaseTabs[activeSendTab].color = tabDisabledColour;
@@ -325,9 +325,9 @@ public class ResourceShipmentOverlayController : MonoBehaviour
             }
 
             //Swap tabs
-            int tmp = activeReceiveTab;
+            int oldReceiveTab = activeReceiveTab;
             activeReceiveTab = _index;
-            SetActiveSendTab(tmp);
+            SetActiveSendTab(oldReceiveTab);
 
             receiveBaseTabs[activeReceiveTab].color = tabSelectedColour;
             sendBaseTabs[activeReceiveTab].color = tabDisabledColour;
