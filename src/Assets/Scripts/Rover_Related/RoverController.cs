@@ -265,7 +265,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
                 }
             }
 
-            bool wasAboveThreshold = GetCurrentHealthAsPercent() <= 0.1f;
+            bool wasBelowThreshold = GetCurrentHealthAsPercent() <= 0.1f;
 
             decayAccumulator += _deltaTime * data.decayRate;
             if (decayAccumulator >= 1)
@@ -276,7 +276,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
                 ModHealth(-healthDelta);
             }
 
-            if (!wasAboveThreshold && GetCurrentHealthAsPercent() <= 0.1f)
+            if (!wasBelowThreshold && GetCurrentHealthAsPercent() <= 0.1f)
             {
                 tipManager.ShowTip(TipType.DAMAGED_ROVER, true);
                 cautionManager.ShowCaution(TipType.DAMAGED_ROVER);    
@@ -293,7 +293,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
 
             healthAccumulator += _deltaTime * data.healRate;
 
-            bool wasBelowThreshold = GetCurrentHealthAsPercent() > 0.1f;
+            bool wasAboveThreshold = GetCurrentHealthAsPercent() > 0.1f;
 
             if (healthAccumulator >= 1)
             {
@@ -303,7 +303,7 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
                 ModHealth(healthDelta);
             }
 
-            if (!wasBelowThreshold && GetCurrentHealthAsPercent() > 0.1f)
+            if (!wasAboveThreshold && GetCurrentHealthAsPercent() > 0.1f)
             {
                 cautionManager.HideCaution(TipType.DAMAGED_ROVER);
             }
