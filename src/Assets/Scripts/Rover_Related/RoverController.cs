@@ -583,8 +583,8 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
         Initialize();
 
         gameObject.name = _reader.ReadString();
-        float xPos = (float)_reader.ReadSingle();
-        float zPos = (float)_reader.ReadSingle();
+        float xPos = _reader.ReadSingle();
+        float zPos = _reader.ReadSingle();
         transform.position = new Vector3(xPos, transform.position.y, zPos);
         curCell = mapController.GetCellFromWorldPos(transform.position);
 
