@@ -95,7 +95,7 @@ public class RoverManager : ManagerBase {
 			rovers = new List<RoverController>();
 		}
 
-		GameObject go = Instantiate(roverPrefab) as GameObject;
+		GameObject go = Instantiate(roverPrefab);
 		go.name = roverFactory.data[_type].name + " " + (RoverController.idCount + 1); // note, idCount right here is the next 0 based index, + 1 to print rover number
 		go.transform.position = _hangarPosition;
 		RoverController rc = go.GetComponent<RoverController>();
@@ -304,7 +304,7 @@ public class RoverManager : ManagerBase {
 	
 	public Sprite GetSpriteForRover(RoverController _rover)
 	{
-		return roverSprites[Mathf.FloorToInt((float)(_rover.GetCurrentLevel() / 5f))];
+		return roverSprites[Mathf.FloorToInt(_rover.GetCurrentLevel() / 5f)];
 	}
 
 	public override void InitializeValues()
@@ -341,7 +341,7 @@ public class RoverManager : ManagerBase {
 		for(int i = 0; i < rCount; i++)
 		{
 			int roverType		= _reader.ReadInt32();
-			GameObject go		= Instantiate(roverPrefab) as GameObject;
+			GameObject go		= Instantiate(roverPrefab);
 			RoverController rc	= go.GetComponent<RoverController>();
 			rc.roverType		= roverType;
 			rc.SetData(roverFactory.data[roverType]);
