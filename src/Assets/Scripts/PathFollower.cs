@@ -308,7 +308,7 @@ public class PathFollower : MonoBehaviour
 
 					if( !open[x - 1, y] )
 					{
-						cellCheck.Add(new Vector2( (int)(x - 1), y) );
+						cellCheck.Add(new Vector2( x - 1, y) );
 						open[x - 1, y] = true;
 					}
 				}
@@ -330,7 +330,7 @@ public class PathFollower : MonoBehaviour
 
 					if( !open[x + 1, y] )
 					{
-						cellCheck.Add(new Vector2( (int)(x + 1), y) );
+						cellCheck.Add(new Vector2( x + 1, y) );
 						open[x + 1, y] = true;
 					}
 						
@@ -353,7 +353,7 @@ public class PathFollower : MonoBehaviour
 
 					if( !open[x, y - 1] )
 					{
-						cellCheck.Add(new Vector2( x, (int)(y - 1)) );
+						cellCheck.Add(new Vector2( x, y - 1) );
 						open[x, y - 1] = true;
 					}
 				}
@@ -375,7 +375,7 @@ public class PathFollower : MonoBehaviour
 
 					if( !open[x, y + 1] )
 					{
-						cellCheck.Add(new Vector2( x, (int)(y + 1)) );
+						cellCheck.Add(new Vector2( x, y + 1) );
 						open[x, y + 1] = true;
 					}
 				}
