@@ -62,7 +62,7 @@ public class RoverBayInfoView : MonoBehaviour
         activeGarage = _controller.GetComponent<RoverGarageController>();
 
         int level = activeBuilding.GetCurrentLevel();
-        displayImage.sprite = roverBaySprites[Mathf.FloorToInt((float)level / 5f)];
+        displayImage.sprite = roverBaySprites[Mathf.FloorToInt(level / 5f)];
         levelLabel.text = string.Empty + (level + 1);
 
         activeRovers = activeGarage.GetRovers();

@@ -25,7 +25,7 @@ public class RoverMineDeuteriumAction : RoverAction
         else if (stage == 1)
         {
             DeuteriumWellController well = GetWell();
-            int available = well == null ? 0 : (int)well.GetDeuteriumCount();
+            int available = well == null ? 0 : well.GetDeuteriumCount();
             int units = Mine(ref _deltaTime, available);
 
             if (units > 0)
