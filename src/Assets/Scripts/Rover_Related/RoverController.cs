@@ -669,8 +669,8 @@ public class RoverController : MonoBehaviour, ViewChangedHandler
             }
         }
 
-        int index = Mathf.Min(Mathf.FloorToInt((curLevel + 1) / levelMod), displayObjects.Length - 1);  
-        displayObjects[index].SetActive(true);
+        int displayIndex = Mathf.Min(Mathf.FloorToInt((curLevel + 1) / levelMod), displayObjects.Length - 1);  
+        displayObjects[displayIndex].SetActive(true);
     }
 
     public void SecondaryLoad(BinaryReader _reader)
