@@ -198,9 +198,9 @@ public class RoverGarageController : BuildingDataHandler
 		while(_deltaTime > 0.1f && isBuilding)
 		{
 			// if we are going to be done with the build in less than the passed time, just subtract the remaining build time... otherwise subtract the passed time
-			float tt				= Mathf.Min(roverBuildTime - elapsedBuildTime, _deltaTime);
-			_deltaTime				-= tt;
-			elapsedBuildTime		+= tt;
+			float buildStep			= Mathf.Min(roverBuildTime - elapsedBuildTime, _deltaTime);
+			_deltaTime				-= buildStep;
+			elapsedBuildTime		+= buildStep;
 
 			if (elapsedBuildTime >= roverBuildTime)
 			{
