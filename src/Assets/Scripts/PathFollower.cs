@@ -426,10 +426,10 @@ public class PathFollower : MonoBehaviour
 		_path = new Vector3[pathFinding.Count];
 
 		// start building the waypoints from the end to the start
-		int pc = 0;
+		int pathIndex = 0;
 		for( int i = pathFinding.Count - 1; i >= 0; i-- )
 		{
-			_path[pc++] = ( pc == 1 ) ? _startPos : pathFinding[i];
+			_path[pathIndex++] = ( pathIndex == 1 ) ? _startPos : pathFinding[i];
 		}
 
 		return trapped;
