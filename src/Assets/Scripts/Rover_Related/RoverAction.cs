@@ -171,12 +171,12 @@ public abstract class RoverAction
 
     protected float GetTripTime(Vector2 _cell, float _workLeft)
     {
-        float home = (GetHomePosition() - GetCellPosition(_cell)).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
+        float homeTime = (GetHomePosition() - GetCellPosition(_cell)).magnitude / Mathf.Max(rover.GetSpeed(), 0.01f);
         if (stage == 0)
         {
-            return GetDriveTime(GetCellPosition(_cell)) + _workLeft + home;
+            return GetDriveTime(GetCellPosition(_cell)) + _workLeft + homeTime;
         }
-        return stage == 1 ? _workLeft + home : GetDriveTime(GetHomePosition());
+        return stage == 1 ? _workLeft + homeTime : GetDriveTime(GetHomePosition());
     }
 
     protected Vector3 GetCellPosition(Vector2 _cell)
