@@ -146,8 +146,7 @@ public class RoverDisplayListItem : MonoBehaviour, ISelectionListItem
 			recallDisplay.SetActive(true);
 		}
 
-		int level		= activeRover.GetCurrentLevel();
-		levelLabel.text = string.Empty + (level + 1);
+		levelLabel.text = string.Empty + (activeRover.GetCurrentLevel() + 1);
 
 		for (int i = 0; i < specialistNameLabels.Length; i++)
 		{
@@ -190,9 +189,7 @@ public class RoverDisplayListItem : MonoBehaviour, ISelectionListItem
 			specialistHealthFills[i].fillAmount = 0f;
 		}
 
-		bool isConstructing = activeGarage.IsBuilding();
-
-		roverConstructionOverlay.SetActive(isConstructing);
+		roverConstructionOverlay.SetActive(activeGarage.IsBuilding());
 	}
 
 	public void SelectToggle()
