@@ -323,7 +323,7 @@ public class StoryEvent1 : StoryEventController
 		//Save the state of this class specifically
 		_writer.Write((int)state);
 		
-		if ((int)state > 0 && (int)state <= 5)
+		if (state > Story1State.NONE && state <= Story1State.TAP_MAINTENANCE)
 		{
 			_writer.Write(unlockedBuildings.Length);
 			
@@ -344,17 +344,17 @@ public class StoryEvent1 : StoryEventController
 	
 		state = (Story1State)_reader.ReadInt32();
 
-        if ((int)state > 7)
+        if (state > Story1State.FINISHED)
         {
             state = Story1State.FINISHED;
         }
 
-        if ((int)state > 0)
+        if (state > Story1State.NONE)
 		{
 			OnStart(state == Story1State.INTRO);
 			
             //Reload buildings that were unlocked at time of save
-			if ((int)state > 0 && (int)state <= 5)
+			if (state > Story1State.NONE && state <= Story1State.TAP_MAINTENANCE)
 			{
 				int unlockCount = _reader.ReadInt32();
 				unlockedBuildings = new string[unlockCount];
@@ -366,7 +366,7 @@ public class StoryEvent1 : StoryEventController
 			}
 
             //Reload the maintenance-requiring building
-			if ((int)state > 0 && (int)state < 6)
+			if (state > Story1State.NONE && state < Story1State.OUTRO)
 			{
                 damagedBuilding = buildingManager.GetBuildingWithDisaster();
 			}
@@ -392,7 +392,7 @@ public class StoryEvent1 : StoryEventController
 	
 	public override bool IsReady()
 	{
-        return state == 0 && resourceController.GetCurResourceCount(ResourceType.POPULATION, false) >= populationToStart && !playerController.IsInSkyView() && buildingManager.GetBuildingsOfType("Buildings/GreenhousePrefab") != null;
+        return state == Story1State.NONE && resourceController.GetCurResourceCount(ResourceType.POPULATION, false) >= populationToStart && !playerController.IsInSkyView() && buildingManager.GetBuildingsOfType("Buildings/GreenhousePrefab") != null;
 	}
 	
 	/// <summary>
