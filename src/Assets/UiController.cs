@@ -62,7 +62,7 @@ public class UIController : MonoBehaviour {
 
 	//WorldPoint in Unity. Returns UI Canvas relative to 1920 x 1080 
 	public Vector2 WorldToUIPoint(Vector3 _position){
-		return Vector2.Scale((Vector2) Camera.main.WorldToScreenPoint(_position), screenScaler);
+		return Vector2.Scale(Camera.main.WorldToScreenPoint(_position), screenScaler);
 	}
 
 	public void HideActiveState(){

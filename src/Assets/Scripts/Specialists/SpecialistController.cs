@@ -88,7 +88,7 @@ public class SpecialistController : MonoBehaviour
 		{
 			return 0f;
 		}
-		return (float)skill.curProgress / (float)skill.data.trainingTimes[skill.curLevel];
+		return (float)skill.curProgress / skill.data.trainingTimes[skill.curLevel];
 	}
 
 	public int GetCurrentSkillLevel(string _name)

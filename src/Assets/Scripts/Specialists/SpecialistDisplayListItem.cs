@@ -65,7 +65,7 @@ public class SpecialistDisplayListItem : MonoBehaviour, IPointerUpHandler, ISele
 	void Start()
 	{
 		myRect = GetComponent<RectTransform>();
-		invScreenRes = new Vector2(1.0f / (float)Screen.width, 1.0f / (float)Screen.height);
+		invScreenRes = new Vector2(1.0f / Screen.width, 1.0f / Screen.height);
 
 		originalPos = myRect.anchoredPosition;
 		originalParent = transform.parent;
