@@ -21,9 +21,9 @@ public class MissionXMLLoader {
 		return settings;
 	}
 
-	public static MissionXMLLoader Load(byte[] _path) {
+	public static MissionXMLLoader Load(byte[] _fileBytes) {
 		XmlSerializer serializer = new XmlSerializer(typeof(MissionXMLLoader));
-		using(MemoryStream stream = new MemoryStream(_path))
+		using(MemoryStream stream = new MemoryStream(_fileBytes))
 		using(XmlReader reader = XmlReader.Create(stream, CreateReaderSettings())) {
 			return serializer.Deserialize(reader) as MissionXMLLoader;
 		}

@@ -40,10 +40,10 @@ public class JournalXMLLoader
         }
     }
 
-    public static JournalXMLLoader Load(byte[] _path)
+    public static JournalXMLLoader Load(byte[] _fileBytes)
     {
         XmlSerializer serializer = new XmlSerializer(typeof(JournalXMLLoader));
-        using (MemoryStream stream = new MemoryStream(_path))
+        using (MemoryStream stream = new MemoryStream(_fileBytes))
         {
             return serializer.Deserialize(stream) as JournalXMLLoader;
         }
