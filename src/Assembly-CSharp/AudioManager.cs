@@ -85,10 +85,10 @@ public class AudioManager : MonoBehaviour
 		if (isFadingInNormal || isFadingInUrgent) 
 		{
 			elapsedCrossfadeTime += Time.deltaTime;
-			var _volumeMod = Mathf.Min(1f, elapsedCrossfadeTime / backgroundCrossfadeDuration);
-			backgroundMusic.volume = Mathf.Lerp(normalXFadeStartVolume, isFadingInNormal ? backgroundStartVolume * musicVolumeMod : 0f, _volumeMod);
-			urgentBackgroundMusic.volume = Mathf.Lerp(urgentXFadeStartVolume, isFadingInUrgent ? backgroundStartVolume * musicVolumeMod : 0f, _volumeMod);
-			if (_volumeMod >= 1f) 
+			var fadeProgress = Mathf.Min(1f, elapsedCrossfadeTime / backgroundCrossfadeDuration);
+			backgroundMusic.volume = Mathf.Lerp(normalXFadeStartVolume, isFadingInNormal ? backgroundStartVolume * musicVolumeMod : 0f, fadeProgress);
+			urgentBackgroundMusic.volume = Mathf.Lerp(urgentXFadeStartVolume, isFadingInUrgent ? backgroundStartVolume * musicVolumeMod : 0f, fadeProgress);
+			if (fadeProgress >= 1f) 
 			{
 				isFadingInUrgent = isFadingInNormal = false;
 			}
