@@ -299,15 +299,15 @@ public class MissionManager : MonoBehaviour, IDataHandler, IPersistentSystem
 			missionPool = new List<Mission>();
 			validMissionIndices = new List<int>();
 
-			Mission temp = null;
+			Mission mission = null;
 			for (int m = 0; m < data.groups.Length; ++m)
 			{
-				temp = new Mission();
+				mission = new Mission();
 				for (int p = 0; p < data.groups[m].phases.Length; ++p)
 				{
-					temp.AddPhase(data.groups[m].phases[p]);
+					mission.AddPhase(data.groups[m].phases[p]);
 				}
-				missionPool.Add(temp);
+				missionPool.Add(mission);
 				validMissionIndices.Add(m);
 			}
 
