@@ -252,7 +252,7 @@ public class BuildingManager : ManagerBase {
             }
         }
         if (prefabIndex > -1) {
-            GameObject newBuilding = (GameObject)Instantiate(buildingPrefabs[prefabIndex]);
+            GameObject newBuilding = Instantiate(buildingPrefabs[prefabIndex]);
             buildings[_prefabName].Add(newBuilding);
             BuildingController newBC = newBuilding.GetComponent<BuildingController>();
             buildingControllers.Add(newBC);
